@@ -1,0 +1,7 @@
+/// <summary>
+/// Carries no data; only its type is meaningful.
+/// </summary>
+public class BattleObservationPhaseEvent
+{
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component that declares no members of its own.
+/// </summary>
+public class EMPSDK_Android_Unibill : MonoBehaviour {
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Inherits EMPSDK's static calls and events and adds nothing.
+/// </summary>
+public class EMPSDK_iOS : EMPSDK {
+}

@@ -1,0 +1,4 @@
+// Building event
+public class StorageBuyEvent
+{
+}

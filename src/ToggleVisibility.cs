@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no behaviour of its own.
+/// </summary>
+public class ToggleVisibility : MonoBehaviour 
+{
+    public ToggleVisibility()
+    {
+    
+    }
+}
