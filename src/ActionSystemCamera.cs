@@ -6,7 +6,7 @@ using EVDENIX;
 
 public static class ActionSystemCamera
 {
-    public static void SetCameraData(Sequence p_sequence, Sequence.CustomStep p_step, string p_id, string p_cameraVariable, NotificationParameter p_notificationParameter = null)
+    public static void SetCameraData(Sequence p_sequence, CustomStep p_step, string p_id, string p_cameraVariable, NotificationParameter p_notificationParameter = null)
     {
         List<CameraFrame> cameraFrames = new List<CameraFrame>();
         cameraFrames.AddRange(UnityEngine.Object.FindObjectsOfType<CameraFrame>());
@@ -34,7 +34,7 @@ public static class ActionSystemCamera
     /// Same as SetCameraData, but the frame id is read from the sequence context under p_key, and
     /// Camera.main is checked for null.
     /// </summary>
-    public static void SetCameraDataKey(Sequence p_sequence, Sequence.CustomStep p_step, string p_key, string p_cameraVariable, NotificationParameter p_notificationParameter = null)
+    public static void SetCameraDataKey(Sequence p_sequence, CustomStep p_step, string p_key, string p_cameraVariable, NotificationParameter p_notificationParameter = null)
     {
         if (p_sequence.m_context.ContainsKey(p_key))
         {
@@ -58,7 +58,7 @@ public static class ActionSystemCamera
         }
     }
 
-    public static void SetCamera(Sequence p_sequence, Sequence.CustomStep p_step, string p_cameraVariable, float p_animationTime, AnimationCurve p_curve, bool p_ignoreZoom, NotificationParameter p_notificationParameter = null)
+    public static void SetCamera(Sequence p_sequence, CustomStep p_step, string p_cameraVariable, float p_animationTime, AnimationCurve p_curve, bool p_ignoreZoom, NotificationParameter p_notificationParameter = null)
     {
         if (p_sequence.m_context.ContainsKey(p_cameraVariable))
         {
@@ -78,7 +78,7 @@ public static class ActionSystemCamera
         }
     }
 
-    public static void EnableCameraControl(Sequence p_sequence, Sequence.CustomStep p_step, bool p_enable, NotificationParameter p_notificationParameter = null)
+    public static void EnableCameraControl(Sequence p_sequence, CustomStep p_step, bool p_enable, NotificationParameter p_notificationParameter = null)
     {
         CameraPan pan = Camera.main.GetComponent<CameraPan>();
         if (pan != null)
@@ -94,7 +94,7 @@ public static class ActionSystemCamera
         }
     }
 
-    public static void ShakeCamera(Sequence p_sequence, Sequence.CustomStep p_step, float p_time, float p_magnitude, NotificationParameter p_notificationParameter = null)
+    public static void ShakeCamera(Sequence p_sequence, CustomStep p_step, float p_time, float p_magnitude, NotificationParameter p_notificationParameter = null)
     {
         // The shake rotates around z only, by p_magnitude, for p_time seconds.
         iTween.ShakeRotation(Camera.main.gameObject,
@@ -103,7 +103,7 @@ public static class ActionSystemCamera
 
     }
 
-    public static void FadeCamera(Sequence p_sequence, Sequence.CustomStep p_step, float p_time, Color p_colorStart, Color p_colorEnd, NotificationParameter p_notificationParameter = null)
+    public static void FadeCamera(Sequence p_sequence, CustomStep p_step, float p_time, Color p_colorStart, Color p_colorEnd, NotificationParameter p_notificationParameter = null)
     {
         GameObject main = Camera.main.gameObject;
         // The fade uses the first MeshRenderer under the main camera as its overlay; if there is
@@ -128,7 +128,7 @@ public static class ActionSystemCamera
     /// Every camera except the current main one is enabled, so the main camera and its listener,
     /// pan and zoom are switched off.
     /// </summary>
-    public static void SwitchCameras(Sequence p_sequence, Sequence.CustomStep p_step, NotificationParameter p_notificationParameter = null)
+    public static void SwitchCameras(Sequence p_sequence, CustomStep p_step, NotificationParameter p_notificationParameter = null)
     {
         Camera[] cameras = UnityEngine.Object.FindObjectsOfType<Camera>();
         Camera main = Camera.main;

@@ -48,7 +48,7 @@ public static class ActionSystemTutorial
 		// This takes the first hero whose availability is Yes. If there is none, Find returns null
 		// and the next access throws. The whole unit price is added to the bank, but only its
 		// Premium part is published for the collect effect.
-		Price priceForUnit = UnitContent.PriceForUnit(Session.AllUnits.Find((UnitData u) => u.m_isHero && u.m_availability == Availability.Yes).m_nameKey, null);
+		Price priceForUnit = UnitContent.PriceForUnit(Session.AllUnits.Find((UnitData u) => u.m_isHero && u.m_availability == Availability.Yes).m_nameKey);
 		Session.UserCurrent.Bank.Add(priceForUnit);
 		NotificationSystem.Publish(new FakeCollectEvent(priceForUnit.Value(CurrencyType.Premium)));
 	}
@@ -62,7 +62,7 @@ public static class ActionSystemTutorial
 
 	public static void WorldmapFocus(Sequence p_sequence, CustomStep p_step, Vector2 p_dest, NotificationParameter p_notificationParameter = null)
 	{
-		WorldMapPopup.AnimatePosition(p_dest, true, null);
+		WorldMapPopup.AnimatePosition(p_dest, true);
 	}
 
 	public static void DisplayWorldmap(Sequence p_sequence, CustomStep p_step, bool p_display, NotificationParameter p_notificationParameter = null)
@@ -200,7 +200,7 @@ public static class ActionSystemTutorial
 		Group group = Group.m_allGroups.Find((Group g) => g.m_squad != null && g.m_squad.m_index == p_index && g.m_squad.m_team == p_team);
 		if (gameObject != null && group != null)
 		{
-			group.SetActiveOrder(gameObject.transform.position, null);
+			group.SetActiveOrder(gameObject.transform.position);
 		}
 	}
 

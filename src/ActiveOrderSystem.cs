@@ -313,7 +313,7 @@ public class ActiveOrderSystem : MonoBehaviour, IInputController
 			{
                 _cursorTransform.position = ActiveOrderPosition;
 
-				if (Squad.Selected.m_team == Team.Hero)
+				if (Squad.Selected.m_team == TeamPlayer.Hero)
 				{
 					// For hero squads the drop point also becomes the stored deploy position, so
 					// autosave is flagged.

@@ -43,6 +43,12 @@ public class Army
     /// unit evolutions when p_unitsLevel is above 0, from the user bundles for the player's own
     /// army during play, and from m_modifiers otherwise.
     /// </summary>
+    public Dictionary<string, object> JSON()
+    {
+        // Plans (passive armies) are tied to a map; the active army has none.
+        return JSON(m_map != null);
+    }
+
     public Dictionary<string, object> JSON(bool p_passive, int p_unitsLevel = 0)
     {
         Dictionary<string, object> data = new Dictionary<string, object>();

@@ -40,7 +40,7 @@ public class BattleResult
 	/// <summary>
 	/// Rewards and unlocks are worked out only for live play; replays keep just the raw outcome.
 	/// </summary>
-	public BattleResult(BattleType p_battleType, BattleStatus p_status, bool p_active, int p_objectiveOwned, int p_objectiveTotal, bool p_flee)
+	public BattleResult(BattleType p_battleType, BattleStatus p_status, bool p_active, int p_objectiveOwned, int p_objectiveTotal, bool p_flee = true)
 	{
 		if (Session.BattleCurrent != null)
 		{

@@ -68,7 +68,7 @@ public class BuyHeroTrainingGroundUpgrade : BuyBuildingUpgrade
     {
         if (!p_success)
         {
-            Session.Reboot(p_reloadSave: false, p_logout: false, p_enableTuto: false);
+            Session.Reboot(false, false, false);
         }
     }
 

@@ -156,7 +156,7 @@ public class BuyMinerUpgrade : BuyBuildingUpgrade
     {
         if (!p_success)
         {
-            Session.Reboot(p_reloadSave: false, p_logout: false, p_enableTuto: false);
+            Session.Reboot(false, false, false);
         }
     }
 }

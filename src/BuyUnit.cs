@@ -71,7 +71,7 @@ public class BuyUnit : MonoBehaviour
         m_buttonLabel.text = LanguageManager.GetStringForKey("buyhero.button").Replace("[1]", rank).Replace("[UNIT]", _unit.LocalizedName);
 
         if (_unit != null
-			&& _unit.m_availability == UnitAvailability.CampaignUnlockable
+			&& _unit.m_availability == Availability.Available
             && !Session.UserCurrent.m_unlockedUnits.Contains(_unit))
         {
             m_buttonLabel.text = CampaignStage.CampaignLockedString(_unit);
@@ -170,7 +170,7 @@ public class BuyUnit : MonoBehaviour
                 for(int i = 0, max = Session.AllUnits.Count; i < max; i++)
                 {
                      UnitData data = Session.AllUnits[i];
-                    if (data.m_isHero && data.m_availability == UnitAvailability.CampaignUnlockable && Session.UserCurrent.m_unlockedUnits.Contains(data))
+                    if (data.m_isHero && data.m_availability == Availability.Available && Session.UserCurrent.m_unlockedUnits.Contains(data))
                     {
                         total++;
                     }
@@ -288,7 +288,7 @@ public class BuyUnit : MonoBehaviour
     {
         if (!p_success)
         {
-            Session.Reboot(p_reloadSave: false, p_logout: false, p_enableTuto: false);
+            Session.Reboot(false, false, false);
         }
     }
 

@@ -28,6 +28,12 @@ public class ContentRevision
 		ParseData (data, false);
 	}
 
+	// Server answers are parsed and kept
+	public void		ParseData(IDictionary p_data)
+	{
+		ParseData (p_data, true);
+	}
+
 	// Parsing common elements for all content revisions
 	// save JSON if necessary
 	public virtual void		ParseData(IDictionary p_data, bool p_saveJson)

@@ -106,6 +106,7 @@ public class GlobalData : ScriptableObject
 	#region Resources
 	public List<MineData>		m_minesData;
 	public List<StorageData>	m_storagesData;
+	public HeroTentData			m_heroTentData;
 	#endregion
 
 	#region Campaign

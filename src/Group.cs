@@ -339,7 +339,7 @@ public class Group
 	/// With p_destroy false, DisbandUnit removes the unit from the list a second time, which does
 	/// nothing the second time.
 	/// </summary>
-	public void RemoveUnit (Unit p_unit, bool p_destroy)
+	public void RemoveUnit (Unit p_unit, bool p_destroy = false)
 	{
 		m_units.Remove (p_unit);
 		if (p_destroy) {

@@ -1,11 +1,13 @@
 using UnityEngine;
 
-public class HQDisplay : MonoBehaviour, IHandle, IHandle<StorageUpgradeEvent>, IHandle<StorageBuyEvent>
+public class HQDisplay : MonoBehaviour
 {
     public TimerDisplay m_timerDisplay;
     public UpgradeDisplay m_upgradeDisplay;
     private Transform _transform;
 
+    // The headquarter is the first storage of the main currency.
+    private Storage HQStorage { get { return Session.UserCurrent.m_storages.Find(s => s.Currency == CurrencyType.Freemium1 && s.Index == 0); } }
 
     // Use this for initialization
     void Start()
@@ -29,13 +31,13 @@ public class HQDisplay : MonoBehaviour, IHandle, IHandle<StorageUpgradeEvent>, I
     /// </summary>
     private void DelayedUpgradeAnimation(bool p_animated)
 	{
-        string nameKey = Session.UserCurrent.m_storage.Data.m_nameKey;
+        string nameKey = HQStorage.Data.m_nameKey;
         bool shouldUpgrade = Session.UserCurrent.ShouldTriggerAnimationUpgrade(nameKey);
 
         int level = 0;
-        if (Session.UserCurrent.m_storage != null && Session.UserCurrent.m_storage.EvolutionCurrent != null)
+        if (HQStorage != null && HQStorage.EvolutionCurrent != null)
         {
-            level = Session.UserCurrent.m_storage.EvolutionCurrent.m_upgrade.m_level;
+            level = HQStorage.EvolutionCurrent.m_upgrade.m_level;
 
             if (shouldUpgrade)
             {
@@ -58,7 +60,7 @@ public class HQDisplay : MonoBehaviour, IHandle, IHandle<StorageUpgradeEvent>, I
         }
     }
 
-    public void Handle(StorageBuyEvent p_event)
+    public void HandleEvent(StorageBuyEvent p_event)
     {
         // Buying only refreshes the panel while the session is in active editing.
         if (Session.State == UserState.EditingActive)
@@ -67,18 +69,18 @@ public class HQDisplay : MonoBehaviour, IHandle, IHandle<StorageUpgradeEvent>, I
         }
     }
 
-    public void Handle(StorageUpgradeEvent p_event)
+    public void HandleEvent(StorageUpgradeEvent p_event)
     {
-        if (Session.UserCurrent.m_storage != null)
+        if (HQStorage != null)
         {
-            m_upgradeDisplay.SetLevel(Session.UserCurrent.m_storage.EvolutionCurrent.m_upgrade.m_level, true);
+            m_upgradeDisplay.SetLevel(HQStorage.EvolutionCurrent.m_upgrade.m_level, true);
         }
     }
 
     public void Upgrade()
     {
         // The upgrade popup opens only once the tutorial is done.
-        if (Session.UserCurrent.m_storage != null && Session.UserCurrent.TutoState == TutorialState.Done)
+        if (HQStorage != null && Session.UserCurrent.TutoState == TutorialState.Done)
         {
             AudioGlobalEmitter.PostEvent("UI_Clic_BuildingPlace", gameObject);
 			GameObject popup = Resources.Load("UIPopupUpgradeHQ") as GameObject;              
@@ -86,6 +88,7 @@ public class HQDisplay : MonoBehaviour, IHandle, IHandle<StorageUpgradeEvent>, I
             if (popup != null)
             {
                 popup = Instantiate(popup) as GameObject;
+                popup.GetComponent<BuyHQUpgrade>().SetStorage(HQStorage);
                 PopupSystem.ShowPopup(popup);
             }
         }
@@ -103,12 +106,12 @@ public class HQDisplay : MonoBehaviour, IHandle, IHandle<StorageUpgradeEvent>, I
 		    double timerStart = 0.0;
 		    double timerLeft = 0.0;
 		
-		    if (Session.UserCurrent.m_storage != null && Session.UserCurrent.m_storage.BuldingTimeLeft > 0)
+		    if (HQStorage != null && HQStorage.BuldingTimeLeft > 0)
 		    {
-			    timerLeft = Session.UserCurrent.m_storage.BuldingTimeLeft;
+			    timerLeft = HQStorage.BuldingTimeLeft;
 			    // The total duration comes from the next evolution, because the running build is
 			    // the one leading to it.
-			    timerStart = Session.UserCurrent.m_storage.EvolutionNext.m_upgrade.m_duration;
+			    timerStart = HQStorage.EvolutionNext.m_upgrade.m_duration;
 		    }
 		
 	        m_timerDisplay.UpdateTimer(timerLeft, timerStart);

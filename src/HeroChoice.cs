@@ -25,7 +25,7 @@ public class HeroChoice : MonoBehaviour
 		{
 			// The tutorial arrow appears only in the use-squad tutorial step and only on the cell
 			// for that particular unit key.
-			m_tutoArrow.SetActive(Session.UserCurrent.TutoState == eTutoState.usesquad && _unit != null && _unit.m_nameKey == "unit.dwarf.name");
+			m_tutoArrow.SetActive(Session.UserCurrent.TutoState == TutorialState.Step01_EditSquad && _unit != null && _unit.m_nameKey == "unit.dwarf.name");
 		}
 	}
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 
-public class HeroTrainingGroundDisplay : MonoBehaviour, IHandle, IHandle<HeroTentUpgradeEvent>,
-IHandle<HeroTentBuyEvent>, IHandle<HeroUpgradeEvent>
+public class HeroTrainingGroundDisplay : MonoBehaviour
 {
     public static bool ForceOpen = false;
 
@@ -70,7 +69,7 @@ IHandle<HeroTentBuyEvent>, IHandle<HeroUpgradeEvent>
         }
     }
 
-    public void Handle(HeroTentBuyEvent p_event)
+    public void HandleEvent(HeroTentBuyEvent p_event)
     {
         if (Session.State == UserState.EditingActive)
         {
@@ -78,7 +77,7 @@ IHandle<HeroTentBuyEvent>, IHandle<HeroUpgradeEvent>
         }
     }
 
-    public void Handle(HeroTentUpgradeEvent p_event)
+    public void HandleEvent(HeroTentUpgradeEvent p_event)
     {
         if (Session.UserCurrent.m_heroTent != null)
         {
@@ -90,11 +89,11 @@ IHandle<HeroTentBuyEvent>, IHandle<HeroUpgradeEvent>
     {
         // During the training-hero tutorial step the popup only opens while the sculptor is not
         // upgrading and is still below level 2.
-        UnitStock sculptor = Session.UserCurrent.Roster.Stocks.Find(s => s.UnitData.m_nameKey == "unit.sculptor.name");
+        UnitStock sculptor = Session.UserCurrent.UnitRoster.Stocks.Find(s => s.UnitData.m_nameKey == "unit.sculptor.name");
         
         if (Session.UserCurrent.TutoState == TutorialState.Done
             || (Session.UserCurrent.TutoState == TutorialState.Step08_TrainingHero
-                && sculptor != null && !sculptor.Upgrading && sculptor.EvolutionCurrent.m_upgrade.m_level < 2))
+                && sculptor != null && UnitEvolutionsContainer.GetUpgradingEvolution() == null && UnitEvolutionsContainer.GetUnitLevel(sculptor.UnitData, SortType.All) < 4))
         {
             AudioGlobalEmitter.PostEvent("UI_Clic_BuildingPlace", gameObject);
 			GameObject popup = Resources.Load("UIPopupUpgradeTrainingGround") as GameObject;              
@@ -103,9 +102,9 @@ IHandle<HeroTentBuyEvent>, IHandle<HeroUpgradeEvent>
                 PopupSystem.CreateAndShowPopup(popup);
             
             // Show upgrade in progress popup
-            UnitStock stock = Session.UserCurrent.Roster.Stocks.Find(s => s.UpgradeTimeLeft > 0);
-            if (stock != null)
-                HeroUpgrade.ShowHeroUpgradePopup(stock);
+            UnitEvolution stock = UnitEvolutionsContainer.GetUpgradingEvolution();
+            if (stock != null && stock.UnitData.m_isHero && stock.UpgradeTimeLeft > 0)
+                HeroUpgrade.ShowHeroUpgradePopup(stock.UnitData);
         }
     }
 
@@ -125,15 +124,15 @@ IHandle<HeroTentBuyEvent>, IHandle<HeroUpgradeEvent>
             double timerLeft = 0.0;
 
             // If upgrade in progress
-            UnitStock stock = Session.UserCurrent.Roster.Stocks.Find(s => s.UpgradeTimeLeft > 0);
-            if (stock != null)
+            UnitEvolution stock = UnitEvolutionsContainer.GetUpgradingEvolution();
+            if (stock != null && stock.UnitData.m_isHero && stock.UpgradeTimeLeft > 0)
             {
                 // The icon is set only when it differs, so it is not reassigned every frame.
                 if (m_timerDisplay.m_icon.sprite != stock.UnitData.m_iconHead)
                     m_timerDisplay.SetIcon(stock.UnitData.m_iconHead);
 
                 timerLeft = stock.UpgradeTimeLeft;
-                timerStart = stock.EvolutionNext.m_upgrade.m_duration;
+                timerStart = stock.NextEvolution.m_upgrade.m_duration;
 
                 //Start the heroUpgradeSequence
                 StartHeroUpgradeAnimation(stock.UnitData);
@@ -177,7 +176,7 @@ IHandle<HeroTentBuyEvent>, IHandle<HeroUpgradeEvent>
 
     }
     
-    public void Handle(HeroUpgradeEvent p_event)
+    public void HandleEvent(HeroUpgradeEvent p_event)
     {
         if (p_event.m_finish)
         {

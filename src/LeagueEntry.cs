@@ -74,7 +74,7 @@ public class LeagueEntry
             for (int i = 0; i < StagesContainer.Outposts.Count; i++)
             {
                 Outpost o = StagesContainer.Outposts[i];
-                if (o.Owner != Outpost.OutpostOwner.Neutral && o.OwnerName == m_name)
+                if (o.Owner != OutpostOwner.Environment && o.OwnerName == m_name)
                 {
                     playerOutposts.Add(o);
                 }

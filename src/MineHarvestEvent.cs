@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class MineHarvestEvent
 {
-    public MineHarvestEvent(UnityEngine.Vector3 p_origin, int p_harvestQuantity, Mine p_mine, string p_mapName)
+    public MineHarvestEvent(UnityEngine.Vector3 p_origin, int p_harvestQuantity, Mine p_mine, string p_mapName = null)
     {
         m_mine = p_mine;
         m_mapName = p_mapName;

@@ -15,7 +15,7 @@ public class MoveToTarget : MonoBehaviour
 	Vector3[] path;
 	Vector3 rootPosition;
 	
-	private Sequence 	_tween;
+	private DG.Tweening.Sequence 	_tween;
 
 	public List<Sprite>	sprites = new List<Sprite>();
 	

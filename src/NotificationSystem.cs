@@ -57,6 +57,11 @@ public static class NotificationSystem
         Publish(message, action => action());
     }
 
+    public static void Publish<T>(T message)
+    {
+        Publish((object)message);
+    }
+
     private static void Publish(object message, Action<Action> marshal)
     {
         if (message == null) throw new ArgumentNullException("message");

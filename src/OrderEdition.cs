@@ -345,7 +345,7 @@ public class OrderEdition : MonoBehaviour {
         }
         // While the order options popup is open, the order stays selected and the banner sound and
         // cancel reset are skipped.
-        if (OrderOptionSystem.State == OrderOptionState.Close) {
+        if (OrderOptionSystem.State == PopupState.Closed) {
             Order.Selected = null;
             if (m_animator != null) {
                 m_animator.SetBool("CancelOrder", false);

@@ -12,7 +12,7 @@ public class PVEStage : IBattle
     private PVEStageData _data;
 
     // Constructor
-    public PVEStage(int p_location, string p_pveNameKey, BattleReward p_reward, Price p_battleTax)
+    public PVEStage(int p_location, string p_pveNameKey, BattleReward p_reward = null, Price p_battleTax = null)
     {
         m_location = p_location;
         m_pveNameKey = p_pveNameKey;

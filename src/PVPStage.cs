@@ -13,7 +13,7 @@ public class PVPStage : IBattle
     private BattleReward _reward;
     private Price _battleTax;
 
-    public PVPStage(int p_location, string p_ownerName, string p_id, BattleReward p_reward, Price p_battleTax)
+    public PVPStage(int p_location, string p_ownerName, string p_id, BattleReward p_reward, Price p_battleTax = null)
     {
         m_location = p_location;
         m_id = p_id;

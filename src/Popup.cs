@@ -6,7 +6,7 @@ public class Popup : MonoBehaviour
 {
 	public string m_name;
 
-	[EnumFlagsField]
+	[EnumFlags]
 	[SerializeField]
 	public MenuCategory m_hideMenuCategory = (MenuCategory)~0;
 

@@ -215,7 +215,7 @@ public class SequenceSystem : MonoBehaviour
             }
         }
     }
-    static public void Bind(object p_owner, Transform p_transform, Animator p_animator)
+    static public void Bind(object p_owner, Transform p_transform, Animator p_animator = null)
     {
         if (p_owner != null)
         {
@@ -240,12 +240,12 @@ public class SequenceSystem : MonoBehaviour
             }
         }
     }
-    static public void PlaySequence(SequenceData p_sequenceData, Dictionary<string, object> p_context, object p_owner, Transform p_transform, Animator p_animator)
+    static public void PlaySequence(SequenceData p_sequenceData, Dictionary<string, object> p_context, object p_owner, Transform p_transform, Animator p_animator = null)
     {
         Bind(p_owner, p_transform, p_animator);
         PlaySequence(p_sequenceData, p_owner,  p_context);
     }
-    static public void PlaySequence(SequenceData p_sequenceData, object p_owner, Dictionary<string, object> p_context)
+    static public void PlaySequence(SequenceData p_sequenceData, object p_owner, Dictionary<string, object> p_context = null)
     {
         if (p_owner != null && p_sequenceData != null)
         {

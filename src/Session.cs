@@ -470,7 +470,7 @@ public static class Session
     /// <summary>
     /// Reboot the app
     /// </summary>
-    public static void Reboot(bool p_cleanToken, bool p_cleanCredentials, bool p_clearDiffBattles = false)
+    public static void Reboot(bool p_cleanToken = false, bool p_cleanCredentials = false, bool p_clearDiffBattles = false)
     {
         // User cleanup the credential / access token
         _userCurrent.CleanAuth(p_cleanToken, p_cleanCredentials);

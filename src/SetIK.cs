@@ -23,7 +23,7 @@ public class SetIK : MonoBehaviour
         // m_unit must be assigned, because m_targeting is read from it before any other check.
         if (_animator != null && m_unit.m_targeting != null && m_enableLookAt)
         {
-            if (m_unit.m_targeting.HasTarget && m_unit.m_targeting.TargetingMode == Targeting.TARGET_MODE.BASE)
+            if (m_unit.m_targeting.HasTarget && m_unit.m_targeting.TargetingMode == (int)UnitMode.Base)
             {
                 m_weight = 1;
                 _animator.SetLookAtPosition(m_unit.m_targeting.UnitTargeted.m_transform.position);

@@ -15,7 +15,7 @@ public class UIManager : MonoBehaviour
 	public GameObject[] m_ObjectToHideList; 
 
 	// User state to ignore.
-	[SerializeField, EnumFlagsField]
+	[SerializeField, EnumFlags]
 	public UserState	m_ignoredUserState;
 
     // User state to forceHide 

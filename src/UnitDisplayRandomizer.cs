@@ -22,7 +22,7 @@ public class UnitDisplayRandomizer : MonoBehaviour
             while (localizedUnit == null)
             {
                 var randomUnit = Session.AllUnits[Random.Range(0, Session.AllUnits.Count)];
-                if (randomUnit.m_isHero && randomUnit.m_availability == UnitAvailability.Available)
+                if (randomUnit.m_isHero && randomUnit.m_availability == Availability.Yes)
                 {
                     localizedUnit = randomUnit;
                 }

@@ -653,7 +653,7 @@ public static class UnitEvolutionsContainer
         }
     }
 
-    public static int GetUnitLevel(UnitData p_unit, SortType p_sortType = SortType.All)
+    public static int GetUnitLevel(this UnitData p_unit, SortType p_sortType = SortType.All)
     {
         int totalLevel = 0;
         var unitEvolutions = GetEvolutions(p_unit);

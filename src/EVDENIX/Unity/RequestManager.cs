@@ -331,7 +331,7 @@ namespace EVDENIX.Unity
 		/// Queues one sub-request, and unknown names are ignored. Path example: version 2 and
 		/// m_path "login" give "/api/v2/login".
 		/// </summary>
-		public static void BatchEvent(string p_name, IDictionary p_data, Action<IDictionary, bool> p_handler)
+		public static void BatchEvent(string p_name, IDictionary p_data = null, Action<IDictionary, bool> p_handler = null)
 		{
             var dicRequest = new Dictionary<string, object>();
             var requestEvent = Instance._setting.m_listRequestEvent.Find(e => e.m_name == p_name);

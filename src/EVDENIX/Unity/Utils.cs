@@ -80,7 +80,7 @@ namespace EVDENIX.Unity
         /// </summary>
         /// <returns>The number separated.</returns>
         /// <param name="p_value">Value.</param>
-        public static string GroupNumberSeparated(int p_value)
+        public static string GroupNumberSeparated(this int p_value)
         {
             // "#,#" formats zero as an empty string, so zero is handled separately. 1234567
             // becomes "1 234 567".
@@ -238,6 +238,41 @@ namespace EVDENIX.Unity
             return l_checkString;
         }
 
+        /// <summary>
+        /// Reads a Vector2 written as "(x, y)" (Vector2.ToString); false for any other text.
+        /// </summary>
+        public static bool TryParseVector2(string p_vector2Str, out Vector2 p_vector)
+        {
+            float[] l_components;
+            p_vector = Vector2.zero;
+            if (IsBracketed(p_vector2Str) && CheckVectorString(p_vector2Str, 2, out l_components))
+            {
+                p_vector = new Vector2(l_components[0], l_components[1]);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Reads a Vector3 written as "(x, y, z)" (Vector3.ToString); false for any other text.
+        /// </summary>
+        public static bool TryParseVector3(string p_vector3Str, out Vector3 p_vector)
+        {
+            float[] l_components;
+            p_vector = Vector3.zero;
+            if (IsBracketed(p_vector3Str) && CheckVectorString(p_vector3Str, 3, out l_components))
+            {
+                p_vector = new Vector3(l_components[0], l_components[1], l_components[2]);
+                return true;
+            }
+            return false;
+        }
+
+        // CheckVectorString eats the "( )", so shorter or other text is not a vector.
+        static bool IsBracketed(string p_str)
+        {
+            return p_str != null && p_str.Length >= 2 && p_str[0] == '(' && p_str[p_str.Length - 1] == ')';
+        }
 
         /// <summary>
         /// Resamples a path into points no more than the given distance apart, snapped onto the

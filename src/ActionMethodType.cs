@@ -1,0 +1,9 @@
+/// <summary>
+/// Kinds of sequence action methods.
+/// </summary>
+public enum ActionMethodType
+{
+    ConditionMethod,
+    EffectMethod,
+    TargetMethod
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Published when the player gives an active order in battle.
+/// </summary>
+public class ActiveOrderEvent
+{
+    public ActiveOrderEvent()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Carousel layout.
+/// </summary>
+public enum CarouselType
+{
+    Horizontal
+}

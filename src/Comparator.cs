@@ -1,0 +1,12 @@
+/// <summary>
+/// Comparison used by sequence conditions.
+/// </summary>
+public enum Comparator
+{
+    Equal,
+    Unequal,
+    Greater,
+    GreaterOrEqual,
+    Less,
+    LessOrEqual
+}

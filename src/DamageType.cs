@@ -1,0 +1,7 @@
+/// <summary>
+/// Damage kinds.
+/// </summary>
+public enum DamageType
+{
+    Physical
+}

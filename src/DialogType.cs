@@ -1,0 +1,8 @@
+/// <summary>
+/// Side of a dialog box.
+/// </summary>
+public enum DialogType
+{
+    Left,
+    Right
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Effect kinds.
+/// </summary>
+public enum EffectType
+{
+    Indirect
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Map environments.
+/// </summary>
+public enum EnvironmentType
+{
+    Forest
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Fade direction.
+/// </summary>
+public enum FadeMode
+{
+    In,
+    Out
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Where an fx goes.
+/// </summary>
+public enum FxDestination
+{
+    Position
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Where an fx starts.
+/// </summary>
+public enum FxOrigin
+{
+    Target
+}

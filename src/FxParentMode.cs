@@ -1,0 +1,9 @@
+/// <summary>
+/// How an fx follows its source and destination.
+/// </summary>
+public enum FxParentMode
+{
+    Move,
+    Tube,
+    Thunder
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Attachment points on unit models.
+/// </summary>
+public enum FxSlotName
+{
+    Root,
+    Chest,
+    Head,
+    Custom4
+}

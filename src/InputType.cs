@@ -1,0 +1,9 @@
+/// <summary>
+/// Pointer events dispatched by InputSystem.
+/// </summary>
+public enum InputType
+{
+    PointerDown,
+    PointerUp,
+    Drag
+}

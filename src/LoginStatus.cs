@@ -1,0 +1,8 @@
+/// <summary>
+/// Log-in state of the user.
+/// </summary>
+public enum LoginStatus
+{
+    CurrentlyLogin,
+    IsLogged
+}

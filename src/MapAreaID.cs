@@ -1,0 +1,8 @@
+/// <summary>
+/// Map area kinds.
+/// </summary>
+public enum MapAreaID
+{
+    Mud,
+    Quicksand
+}

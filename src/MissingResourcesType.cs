@@ -1,0 +1,9 @@
+/// <summary>
+/// What the missing resources were for.
+/// </summary>
+public enum MissingResourcesType
+{
+    Battle,
+    Building,
+    Unit
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Side holding an objective; stored by name in replays.
+/// </summary>
+public enum ObjectiveOwner
+{
+    PlayerActive,
+    PlayerPassive
+}

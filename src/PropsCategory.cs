@@ -1,0 +1,6 @@
+/// <summary>
+/// Prop categories.
+/// </summary>
+public enum PropsCategory
+{
+}

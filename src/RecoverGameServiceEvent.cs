@@ -1,0 +1,9 @@
+/// <summary>
+/// Published when the account linked to the game service is to be recovered.
+/// </summary>
+public class RecoverGameServiceEvent
+{
+    public RecoverGameServiceEvent()
+    {
+    }
+}

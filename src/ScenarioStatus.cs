@@ -1,0 +1,7 @@
+/// <summary>
+/// End status of a scenario.
+/// </summary>
+public enum ScenarioStatus
+{
+    PENDING
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Skill categories.
+/// </summary>
+public enum SkillCategory
+{
+}
