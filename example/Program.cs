@@ -19,7 +19,7 @@ public static class Boot
 		typeof(HelpshiftManager), typeof(ContentRevisionSystem), typeof(AudioGlobalEmitter), typeof(InAppStoreSystem),
 		typeof(NewsManager), typeof(ReportPullSystem), typeof(LeagueResultSystem), typeof(TimerBuildingSystem),
 		typeof(FillSquadSystem), typeof(ReplayKitSystem), typeof(ThirdPartyChecker), typeof(SequenceSystem),
-		typeof(CommandSystem), typeof(PoolSystem), typeof(EVDENIX.Unity.EffectSystem), typeof(LogTime),
+		typeof(CommandSystem), typeof(PoolSystem), typeof(EVDENIX.Unity.EffectSystem), typeof(LogTime), typeof(EMPSDK_Android),
 	};
 
 	// Points the engine at Resources/ and the data folder, then creates the first scene.
@@ -29,6 +29,7 @@ public static class Boot
 		EngineHost.PersistentDataPath = Path.GetFullPath(p_dataFolder);
 		EngineHost.Reset();
 		JsonElement settings = JsonDocument.Parse(File.ReadAllText(p_settingsFile)).RootElement;
+		Apply(Resources.Load<EVDENIX.Unity.Configuration>("Configuration"), settings);
 
 		GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
 		camera.tag = "MainCamera";
@@ -42,7 +43,10 @@ public static class Boot
 		{
 			Apply(systems.AddComponent(type), settings);
 		}
+		systems.GetComponent<AudioGlobalEmitter>().m_listener = new GameObject("Listener").transform;
+		systems.GetComponent<AudioGlobalEmitter>().m_listener.SetParent(systems.transform);
 		systems.SetActive(true);
+		GameObject.DontDestroyOnLoad(GameObject.Instantiate(Resources.Load<GameObject>("CameraFade")));
 
 		GameObject splash = new GameObject("Splash");
 		splash.SetActive(false);
@@ -60,8 +64,8 @@ public static class Boot
 		return systems;
 	}
 
-	// Sets a component's inspector values from the settings file (an asset field holds its resource path).
-	static void Apply(Component p_component, JsonElement p_settings)
+	// Sets an object's inspector values from the settings file (an asset field holds its resource path).
+	static void Apply(UnityEngine.Object p_component, JsonElement p_settings)
 	{
 		if (!p_settings.TryGetProperty(p_component.GetType().Name, out JsonElement values))
 		{

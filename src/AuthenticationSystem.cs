@@ -181,12 +181,12 @@ public static class AuthenticationSystem
             Session.UserCurrent.CleanAuth(true, true);
         }
 
+        SendSession();
+
         if (!_launched)
         {
             NotificationSystem.Publish(new AppLaunchEvent());
         }
-
-        SendSession();
     }
 
     /// <summary>
@@ -251,8 +251,8 @@ public static class AuthenticationSystem
     {
         if (p_success)
         {
-            NotificationSystem.Publish(new CreateAccountEvent());
             LoadUserData();
+            NotificationSystem.Publish(new CreateAccountEvent());
         }
         else
         {

@@ -88,7 +88,7 @@ public class HeroTrainingGroundDisplay : MonoBehaviour
     public void Upgrade()
     {
         // During the training-hero tutorial step the popup only opens while the sculptor is not
-        // upgrading and is still below level 2.
+        // upgrading and is still below level 4 (levels summed over its evolutions).
         UnitStock sculptor = Session.UserCurrent.UnitRoster.Stocks.Find(s => s.UnitData.m_nameKey == "unit.sculptor.name");
         
         if (Session.UserCurrent.TutoState == TutorialState.Done

@@ -45,7 +45,7 @@ public static class ParseMethods
     /// </summary>
     private static void ParseSession(IDictionary p_response)
     {
-        Session.UserCurrent.SetToken(p_response["token"] as string);
+        EVDENIX.Unity.RequestManager.Instance.Token = p_response["token"] as string;
 
         if (p_response.Contains("headquarter"))
         {
@@ -116,7 +116,7 @@ public static class ParseMethods
     {
 		if (p_response.Contains("token"))
 		{
-			Session.UserCurrent.SetToken(p_response["token"] as string);
+			EVDENIX.Unity.RequestManager.Instance.Token = p_response["token"] as string;
 
 			if (p_response.Contains("user"))
 			{
@@ -267,7 +267,7 @@ public static class ParseMethods
     {
         // Cleared first, so if any of the three keys is missing the user ends up with no mine at
         // all instead of keeping the old one.
-        Session.UserCurrent.m_mine = null;
+        Session.UserCurrent.m_mines.Clear();
 
         IDictionary mineDic = p_response["mine"] as IDictionary;
         if (mineDic.Contains("last_harvest_at") &&
@@ -292,7 +292,7 @@ public static class ParseMethods
                 nextLevelAt = int.Parse(mineDic["next_level_at"].ToString());
             }
 
-            Session.UserCurrent.m_mine = new Mine(currencyType, level, nextLevelAt, lastHavestAt, null);
+            Session.UserCurrent.m_mines.Add(new Mine(currencyType, 0, level, nextLevelAt, lastHavestAt));
         }
     }
     public static void mines_upgrade(IDictionary p_response, System.Action<IDictionary, bool> p_listener)
@@ -345,7 +345,7 @@ public static class ParseMethods
                 }
 
                 Camp camp = new Camp(kind, level, nextLevelAt);
-                Session.UserCurrent.AddCamp(camp);
+                Session.UserCurrent.m_camps.Add(camp);
             }
         }
     }
@@ -390,7 +390,10 @@ public static class ParseMethods
             nextLevelAt = int.Parse(hqDic["next_level_at"].ToString());
         }
 
-        Session.UserCurrent.m_storage = new Storage(level, nextLevelAt);
+        // The headquarter is the first storage of the main currency.
+        Session.UserCurrent.m_storages.RemoveAll(s => s.Currency == CurrencyType.Freemium1 && s.Index == 0);
+        Session.UserCurrent.m_storages.Add(new Storage(CurrencyType.Freemium1, 0, level, nextLevelAt));
+        Session.UserCurrent.Bank.UpdateMax(CurrencyType.Freemium1);
     }
     public static void storage_upgrade(IDictionary p_response, System.Action<IDictionary, bool> p_listener)
     {
@@ -458,7 +461,7 @@ public static class ParseMethods
             int replayLastTimestamp = int.Parse(p_response["last_replay_at"].ToString());
             if (replayLastTimestamp > Session.UserCurrent.m_replayTimestampLastReceived)
             {
-				Session.UserCurrent.SyncLastReport();
+				Session.SyncLastReport();
             }
         }
 
@@ -542,7 +545,8 @@ public static class ParseMethods
     {
         // The roster is cleared before parsing. Stock is only set again once the tutorial state is
         // Done, so before that this leaves the roster empty.
-        Session.UserCurrent.Roster.Clear();
+        Session.UserCurrent.UnitRoster.ClearTroops();
+        Session.UserCurrent.UnitRoster.ClearHeroes();
 
         IList unitsDicList = p_response["units"] as IList;
         foreach (IDictionary unitDic in unitsDicList)
@@ -582,7 +586,7 @@ public static class ParseMethods
                 // and that state is set from "tutorial_completed" in ParseUser.
                 if (unit != null && Session.UserCurrent.TutoState == TutorialState.Done)
                 {
-                    Session.UserCurrent.Roster.SetStock(unit, quantity, level, nextAt, nextLevelAt);
+                    Session.UserCurrent.UnitRoster.SetStock(unit, quantity, nextAt);
                 }
             }
         }
@@ -638,7 +642,7 @@ public static class ParseMethods
 
             if (plan != null)
             {
-                Session.UserCurrent.m_plans.Add(plan);
+                Session.UserCurrent.AddPlan(plan);
             }
         }
     }
@@ -685,7 +689,7 @@ public static class ParseMethods
 			// set to null.
 			if (Session.BattleCurrent.GetBattleType() == BattleType.ConquestPVE)
 			{
-				PVEStageData stage = Session.PVEData.Find(p => p.m_name == pvePlanName);
+				PVEStageData stage = StagesContainer.PVEData.Find(p => p.m_name == pvePlanName);
 				
 				(Session.BattleCurrent as Outpost).PVEData = stage;
 			}
@@ -746,7 +750,7 @@ public static class ParseMethods
 
         if (p_response.Contains("upload_url") && p_response.Contains("upload_file_name"))
         {
-            Session.SetReplayUploadInfo(p_response["upload_url"].ToString(), p_response["upload_file_name"].ToString());
+            Session.ReplayUploadInfo = new ReplayUploadInfo(p_response["upload_url"].ToString(), p_response["upload_file_name"].ToString());
         }
 	}
     #endregion
@@ -829,7 +833,7 @@ public static class ParseMethods
             {
                 // Passing army.m_squads.Count as the fallback index means it counts only the
                 // squads already accepted, not every entry read so far.
-                Squad squad = ParseMethods.ParseSquad(squadDic, p_team, army.m_squads.Count);
+                Squad squad = ParseMethods.ParseSquad(squadDic, p_team, army.m_squads.Count, army);
 
                 if (squad != null)
                 {
@@ -848,9 +852,9 @@ public static class ParseMethods
         return null;
     }
 
-    public static Squad ParseSquad(IDictionary p_squadDic, TeamPlayer p_team, int p_fallbackIndex)
+    public static Squad ParseSquad(IDictionary p_squadDic, TeamPlayer p_team, int p_fallbackIndex, Army p_army)
     {
-        Squad squad = new Squad();
+        Squad squad = new Squad(p_army);
         squad.m_team = p_team;
 
         bool compositionParsed = ParseSquadComposition(squad, p_squadDic);
@@ -896,7 +900,7 @@ public static class ParseMethods
 
                 if (deploymentDic.Contains("position"))
                 {
-                    p_squad.SetDeployPosition(EVDENIX.Unity.Utils.ParseVector3(deploymentDic["position"] as string), false);
+                    p_squad.SetDeployPosition(EVDENIX.Unity.Utils.ParseVector3(deploymentDic["position"] as string), true, false);
 
                     // An infinite component is how a position string that would not parse shows up
                     // here. Once it is found, the rest of the deployment is not read.
@@ -1082,8 +1086,8 @@ public static class ParseMethods
 
                 // Outposts are replaced only after the whole list has been parsed, so a parse
                 // failure partway through leaves the previous outposts in place.
-                Session.Outposts.Clear();
-                Session.Outposts.AddRange(outPosteList);
+                StagesContainer.Outposts.Clear();
+                StagesContainer.Outposts.AddRange(outPosteList);
 
                 // A fresh League is created here, so leaderboard entries are built from this reply
                 // only and never added to an earlier list.
@@ -1097,7 +1101,7 @@ public static class ParseMethods
                         string nick = entryDic["nick"] as string;
                         int score = int.Parse(entryDic["score"].ToString());
 
-                        LeagueEntry entry = new LeagueEntry(nick, score);
+                        LeagueEntry entry = new LeagueEntry(Session.LeagueCurrent, nick, score);
                         Session.LeagueCurrent.Entries.Add(entry);
                     }
                 }
@@ -1150,8 +1154,8 @@ public static class ParseMethods
 
             // Both stage lists are cleared here before they are refilled. world_map_refresh does
             // not clear them, so it appends to the existing stages.
-            Session.PVPStages.Clear();
-            Session.PVEStages.Clear();
+            StagesContainer.PVPStages.Clear();
+            StagesContainer.PVEStages.Clear();
 
             ParsePVELocations(worldmapDic);
             ParsePVPLocations(worldmapDic);
@@ -1176,7 +1180,7 @@ public static class ParseMethods
                     BattleReward reward = new BattleReward(pvpDic["battle_reward"] as IDictionary);
 
                     PVPStage stage = new PVPStage(seedIndex, name, planId, reward);
-                    Session.PVPStages.Add(stage);
+                    StagesContainer.AddNewBattle(stage);
                 }
             }
         }
@@ -1196,7 +1200,7 @@ public static class ParseMethods
                     BattleReward reward = new BattleReward(pveDic["battle_reward"] as IDictionary);
 
                     PVEStage stage = new PVEStage(seedIndex, name, reward);
-                    Session.PVEStages.Add(stage);
+                    StagesContainer.AddNewBattle(stage);
                 }
             }
         }
@@ -1240,13 +1244,15 @@ public static class ParseMethods
 	
 	#region Push Notifications
     /// <summary>
-    /// The listener is never called, so callers get no completion signal for this request.
+    /// Acknowledged as a success; the reply carries no data.
     /// </summary>
     public static void push_device_add(IDictionary p_response, System.Action<IDictionary, bool> p_listener)
     {
+        p_listener(p_response, true);
     }
     public static void push_device_remove(IDictionary p_response, System.Action<IDictionary, bool> p_listener)
     {
+        p_listener(p_response, true);
     }
 	#endregion
 	

@@ -178,6 +178,9 @@ public class User
 		new Mine(CurrencyType.Freemium1,0,1,-1,0,null)
 	} ;
 
+	// Hero training ground (hero_tent_get)
+	public HeroTent m_heroTent ;
+
 	// Replay
 	public List<Map> m_replayFlags = new List<Map>() ;
 	public bool m_replayNew = false ;
