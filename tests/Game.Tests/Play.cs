@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using EVDENIX.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,6 +10,10 @@ using UnityEngine.SceneManagement;
 // and one data folder.
 public static class Play
 {
+	// The repository's root, where Resources/ lies (the build writes it into the test assembly).
+	public static readonly string RepoRoot = typeof(Play).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false)
+		.Cast<System.Reflection.AssemblyMetadataAttribute>().First(a => a.Key == "RepoRoot").Value;
+
 	public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
 	static GameServer.Server s_server;
@@ -44,6 +49,7 @@ public static class Play
 		if (!s_started)
 		{
 			s_started = true;
+			EngineHost.ResourcesPath = Path.Combine(RepoRoot, "Resources");
 			global::Boot.Start(DataFolder, Settings(Server.BaseUrl));
 		}
 		else if (Scene != "CampScene")

@@ -14,6 +14,7 @@ public class StartTests
 		start.ArgumentList.Add("8");
 		start.ArgumentList.Add(Play.Settings(p_url));
 		start.RedirectStandardOutput = true;
+		start.WorkingDirectory = Play.RepoRoot;
 		using (Process process = Process.Start(start))
 		{
 			string output = process.StandardOutput.ReadToEnd();

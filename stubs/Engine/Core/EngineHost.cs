@@ -15,15 +15,16 @@ namespace UnityEngine
     {
         static string s_resourcesPath, s_persistentPath;
 
-        // Folder read by Resources (default: the nearest folder holding Resources/, walking up from the program).
+        // Folder read by Resources (default: the nearest folder holding Resources/, walking up from the program, then from the working folder).
         public static string ResourcesPath
         {
             get
             {
                 if (s_resourcesPath == null)
                 {
-                    for (DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-                        if (Directory.Exists(Path.Combine(d.FullName, "Resources"))) { s_resourcesPath = Path.Combine(d.FullName, "Resources"); break; }
+                    foreach (string start in new[] { AppContext.BaseDirectory, Environment.CurrentDirectory })
+                        for (DirectoryInfo d = new DirectoryInfo(start); d != null && s_resourcesPath == null; d = d.Parent)
+                            if (Directory.Exists(Path.Combine(d.FullName, "Resources"))) s_resourcesPath = Path.Combine(d.FullName, "Resources");
                     s_resourcesPath ??= Path.Combine(AppContext.BaseDirectory, "Resources");
                 }
                 return s_resourcesPath;

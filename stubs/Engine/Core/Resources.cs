@@ -39,12 +39,22 @@ namespace UnityEngine
             path = path.Replace('\\', '/').Trim('/');
             // A prefab loaded as a component type gives that component of the prefab's root.
             if (typeof(Component).IsAssignableFrom(systemTypeInstance)) return (Load(path, typeof(GameObject)) as GameObject)?.GetComponent(systemTypeInstance);
-            if (systemTypeInstance == typeof(Object)) return Load(path, typeof(GameObject)) ?? Load(path, typeof(TextAsset));
+            if (systemTypeInstance == typeof(Object)) return Load(path, typeof(GameObject)) ?? LoadUntypedAsset(path) ?? Load(path, typeof(TextAsset));
             var key = (path, systemTypeInstance);
             if (s_cache.TryGetValue(key, out Object cached) && Object.Alive(cached)) return cached;
             Object asset = LoadFile(Path.Combine(EngineHost.ResourcesPath, path), systemTypeInstance);
             if (asset != null) s_cache[key] = asset;
             return asset;
+        }
+
+        // An untyped load of a ScriptableObject: the asset names its class in "m_Script", as Unity's asset files do.
+        static Object LoadUntypedAsset(string path)
+        {
+            string file = Path.Combine(EngineHost.ResourcesPath, path) + ".asset.json";
+            if (!File.Exists(file)) return null;
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
+                return doc.RootElement.TryGetProperty("m_Script", out JsonElement script) && Prefab.FindType(script.GetString()) is Type type
+                    ? Load(path, type) : null;
         }
 
         // Loads the asset of the given type whose path (without extensions) is `full`.
@@ -138,7 +148,7 @@ namespace UnityEngine
                     try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                     foreach (Type t in types)
                     {
-                        if (!typeof(Component).IsAssignableFrom(t)) continue;
+                        if (!typeof(Component).IsAssignableFrom(t) && !typeof(ScriptableObject).IsAssignableFrom(t)) continue;
                         s_types[t.FullName] = t;
                         if (!shortNames.TryGetValue(t.Name, out List<Type> l)) shortNames[t.Name] = l = new List<Type>();
                         l.Add(t);
