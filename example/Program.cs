@@ -17,7 +17,7 @@ public static class Boot
 		typeof(DontDestroy), typeof(PathManager), typeof(CryptoSystem), typeof(EVDENIX.Unity.RequestManager),
 		typeof(AutoLogout), typeof(TrackingAnalytics), typeof(TrackingBattleAnalytics), typeof(PushManager),
 		typeof(HelpshiftManager), typeof(ContentRevisionSystem), typeof(AudioGlobalEmitter), typeof(InAppStoreSystem),
-		typeof(NewsManager), typeof(ReportPullSystem), typeof(LeagueResultSystem), typeof(TimerBuildingSystem),
+		typeof(NewsManager), typeof(ReportPullSystem), typeof(LeagueResultSystem), typeof(FreemiumGenerator), typeof(TimerBuildingSystem),
 		typeof(FillSquadSystem), typeof(ReplayKitSystem), typeof(ThirdPartyChecker), typeof(SequenceSystem),
 		typeof(CommandSystem), typeof(PoolSystem), typeof(EVDENIX.Unity.EffectSystem), typeof(LogTime), typeof(EMPSDK_Android),
 	};

@@ -5,7 +5,8 @@ public enum Availability
 {
     No,
     Yes,
-    Available,
-    LockedButAvailable,
+    // Older names of Yes that the shop and unlock checks still read.
+    Available = Yes,
+    LockedButAvailable = Yes,
     ComingSoon
 }

@@ -1,5 +1,5 @@
 /// <summary>
-/// Kind of battle; sent to and read from the server by name.
+/// Kind of battle; sent to and read from the server by name. Player is the older name of RaidPVP.
 /// </summary>
 public enum BattleType
 {
@@ -10,7 +10,7 @@ public enum BattleType
     RaidPVP,
     PVE,
     PVEPassive,
-    Player,
     Practice,
-    Raid
+    Raid,
+    Player = RaidPVP
 }

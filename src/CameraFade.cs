@@ -129,7 +129,7 @@ public class CameraFade : MonoBehaviour
 		// here.
 		float t = 1f - _currentTime / _totalTime;
 		Color color = m_image.color;
-		if (_fade == FadeMode.Out)
+		if (_fade == FadeMode.In)
 		{
 			color.a = 1f - m_animationCurve.Evaluate(t);
 		}
@@ -146,9 +146,9 @@ public class CameraFade : MonoBehaviour
 		}
 		if (t >= 1f)
 		{
-			if (_fade == FadeMode.Out)
+			if (_fade == FadeMode.In)
 			{
-				// Out ends by disabling the canvas, which also makes Loading false.
+				// In (the screen shown again) ends by disabling the canvas, which also makes Loading false.
 				m_canvas.enabled = false;
 				m_infoGameObject.SetActive(false);
 				_instance.m_infoGameObject.SetActive(false);

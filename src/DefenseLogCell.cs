@@ -64,11 +64,11 @@ public class DefenseLogCell: MonoBehaviour {
 			}
 			
 			if (m_raidDefeat != null) {
-				m_raidDefeat.SetActive(m_replay.m_battleType == BattleType.Raid && !m_replay.m_userPassiveWin);
+				m_raidDefeat.SetActive(m_replay.m_battleType == BattleType.RaidPVP && !m_replay.m_userPassiveWin);
 			}
 			
 			if (m_raidWin != null) {
-				m_raidWin.SetActive(m_replay.m_battleType == BattleType.Raid && m_replay.m_userPassiveWin == win);
+				m_raidWin.SetActive(m_replay.m_battleType == BattleType.RaidPVP && m_replay.m_userPassiveWin == win);
 			}
 
 			Price l_totalResources = new Price();

@@ -14,6 +14,7 @@ public class InAppStoreSystem : MonoBehaviour
 	public GameObject m_prefabLock;
 
 	private GameObject _lock;
+	private InAppBuyEvent _purchase;
 	private List<string> _productIDList = new List<string>();
 	private List<InAppProduct> _productList = new List<InAppProduct>();
 	
@@ -183,6 +184,7 @@ public class InAppStoreSystem : MonoBehaviour
 			if (data != null)
 			{			
 				jsonref.Add("shop_item_name_key", data.m_name);
+				_purchase = new InAppBuyEvent() { m_name = data.m_name, m_itemAmount = data.m_amount.Value(CurrencyType.Premium) };
 			}
 			
 			jsonref.Add("customer_data", billingData);
@@ -233,6 +235,13 @@ public class InAppStoreSystem : MonoBehaviour
 	{		
 		Loading(false);
 		InAppManager.finishPendingTransaction(null);
+
+		// The pack arrives once the server has validated it.
+		if (p_success && _purchase != null)
+		{
+			NotificationSystem.Publish(_purchase);
+		}
+		_purchase = null;
 
 		PopupSystem.CloseAllPopups();
 	}

@@ -28,6 +28,7 @@ public static class ParserWorldmap
             // until league_get supplies it.
             Session.LeagueCurrent = new League(name, endAt, string.Empty);
             Session.LeagueResult = new LeagueResult(seasonResult);
+            Session.UserCurrent.Trophies = Session.LeagueResult.m_newTrophies;
 
             result = true;
         }

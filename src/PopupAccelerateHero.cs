@@ -45,8 +45,10 @@ public class PopupAccelerateHero : MonoBehaviour {
     public void OnBuyButtonClick()
     {
         // Closes before buying. Unlike the building popup, OnAccelerate fires only after a
-        // successful purchase.
+        // successful purchase. Its Update stops too, or the zero price would close the popup
+        // OnAccelerate opens.
         PopupSystem.ClosePopup(true);
+        enabled = false;
         
         if (_evolutionInTraining.Upgrading) {            
             if (Session.UserCurrent.Bank.Has (CurrencyType.Premium, _premiumRequired)) {

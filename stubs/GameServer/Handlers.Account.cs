@@ -156,6 +156,14 @@ namespace GameServer
         [Event] private JsonObject content_revision_unit(Call c, JsonObject body) { return ContentOf("unit"); }
         [Event] private JsonObject content_revision_conquest_reward(Call c, JsonObject body) { return ContentOf("conquest_reward"); }
 
+        /// <summary>
+        /// Test seeding: a news item published to everyone.
+        /// </summary>
+        public void AddNews(JsonObject item)
+        {
+            ((JsonArray)_seed["news"]).Add(item);
+        }
+
         [Event]
         private JsonObject news(Call c, JsonObject body)
         {

@@ -359,6 +359,10 @@ namespace GameServer
 
             List<JsonObject> leagues = J.Objs(Content["league"]["data"]).OrderBy(l => J.Int(l["min_trophies"])).ToList();
             JsonObject previousData = leagues.FirstOrDefault(l => J.Str(l["name_key"]) == previous);
+            // A season without a point above the first league drops the trophies to the league below.
+            int index = leagues.IndexOf(previousData);
+            bool absent = score == 0 && index > 0;
+            if (absent) trophies = Math.Min(trophies, J.Int(leagues[index - 1]["min_trophies"]));
             JsonObject nextData = leagues.LastOrDefault(l => J.Int(l["min_trophies"]) <= trophies) ?? previousData;
             int topSize = previousData == null ? 0 : Math.Min(J.Int(previousData["top_size_max"], int.MaxValue),
                 Math.Max(1, (int)Math.Ceiling(board.Count * J.Num(previousData["top_size_factor"]))));
@@ -374,7 +378,7 @@ namespace GameServer
                 ["previous_league_name_key"] = previous,
                 ["promotion"] = leagues.IndexOf(nextData) > leagues.IndexOf(previousData),
                 ["demotion"] = leagues.IndexOf(nextData) < leagues.IndexOf(previousData),
-                ["demoted_for_absence"] = false,
+                ["demoted_for_absence"] = absent,
                 ["rank"] = rank,
                 ["score"] = score,
                 ["trophies"] = trophies,
@@ -403,9 +407,41 @@ namespace GameServer
             int harvested = Harvest(c, currency, Row("mines", new JsonObject { ["resource_type"] = currency }, J.Int(mine["level"], 1)), outpost);
             return new JsonObject { ["harvested"] = harvested };
         }
+        /// <summary>
+        /// Test seeding: ends the account's season now with this score.
+        /// </summary>
+        public void EndSeason(string accountId, int score)
+        {
+            JsonObject league = (JsonObject)AccountById(accountId).D["league"];
+            league["score"] = score;
+            league["end_at"] = Timestamp();
+        }
+
+        /// <summary>
+        /// Test seeding: the account took the outpost heldSeconds ago (shield over, mine untouched since).
+        /// </summary>
+        public void GiveOutpost(string accountId, string nameKey, int heldSeconds)
+        {
+            Account a = AccountById(accountId);
+            JsonObject outpost = Outpost(new JsonObject { ["outpost_name_key"] = nameKey });
+            outpost["owner"] = a.Id;
+            outpost["owner_nick"] = a.Nick;
+            outpost["captured_at"] = Timestamp() - heldSeconds;
+            outpost["last_harvest_at"] = Timestamp() - heldSeconds;
+            outpost["protected_until"] = null;
+        }
         #endregion
 
         #region replays and event log
+        /// <summary>
+        /// Test seeding: a replay (list entry shape) of a battle the account defended.
+        /// </summary>
+        public void AddReplay(string accountId, JsonObject replay)
+        {
+            replay["passive"] = accountId;
+            _replays.Add(replay);
+        }
+
         private IEnumerable<JsonObject> ReplaysOf(Account a)
         {
             return J.Objs(_replays).Where(r => J.Str(r["passive"]) == a.Id);

@@ -149,6 +149,7 @@ namespace GameServer
             int quantity = Math.Max(1, J.Int(body["quantity"], 1));
             JsonObject price = UnitPrice(nameKey);
             if (price == null) throw new ApiError(400, "unknown hero");
+            if (J.Int(Unit(c.Account, "heroes", nameKey, false)?["quantity"]) > 0) throw new ApiError(400, "hero already owned");
             var total = new JsonObject();
             foreach (var pair in price) total[pair.Key] = J.Int(pair.Value) * quantity;
             Pay(c.Account, total, J.Bool(body["complete_with_premium"]));
@@ -164,6 +165,11 @@ namespace GameServer
             JsonObject row = Evolution(body);
             JsonObject unit = Unit(c.Account, list, J.Str(body[unitKey]), list == "troops");
             if (unit == null) throw new ApiError(400, "no such unit");
+            // One evolution trains at a time, heroes and troops together.
+            if (new[] { "heroes", "troops" }.SelectMany(l => J.Objs(c.Account.D[l])).SelectMany(u => J.Objs(u["evolutions"])).Any(e => J.Long(e["completed_at"]) > c.Now))
+            {
+                throw new ApiError(400, "another evolution is training");
+            }
             Pay(c.Account, row["build_cost"] as JsonObject, J.Bool(body["complete_with_premium"]));
             ((JsonArray)unit["evolutions"]).Add(new JsonObject { ["name_key"] = J.Str(row["name_key"]), ["completed_at"] = c.Now + J.Int(row["build_time"]) });
             return new JsonObject();

@@ -72,6 +72,14 @@ namespace GameServer
             Task.Run(Loop);
         }
 
+        /// <summary>
+        /// Runs seed on the state (tests seeding what other players would have done).
+        /// </summary>
+        public void Seed(Action<GameState> seed)
+        {
+            lock (_state) seed(_state);
+        }
+
         public void Stop()
         {
             if (_listener != null)

@@ -40,7 +40,7 @@ namespace UnityEngine
         // Seconds of game time per frame.
         public static float FixedStep { get; set; } = 1f / 30f;
         // Set by Application.Quit.
-        public static bool QuitRequested { get; internal set; }
+        public static bool QuitRequested { get; set; }
 
         // Destroys the whole world and clears scenes, time, PlayerPrefs cache and the quit flag.
         public static void Reset() => World.Reset();

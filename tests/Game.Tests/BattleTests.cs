@@ -1,0 +1,333 @@
+using System;
+using System.Linq;
+using EVDENIX.Unity;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class BattleTests : IDisposable
+{
+	public void Dispose()
+	{
+		SceneManager.sceneLoaded -= SceneLoaded;
+		PopupSystem.CloseAllPopups();
+		// The world map hides the camp's camera; the host's camera outlives the camp scene here.
+		s_camera?.SetActive(true);
+		Play.Camp();
+	}
+
+	// Scenes are not written: what the map and UI scenes hold comes from the prefabs in Scenes/ as they load.
+	static void SceneLoaded(Scene p_scene, LoadSceneMode p_mode)
+	{
+		string content = p_scene.name.StartsWith("map.") ? "BattleMap" : p_scene.name == "BattleScene" || p_scene.name == "OutpostScene" ? p_scene.name : null;
+		if (content != null)
+		{
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("../tests/Game.Tests/Scenes/" + content));
+		}
+	}
+
+	[Fact]
+	public void TheWorldMapShowsTheStagesAndKeepsTheSeenOnes()
+	{
+		// A raid of another test drops its opponent from the map until the next sync.
+		Camp();
+		Session.SyncWorldmap();
+		Play.Until(() => StagesContainer.PVPStages.Any(s => s.GetName() == "Grimbold"), 10);
+		GameObject map = WorldMap();
+		Assert.NotNull(Session.CampaignCurrent);
+		Assert.NotEmpty(StagesContainer.PVEStages);
+		Assert.Contains(StagesContainer.PVPStages, s => s.GetName() == "Grimbold");
+		Play.Until(() => map.GetComponentsInChildren<OpenBattle>().Length >= 1 + StagesContainer.PVEStages.Count + StagesContainer.PVPStages.Count, 10);
+		Assert.Contains(map.GetComponentsInChildren<BattleDisplay>(), d => d.m_name.text == "Grimbold");
+		Assert.Contains(map.GetComponentsInChildren<OpenOutpost>(), o => o.m_title.text == "Grimbold");
+		Assert.Contains(StagesContainer.PVEStages[0].GetName(), System.IO.File.ReadAllText(StagesContainer.DataPath));
+		OpenWorldmap.DisplayWorldMap(false);
+	}
+
+	[Fact]
+	public void ARaidStartsAgainstTheComputerArmyAndPaysItsTax()
+	{
+		PVEStage stage = null;
+		int gold = 0;
+		ConfirmBattle confirm = Confirm(() =>
+		{
+			stage = StagesContainer.PVEStages[0];
+			gold = Session.UserCurrent.Bank.Get(CurrencyType.Freemium1);
+			return stage.GetName();
+		});
+		Assert.Equal("Raid", confirm.GetComponent<ConfirmBattleDisplay>().m_title.text);
+		confirm.Launch();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
+		Assert.Equal(gold - stage.GetBattleTax().m_values[0].m_value, Session.UserCurrent.Bank.Get(CurrencyType.Freemium1));
+		Assert.Equal(stage.Data.m_army, Session.OpponentArmyCurrent);
+		Assert.Contains(Group.m_allGroups, g => g.m_team == TeamPlayer.Passive && g.m_units.Count > 1);
+	}
+
+	[Fact]
+	public void TheArmiesLandMeetAndFightUntilTheTimeIsUp()
+	{
+		Fight(() => Session.CampaignCurrent.GetName());
+		Play.Until(() => Unit.m_allUnits.Where(u => u.m_team == TeamPlayer.Passive).All(u => u.HasFlag(UnitFlag.Dead)), 60);
+		Assert.Contains(Unit.m_allUnits, u => u.m_team == TeamPlayer.Active && !u.HasFlag(UnitFlag.Dead));
+		Assert.Equal(BattleStatus.InBattle, BattleSystem.Status);
+		// Without orders the squads hold the landing objective only: 1 of 3 when the time is up is a loss.
+		Play.Until(() => BattleSystem.Status != BattleStatus.InBattle, 70);
+		Assert.Equal(BattleStatus.ActiveLose, BattleSystem.Status);
+		Assert.True(TimerSystem.TimeCurrent >= Session.MapCurrent.m_time);
+		Assert.Equal(1, Objective.NbObjective(ObjectiveOwner.PlayerActive));
+		Play.Until(() => PopupSystem.DisplayingPopup, 20);
+	}
+
+	[Fact]
+	public void ARaidWonByItsObjectivesPaysTheRewardAndUploadsTheReplay()
+	{
+		PVEStage stage = null;
+		int pearls = 0;
+		Fight(() =>
+		{
+			stage = StagesContainer.PVEStages[0];
+			pearls = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2);
+			return stage.GetName();
+		});
+		string upload = Session.ReplayUploadInfo.m_uploadURL;
+		int score = Session.LeagueCurrent.UserEntry.Score;
+		Play.Until(() => Unit.m_allUnits.Where(u => u.m_team == TeamPlayer.Passive).All(u => u.HasFlag(UnitFlag.Dead)), 60);
+		foreach (Objective objective in Objective.m_allObjectives.ToList())
+		{
+			// The player's orders: every squad onto the objective.
+			foreach (Group group in Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active))
+			{
+				group.MoveTo(objective.transform.position, MoveType.Player);
+			}
+			Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive, 30);
+		}
+		Play.Until(() => BattleSystem.Status == BattleStatus.ActiveWin, 5);
+		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null && Session.ReplayUploadInfo == null, 20);
+		BattleResultDisplay popup = UnityEngine.Object.FindObjectOfType<BattleResultDisplay>();
+		Assert.Equal("You won the raid against the skulls on " + LanguageManager.GetStringForKey(Session.MapCurrent.m_nameKey), popup.m_info.text);
+		Assert.Equal(pearls + stage.GetReward().ComputeRewardPrice(1f).Value(CurrencyType.Freemium2), Session.UserCurrent.Bank.Get(CurrencyType.Freemium2));
+		Assert.Equal(score + stage.GetReward().ComputeRewardLeaguePoint(1f), Session.LeagueCurrent.UserEntry.Score);
+		using (var http = new System.Net.Http.HttpClient())
+		{
+			Assert.NotEmpty(http.GetByteArrayAsync(upload).Result);
+		}
+		popup.transform.Find("Exit").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => Play.Scene == "CampScene", 30);
+		Assert.DoesNotContain(stage, StagesContainer.PVEStages);
+	}
+
+	[Fact]
+	public void FleeingARaidCountsAsALossAndReturnsToTheCamp()
+	{
+		ConfirmBattle confirm = Confirm(() => "Grimbold");
+		confirm.Launch();
+		Assert.NotNull(WorldMapPopup.BattleToConfirm);
+		confirm.Launch();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
+		Assert.Equal("Grimbold", Session.OpponentArmyCurrent.m_ownerName);
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Flee").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		PopupTexts confirmFlee = UnityEngine.Object.FindObjectOfType<PopupTexts>();
+		Assert.Equal("Leave the battle?", confirmFlee.m_text.text);
+		confirmFlee.transform.Find("Flee").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => Play.Scene == "CampScene", 30);
+		Assert.Equal(BattleStatus.NoBattle, BattleSystem.Status);
+		Assert.DoesNotContain(StagesContainer.PVPStages, s => s.GetName() == "Grimbold");
+	}
+
+	[Fact]
+	public void ATaxTheBankCannotPayIsCompletedWithPremium()
+	{
+		ConfirmBattle confirm = Confirm(() =>
+		{
+			Play.Server.Seed(s => s.AccountByToken(RequestManager.Instance.Token).Money["Freemium1"] = 5);
+			Session.RefreshBank();
+			Play.Until(() => Session.UserCurrent.Bank.Get(CurrencyType.Freemium1) == 5, 10);
+			return StagesContainer.PVEStages.Last().GetName();
+		});
+		int premium = Session.UserCurrent.Bank.Get(CurrencyType.Premium);
+		confirm.Launch();
+		PopupMissingResources missing = UnityEngine.Object.FindObjectOfType<PopupMissingResources>();
+		int price = int.Parse(missing.m_premiumPrice.text);
+		Assert.True(price > 0);
+		missing.OnBuyButtonClick();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding, 30);
+		Assert.Equal(premium - price, Session.UserCurrent.Bank.Get(CurrencyType.Premium));
+		Assert.Equal(0, Session.UserCurrent.Bank.Get(CurrencyType.Freemium1));
+	}
+
+	[Fact]
+	public void ADefensePlanIsCreatedCopiedErasedAndItsOrdersAreReadBack()
+	{
+		Plan();
+		Multiplan multiplan = UnityEngine.Object.FindObjectOfType<Multiplan>();
+		multiplan.CreateCopy();
+		Play.Until(() => Session.UserCurrent.IndexPlanSelected == 1 && Session.PlanEdited.m_squads.Count > 0 && !string.IsNullOrEmpty(Session.PlanEdited.m_id) && DeploymentSystem.Init, 30);
+		string map = Session.MapCurrent.m_nameKey;
+		Assert.Equal(2, Session.UserCurrent.GetBattleplan(map).m_plans.Count);
+		multiplan = UnityEngine.Object.FindObjectOfType<Multiplan>();
+		multiplan.DisplayPopup(0);
+		multiplan.ErasePlan();
+		Play.Until(() => Session.UserCurrent.GetBattleplan(map).m_plans.Count == 1 && !AutoSaveSystem.Saving, 10);
+		// The kept plan's order, moved by the player and auto-saved, comes back from the server on a new log-in.
+		Session.PlanEdited.m_squads[0].SetOrder(new Vector3(2, 0, -6), false);
+		Play.Until(() => !AutoSaveSystem.Dirty && !AutoSaveSystem.Saving, 30);
+		Session.Reboot();
+		Play.Until(() => Play.Scene == "CampScene", 60);
+		Army plan = Session.UserCurrent.GetBattleplan(map).m_plans.Single();
+		Assert.Equal(new Vector3(2, 0, -6), plan.m_squads[0].m_order.m_destination);
+	}
+
+	[Fact]
+	public void PracticeFightsTheOwnPlanAndShowsItsResult()
+	{
+		Plan();
+		UnityEngine.Object.FindObjectOfType<Practice>().m_practiceButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 1, 30);
+		Assert.True(Session.Practice);
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Start").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => BattleSystem.Status == BattleStatus.ActiveWin || BattleSystem.Status == BattleStatus.ActiveLose, 70);
+		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null, 10);
+		Assert.Equal("UIPopupBattleResultPractice(Clone)", UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().name);
+		UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().transform.Find("Exit").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => Session.State == UserState.EditingPassive && DeploymentSystem.Init, 30);
+	}
+
+	// The defense plan of an outpost the player holds, opened from the world map, with one squad in it.
+	static void Plan()
+	{
+		Army();
+		if (!StagesContainer.Outposts.Any(o => o.Owner == OutpostOwner.Me))
+		{
+			Play.Server.Seed(s => s.GiveOutpost(AuthenticationSystem.UserID, "map.outpost.2", 0));
+			Session.SyncLeague();
+			Play.Until(() => StagesContainer.Outposts.Any(o => o.Owner == OutpostOwner.Me), 10);
+		}
+		Outpost outpost = StagesContainer.Outposts.First(o => o.Owner == OutpostOwner.Me);
+		GameObject map = WorldMap();
+		Play.Until(() => map.GetComponentsInChildren<OpenOutpost>().Length > 0, 10);
+		OpenOutpost view = map.GetComponentsInChildren<OpenOutpost>().First(o => o.transform.parent.name == outpost.LocationIndex.ToString());
+		view.Open();
+		if (UnityEngine.Object.FindObjectOfType<ConfirmOpenOutpost>() == null)
+		{
+			// The first tap harvests a full mine.
+			view.Open();
+		}
+		UnityEngine.Object.FindObjectOfType<ConfirmOpenOutpost>().Open();
+		Play.Until(() => Session.State == UserState.EditingPassive && DeploymentSystem.Init, 30);
+		if (string.IsNullOrEmpty(Session.PlanEdited.m_id))
+		{
+			UnityEngine.Object.FindObjectOfType<Multiplan>().CreatePlan();
+			Play.Until(() => !string.IsNullOrEmpty(Session.PlanEdited.m_id) && DeploymentSystem.Init, 30);
+		}
+		if (Session.PlanEdited.m_squads.Count == 0)
+		{
+			Squad squad = Session.PlanEdited.AddSquad(TeamPlayer.Passive, 0);
+			squad.m_hero = Session.UserCurrent.UnitRoster.Heroes()[0].UnitData;
+			squad.Fill(Session.AllUnits.Find(u => u.m_nameKey == "unit.peasant.name"), false);
+			squad.SetDeployPosition(DeploymentSystem.Position(0, TeamPlayer.Passive), true, false);
+			squad.Load();
+			AutoSaveSystem.Dirty = true;
+			Play.Until(() => !AutoSaveSystem.Dirty, 30);
+		}
+	}
+
+	// The world map's battle named p_name (or the outpost p_outpost), read once the map is open; its confirm
+	// popup opened by the player's tap.
+	static ConfirmBattle Confirm(Func<string> p_name, Func<Outpost> p_outpost = null)
+	{
+		Army();
+		GameObject map = WorldMap();
+		string name = p_name();
+		if (p_outpost != null)
+		{
+			Play.Until(() => map.GetComponentsInChildren<OpenOutpost>().Length > 0, 10);
+			map.GetComponentsInChildren<OpenOutpost>().First(o => o.transform.parent.name == p_outpost().LocationIndex.ToString()).Open();
+		}
+		else
+		{
+			Play.Until(() => map.GetComponentsInChildren<BattleDisplay>().Any(d => d.m_name.text == name), 10);
+			map.GetComponentsInChildren<BattleDisplay>().First(d => d.m_name.text == name).GetComponent<OpenBattle>().Launch();
+		}
+		return map.GetComponentInChildren<ConfirmBattle>();
+	}
+
+	// The battle launched, landed and started by the player's start button.
+	static void Fight(Func<string> p_name, Func<Outpost> p_outpost = null)
+	{
+		ConfirmBattle confirm = Confirm(p_name, p_outpost);
+		confirm.Launch();
+		// Below three turtles the first launch of a PVP battle only warns the player.
+		if (WorldMapPopup.BattleToConfirm != null)
+		{
+			confirm.Launch();
+		}
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Start").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => BattleSystem.Status == BattleStatus.InBattle, 5);
+	}
+
+	// The camp, with the tutorial done the way the game ends it (the account_creation step, then a new log-in).
+	static void Camp()
+	{
+		Play.Camp();
+		SceneManager.sceneLoaded -= SceneLoaded;
+		SceneManager.sceneLoaded += SceneLoaded;
+		if (Session.UserCurrent.TutoState != TutorialState.Done)
+		{
+			GameObject step = new GameObject("CompleteTutorial");
+			step.SetActive(false);
+			step.AddComponent<CompleteTutorial>().m_tutorialKey = "account_creation";
+			step.SetActive(true);
+			EngineHost.Run(1);
+			Session.Reboot();
+			Play.Until(() => Play.Scene == "CampScene" && Session.UserCurrent.TutoState == TutorialState.Done, 60);
+			EngineHost.Run(1);
+		}
+	}
+
+	// The camp with an army as the player sets it up: each hero leads a full squad of peasants. Battles and
+	// taxes of other tests cost troops and gold; the camps' and mines' production is granted on the server
+	// and read back on a new log-in.
+	static void Army()
+	{
+		Camp();
+		UnitData peasant = Session.AllUnits.Find(u => u.m_nameKey == "unit.peasant.name");
+		if (Session.UserCurrent.UnitRoster.NumberOfUnit(peasant) < 15 || Session.UserCurrent.Bank.Get(CurrencyType.Freemium1) < 300)
+		{
+			Play.Server.Seed(s =>
+			{
+				GameServer.Account account = s.AccountByToken(RequestManager.Instance.Token);
+				account.List("troops").OfType<System.Text.Json.Nodes.JsonObject>().First(t => GameServer.J.Str(t["unit_name_key"]) == peasant.m_nameKey)["quantity"] = 15;
+				account.Money["Freemium1"] = Math.Max(300, GameServer.J.Int(account.Money["Freemium1"]));
+			});
+			Session.Reboot();
+			Play.Until(() => Play.Scene == "CampScene" && Session.UserCurrent.UnitRoster.NumberOfUnit(peasant) == 15, 60);
+		}
+		Army army = Session.UserCurrent.ActiveArmy;
+		for (int i = 0; i < Session.UserCurrent.NbTurtleUnlocked; i++)
+		{
+			Squad squad = army.m_squads.Find(q => q.m_index == i) ?? army.AddSquad(TeamPlayer.Active, i);
+			squad.m_hero = Session.UserCurrent.UnitRoster.Heroes()[i].UnitData;
+			squad.Fill(peasant, army, false);
+		}
+		AutoSaveSystem.Dirty = true;
+	}
+
+	static GameObject s_camera;
+
+	// The camp's world map (the camp scene holds OpenWorldmap), opened by its button.
+	static GameObject WorldMap()
+	{
+		Camp();
+		s_camera = Camera.main.gameObject;
+		OpenWorldmap open = new GameObject("OpenWorldmap").AddComponent<OpenWorldmap>();
+		open.m_popupWorldmap = Resources.Load<GameObject>("UIWorldmap");
+		EngineHost.Frame();
+		open.OpenWorldMap();
+		EngineHost.Frame();
+		return UnityEngine.Object.FindObjectOfType<WorldMapPopup>().gameObject;
+	}
+}

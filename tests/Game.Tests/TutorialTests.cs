@@ -1,0 +1,369 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using EVDENIX.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Tutorial, sequences and effects, audio, analytics, debug tools and social sharing, on the shared game.
+public class TutorialTests
+{
+	#region tutorial
+	[Fact]
+	public void ANewAccountGoesThroughTheTutorialToItsNameAndTheServerKeepsItDone()
+	{
+		Play.Camp();
+		User user = Session.UserCurrent;
+		UnitData archer = Session.AllUnits.Find(u => u.m_nameKey == "unit.archer.name");
+
+		// The tutorial sequences set each step in turn; every step rebuilds the player's world.
+		ActionSystemTutorial.SetTutorialState(null, null, TutorialState.Step1_Intro);
+		Assert.Single(user.m_camps);
+		Assert.Equal(1, user.m_camps[0].EvolutionCurrent.m_upgrade.m_level);
+		Assert.DoesNotContain(archer, user.m_unlockedUnits);
+		Assert.Single(StagesContainer.Outposts);
+		for (TutorialState step = TutorialState.Training_First; step <= TutorialState.Step12_PlayerName; step++)
+		{
+			ActionSystemTutorial.SetTutorialState(null, null, step);
+		}
+		Assert.Contains(archer, user.m_unlockedUnits);
+		Assert.Equal(new[] { 2, 1 }, user.m_camps.Select(c => c.EvolutionCurrent.m_upgrade.m_level));
+		Assert.Equal(2, StagesContainer.Outposts.Count);
+
+		// The last step: the player's name, then the scene's tutorial sequence completes the tutorial.
+		string nick = "Tuto" + Guid.NewGuid().ToString("N").Substring(0, 6);
+		bool named = false;
+		Session.EditName((values, success) => named = success, nick);
+		Play.Until(() => named);
+		SequencePlayer player = Scene<SequencePlayer>(p => p.m_sequenceBase = Sequence(
+			Condition("OnStart", ConditionMode.All, "Reached", null, Method("ActionSystemCondition/TutorialState", "Step12_PlayerName")),
+			Custom("Reached", "ActionSystemTutorial/CompleteTutorial", "Completed", "account_creation"),
+			Custom("Completed", "ActionSystemTutorial/SetTutorialState", null, "Done")));
+		Assert.Equal(TutorialState.Done, user.TutoState);
+		Play.Until(() => Account().User["tutorial_completed"].AsArray().Any(s => (string)s == "account_creation"));
+		UnityEngine.Object.Destroy(player.gameObject);
+
+		// A new start reads the tutorial back as done, with the name and the server's camps.
+		Relogin();
+		Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
+		Assert.Equal(nick, Session.UserCurrent.NickName);
+		Assert.Equal(Account().List("camps").Count, Session.UserCurrent.m_camps.Count);
+	}
+
+	[Fact]
+	public void TheDebugBypassSkipsTheTutorialToItsLastStep()
+	{
+		Play.Camp();
+		User user = Session.UserCurrent;
+		TutorialState before = user.TutoState;
+		try
+		{
+			DebugMode.BypassTutorial = true;
+			ActionSystemTutorial.SetTutorialState(null, null, TutorialState.Step1_Intro);
+			Assert.Equal(TutorialState.Step12_PlayerName, user.TutoState);
+			Assert.Contains(user.m_camps, c => c.Data.m_unit.m_nameKey == "unit.archer.name");
+		}
+		finally
+		{
+			DebugMode.BypassTutorial = false;
+			user.TutoState = before;
+			Relogin();
+		}
+	}
+
+	[Fact]
+	public void ATutorialDialogWaitsForItsSkipThenItsStepIsReportedOnce()
+	{
+		Play.Camp();
+		string step = "step_" + Guid.NewGuid().ToString("N");
+		SequencePlayer player = Scene<SequencePlayer>(p => p.m_sequenceBase = Sequence(
+			Custom("OnStart", "ActionSystemTutorial/ShowInfo", null, "common.on"),
+			Custom("OnStart", "ActionSystemTutorial/ShowDialog", null, "Left", "Units/dwarf", "common.off", "Skipped", "0"),
+			Custom("Skipped", "ActionSystemTutorial/HideDialog", null, "0"),
+			Custom("Skipped", "ActionSystemTutorial/HideInfo", null),
+			Custom("Skipped", "ActionSystemTutorial/CompleteTutorial", null, step)));
+		DialogDisplay dialog = GameObject.Find("Dialog").GetComponent<DialogDisplay>();
+		Assert.Equal(LanguageManager.GetStringForKey("common.on"), GameObject.Find("HelpInfo").GetComponentInChildren<Text>().text);
+		Assert.Equal(LanguageManager.GetStringForKey("common.off"), dialog.m_textLeft.text);
+		Assert.True(dialog.m_animatorLeft.GetBool("IsVisible"));
+
+		// A tap before the bubble has shown for 0.8 s is no skip.
+		dialog.Skip();
+		EngineHost.Run(0.2f);
+		Assert.False(Tutorial.TutorialCompleted(step));
+		System.Threading.Thread.Sleep(900);
+		dialog.Skip();
+		Play.Until(() => Account().User["tutorial_completed"].AsArray().Any(s => (string)s == step));
+		Assert.Null(GameObject.Find("Dialog"));
+		Assert.Null(GameObject.Find("HelpInfo"));
+
+		bool again = false;
+		Tutorial.CompleteTutorial(step, (values, success) => again = true);
+		EngineHost.Run(0.5f);
+		Assert.False(again);
+		UnityEngine.Object.Destroy(player.gameObject);
+	}
+	#endregion
+
+	#region sequences
+	[Fact]
+	public void EverySequenceInResourcesNamesAnActionMethodItsParametersFit()
+	{
+		SequenceSystemSetting setting = ScriptableObject.CreateInstance<SequenceSystemSetting>();
+		setting.m_classListCondition = new List<string> { "ActionSystemCondition" };
+		setting.m_classListEffect = new List<string> { "ActionSystemEffect" };
+		setting.m_classListTarget = new List<string> { "ActionSystemTargeting" };
+		setting.m_classListGeneric = new List<string> { "ActionSystemCamera", "ActionSystemContextVariable", "ActionSystemCustomMethod",
+			"ActionSystemMaterial", "ActionSystemMecanim", "ActionSystemScene", "ActionSystemSound", "ActionSystemTutorial", "ActionSystemUnit" };
+		Assert.Contains("ActionSystemCondition/TutorialState", setting.GetMethodList(ActionMethodType.ConditionMethod));
+		Assert.Equal(typeof(ActionSystemEffect), setting.EffectMethodToClass["ImpactHP"]);
+		List<string> generic = setting.m_methodListGeneric;
+		Assert.Contains("ActionSystemTutorial/SetTutorialState", generic);
+
+		Assert.NotEmpty(SequenceSystem.AllSequences);
+		foreach (SequenceData sequence in SequenceSystem.AllSequences)
+		{
+			foreach (CustomStep step in sequence.m_actions.SelectMany(a => a.m_genericSteps))
+			{
+				Assert.Contains(step.m_function.m_method, generic);
+				List<object> arguments = new List<object> { null, step };
+				step.m_function.GetParameters(ref arguments, null);
+			}
+		}
+	}
+
+	[Fact]
+	public void ASequenceBranchesOnItsConditions()
+	{
+		Play.Camp();
+		string missing = "never_" + Guid.NewGuid().ToString("N");
+		string state = Session.UserCurrent.TutoState.ToString();
+		SequencePlayer player = Scene<SequencePlayer>(p => p.m_sequence = Sequence(
+			Condition("OnStart", ConditionMode.All, "Both", "NotBoth",
+				Method("ActionSystemCondition/TutorialCompleted", missing, "true"), Method("ActionSystemCondition/TutorialState", state)),
+			Condition("OnStart", ConditionMode.Any, "Either", "Neither",
+				Method("ActionSystemCondition/TutorialCompleted", missing, "true"), Method("ActionSystemCondition/TutorialState", state)),
+			Custom("Both", "ActionSystemContextVariable/SetBoolVariable", null, "Both", "Yes", "false"),
+			Custom("NotBoth", "ActionSystemContextVariable/SetBoolVariable", "Counted", "NotBoth", "Yes", "false"),
+			Custom("Either", "ActionSystemContextVariable/SetBoolVariable", "Counted", "Either", "Yes", "false"),
+			Custom("Neither", "ActionSystemContextVariable/SetBoolVariable", null, "Neither", "Yes", "false"),
+			Custom("Counted", "ActionSystemContextVariable/SetNumberVariable", null, "count", "1", "Add", "false")));
+		player.Trigger();
+
+		Dictionary<string, object> context = SequenceSystem.Agent(player.gameObject).Sequences[0].m_context;
+		Assert.Equal(new[] { "Either", "NotBoth", "count" }, context.Keys.Where(k => !k.StartsWith("@")).OrderBy(k => k, StringComparer.Ordinal));
+		Assert.Equal(2, Convert.ToInt32(context["count"]));
+		UnityEngine.Object.Destroy(player.gameObject);
+	}
+	#endregion
+
+	#region effects
+	[Fact]
+	public void ASequenceEffectTicksOnItsTargetUntilItsEnd()
+	{
+		Play.Camp();
+		GameObject target = new GameObject("Target");
+		EffectStep poison = new EffectStep(Vector2.zero)
+		{
+			m_event = "OnStart", m_eventTriggered = "Poisoned", m_targetGroup = "victims", m_name = "poison", m_type = EffectType.Indirect,
+			m_indirectTime = 2f, m_indirectTrigger = EffectIndirectTrigger.EachTick, m_intValue = -3
+		};
+		SequenceData data = Sequence(Custom("Poisoned", "ActionSystemContextVariable/SetBoolVariable", null, "poisoned", "Yes", "false"));
+		data.m_actions[0].m_effects.Add(poison);
+		Dictionary<string, object> context = new Dictionary<string, object> { { "victims", new List<object> { target } } };
+		SequenceSystem.PlaySequence(data, context, target, target.transform);
+		Assert.True((bool)context["poisoned"]);
+
+		EngineHost.Run(0.1f);
+		Assert.True(EffectSystem.HasStatus(target, "poison"));
+		EngineHost.Run(2.1f);
+		Assert.False(EffectSystem.HasStatus(target, "poison"));
+		UnityEngine.Object.Destroy(target);
+	}
+
+	[Fact]
+	public void AStatusAppliesEachTickOnceAtItsEndOrOnceWhenAddedAndDoesNotStack()
+	{
+		Play.Camp();
+		object target = new object();
+		Effect Add(string p_name, EffectIndirectTrigger p_trigger, float p_time = 1.1f)
+		{
+			Effect effect = new Effect(new EffectStep(Vector2.zero) { m_name = p_name, m_indirectTime = p_time, m_indirectTrigger = p_trigger, m_intValue = 5 }, null) { m_target = target };
+			effect.m_computedEffectIntValue = 5;
+			EffectSystem.AddStatus(target, effect);
+			return effect;
+		}
+		Effect tick = Add("tick", EffectIndirectTrigger.EachTick);
+		Effect end = Add("end", EffectIndirectTrigger.AtEnd, EffectSystem.m_tickRate);
+		Effect raise = Add("raise", EffectIndirectTrigger.RaiseOnTrue);
+		EngineHost.Run(0.1f);
+		Effect again = Add("tick", EffectIndirectTrigger.EachTick);
+		EngineHost.Run(1.3f);
+
+		// Ticks every 0.5 s: twice before its end at 1.1 s; AtEnd once, on the tick that ends it.
+		Assert.Equal(10, tick.m_cumulatedComputedValueEffect);
+		Assert.Equal(0, again.m_cumulatedComputedValueEffect);
+		Assert.Equal(5, raise.m_cumulatedComputedValueEffect);
+		Assert.Equal(5, end.m_cumulatedComputedValueEffect);
+		Assert.False(EffectSystem.HasStatus(target, "tick") || EffectSystem.HasStatus(target, "raise") || EffectSystem.HasStatus(target, "end"));
+	}
+	#endregion
+
+	#region audio, analytics, debug tools, social
+	[Fact]
+	public void TheMusicSwitchIsPostedSavedAndReadBack()
+	{
+		Play.Camp();
+		AkSoundEngine.Calls.Clear();
+		GameObject emitter = new GameObject("Waterfall");
+		emitter.SetActive(false);
+		emitter.AddComponent<AudioEmitter>().m_eventOnStart = "Amb_Waterfall";
+		emitter.SetActive(true);
+		try
+		{
+			AudioGlobalEmitter.MusicEnabled = false;
+			EngineHost.Frame();
+			Assert.Contains("PostEvent Misc_Music_Off Listener", AkSoundEngine.Calls);
+			Assert.Contains("PostEvent Amb_Waterfall Listener", AkSoundEngine.Calls);
+			AudioGlobalEmitter.Instance.LoadLocal();
+			Assert.False(AudioGlobalEmitter.MusicEnabled);
+			Assert.True(AudioGlobalEmitter.SoundsEnabled);
+		}
+		finally
+		{
+			AudioGlobalEmitter.MusicEnabled = true;
+			UnityEngine.Object.Destroy(emitter);
+		}
+		Assert.Contains("\"music\":\"True\"", File.ReadAllText(PathManager.PersistentDataPath + "audio.dat"));
+	}
+
+	[Fact]
+	public void AnAccountCreationIsTrackedWithTheSavedTemporaryId()
+	{
+		Play.Camp();
+		com.adjust.sdk.Adjust.TrackedEvents.Clear();
+		NotificationSystem.Publish(new CreateAccountEvent());
+		com.adjust.sdk.AdjustEvent register = com.adjust.sdk.Adjust.TrackedEvents.Single();
+		Assert.Equal("ADJUST_TOKEN_REGISTER_DEV", register.eventToken);
+		Assert.Equal(AuthenticationSystem.UserID, register.callbackParameters["user_id"]);
+		Assert.Contains(TrackingAnalytics.TempGUID, File.ReadAllText(PathManager.PersistentDataPath + "ga.dat"));
+	}
+
+	[Fact]
+	public void TheDebugToolsShowFrameRateEnvironmentAndAnswerOfTheServer()
+	{
+		Play.Camp();
+		FPSCounter.SampleFPS(1f);
+		Text fps = Scene<Text>(t => t.gameObject.AddComponent<FPSDisplay>().m_text = t);
+		Text config = Scene<Text>(t => t.gameObject.AddComponent<RequestConfigDisplay>());
+		InputField device = Scene<InputField>(f => f.gameObject.AddComponent<DeviceDisplay>());
+		StringWriter log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try
+		{
+			Scene<RequestTest>(null);
+			Play.Until(() => log.ToString().Contains("Succeed") && FPSCounter.IsSampleReady);
+			EngineHost.Run(2);
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.Equal(1f / EngineHost.FixedStep, FPSCounter.FPS, 1);
+		Assert.EndsWith("(30 fps)", fps.text);
+		Assert.Equal(RequestManager.EnvironmentName + " (" + RequestManager.Instance.SettingName + ")", config.text);
+		Assert.Equal(RequestManager.AdvertisingID ?? string.Empty, device.text ?? string.Empty);
+		UnityEngine.Object.Destroy(fps.gameObject);
+		UnityEngine.Object.Destroy(config.gameObject);
+		UnityEngine.Object.Destroy(device.gameObject);
+	}
+
+	[Fact]
+	public void WithoutScreenRecordingNoReplayCanBeShared()
+	{
+		Play.Camp();
+		GameObject button = new GameObject("ShareButton");
+		ReplayShare share = Scene<ReplayShare>(s => s.m_buttonShare = button);
+		bool shared = false;
+		Action<ReplayKitVideoShareResult> onShared = r => shared = true;
+		ISN_ReplayKit.ActionShareDialogFinished += onShared;
+		try
+		{
+			ReplayKitSystem.RecordEnabled = true;
+			ISN_ReplayKit.Instance.StartRecording(true);
+			EngineHost.Run(0.2f);
+			share.Share();
+			EngineHost.Run(0.2f);
+			Assert.False(button.activeSelf);
+			Assert.False(shared);
+			Assert.Contains("True", File.ReadAllText(PathManager.PersistentDataPath + "rec.dat"));
+		}
+		finally
+		{
+			ReplayKitSystem.RecordEnabled = false;
+			ISN_ReplayKit.ActionShareDialogFinished -= onShared;
+			UnityEngine.Object.Destroy(share.gameObject);
+			UnityEngine.Object.Destroy(button);
+		}
+	}
+	#endregion
+
+	#region helpers
+	// A new start of the game (as Session.Reboot does), back in the camp.
+	static void Relogin()
+	{
+		Session.Reboot();
+		Play.Until(() => Play.Scene == "LoginScene");
+		Play.Camp();
+	}
+
+	// The server's account of the logged-in player.
+	static GameServer.Account Account()
+	{
+		GameServer.Account account = null;
+		Play.Server.Seed(s => account = s.AccountByToken(RequestManager.Instance.Token));
+		return account;
+	}
+
+	// A scene object holding the component, its inspector values set before it wakes.
+	static T Scene<T>(Action<T> p_set) where T : Component
+	{
+		GameObject go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+		p_set?.Invoke(component);
+		go.SetActive(true);
+		EngineHost.Frame();
+		return component;
+	}
+
+	static SequenceData Sequence(params SequenceStep[] p_steps)
+	{
+		SequenceData data = ScriptableObject.CreateInstance<SequenceData>();
+		data.name = "test";
+		ActionData action = new ActionData();
+		action.m_conditions.AddRange(p_steps.OfType<ConditionStep>());
+		action.m_genericSteps.AddRange(p_steps.OfType<CustomStep>());
+		data.m_actions.Add(action);
+		return data;
+	}
+
+	static SerializedMethod Method(string p_method, params string[] p_parameters)
+	{
+		return new SerializedMethod { m_method = p_method, m_parameters = p_parameters.ToList() };
+	}
+
+	static CustomStep Custom(string p_event, string p_method, string p_then, params string[] p_parameters)
+	{
+		return new CustomStep(Vector2.zero) { m_event = p_event, m_eventTriggered = p_then, m_function = Method(p_method, p_parameters) };
+	}
+
+	static ConditionStep Condition(string p_event, ConditionMode p_mode, string p_then, string p_else, params SerializedMethod[] p_conditions)
+	{
+		return new ConditionStep(Vector2.zero) { m_event = p_event, m_mode = p_mode, m_eventTriggered = p_then, m_eventOnFail = p_else, m_conditions = p_conditions.ToList() };
+	}
+	#endregion
+}
