@@ -15,7 +15,7 @@ public static class Boot
 	static readonly Type[] Systems =
 	{
 		typeof(DontDestroy), typeof(PathManager), typeof(CryptoSystem), typeof(EVDENIX.Unity.RequestManager),
-		typeof(AutoLogout), typeof(TrackingAnalytics), typeof(TrackingBattleAnalytics), typeof(PushManager),
+		typeof(AutoLogout), typeof(TrackingAnalytics), typeof(PushManager),
 		typeof(HelpshiftManager), typeof(ContentRevisionSystem), typeof(AudioGlobalEmitter), typeof(InAppStoreSystem),
 		typeof(NewsManager), typeof(ReportPullSystem), typeof(LeagueResultSystem), typeof(FreemiumGenerator), typeof(TimerBuildingSystem),
 		typeof(FillSquadSystem), typeof(ReplayKitSystem), typeof(ThirdPartyChecker), typeof(SequenceSystem),

@@ -38,17 +38,17 @@ public class Army
     }
     #endregion
     #region Json
-    /// <summary>
-    /// Passive armies also write map, id and index, and need m_map to be set. Modifiers come from
-    /// unit evolutions when p_unitsLevel is above 0, from the user bundles for the player's own
-    /// army during play, and from m_modifiers otherwise.
-    /// </summary>
     public Dictionary<string, object> JSON()
     {
         // Plans (passive armies) are tied to a map; the active army has none.
         return JSON(m_map != null);
     }
 
+    /// <summary>
+    /// Passive armies also write map, id and index, and need m_map to be set. Modifiers come from
+    /// unit evolutions when p_unitsLevel is above 0, from the user bundles for the player's own
+    /// army during play, and from m_modifiers otherwise.
+    /// </summary>
     public Dictionary<string, object> JSON(bool p_passive, int p_unitsLevel = 0)
     {
         Dictionary<string, object> data = new Dictionary<string, object>();

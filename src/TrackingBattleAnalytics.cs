@@ -50,20 +50,11 @@ public class TrackingBattleAnalytics : MonoBehaviour
     #region Local methods
     void Awake()
     {
-        NotificationSystem.Subscribe(this, false);
-    }
-
-    /// <summary>
-    /// The counter file sits directly under PathManager's path, known once it is initialized.
-    /// </summary>
-    IEnumerator Start()
-    {
-        while (!PathManager.IsInitialized)
-        {
-            yield return null;
-        }
+        // Depends on PathManager.PersistentDataPath being set before Awake; the counter file sits
+        // directly under that path.
         _dataPath = PathManager.PersistentDataPath + "gab.dat";
         LoadLocalData();
+        NotificationSystem.Subscribe(this, false);
     }
 
     void LoadLocalData()

@@ -46,6 +46,7 @@ public static class Play
 	// The game started once and logged in, back in its camp.
 	public static void Camp()
 	{
+		Settle();
 		if (!s_started)
 		{
 			s_started = true;
@@ -57,7 +58,16 @@ public static class Play
 			Session.LoadUserCamp();
 		}
 		Until(() => Scene == "CampScene", 120);
-		EngineHost.Run(1);
+		Settle();
+	}
+
+	// Runs frames until the requests sent so far are answered and handled.
+	public static void Settle()
+	{
+		for (int quiet = 0; quiet < 10; quiet = EngineHost.NetworkIdle ? quiet + 1 : 0)
+		{
+			EngineHost.Frame();
+		}
 	}
 
 	// Runs frames until p_cond holds, failing the test after p_seconds of game time.

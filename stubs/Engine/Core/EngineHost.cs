@@ -41,6 +41,8 @@ namespace UnityEngine
         public static float FixedStep { get; set; } = 1f / 30f;
         // Set by Application.Quit.
         public static bool QuitRequested { get; set; }
+        // True while no WWW request is in flight.
+        public static bool NetworkIdle => !WWW.AnyInFlight;
 
         // Destroys the whole world and clears scenes, time, PlayerPrefs cache and the quit flag.
         public static void Reset() => World.Reset();

@@ -90,6 +90,8 @@ namespace UnityEngine
 
         public void Dispose() => m_cancel.Cancel();
 
+        internal static bool AnyInFlight { get { lock (s_inFlight) return s_inFlight.Count > 0; } }
+
         // Waits up to `milliseconds` of real time for a request to finish when some are in flight.
         internal static void WaitForIO(int milliseconds)
         {
