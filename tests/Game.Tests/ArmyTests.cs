@@ -214,21 +214,16 @@ public class ArmyTests
 		UnityEngine.Object.Destroy(camp);
 	}
 
-	// Plays as an account past its tutorial, as the game completes it (account_creation, then a
-	// new session that reads the real roster).
+	// Plays as an account past its tutorial with a new player's money, troops, army and unlocked units:
+	// other tests spend them, fill squads and unlock units.
 	static void Veteran()
 	{
-		Play.Camp();
-		if (Session.UserCurrent.TutoState != TutorialState.Done)
+		Play.Veteran();
+		Play.Relog(a =>
 		{
-			bool sent = false;
-			Tutorial.CompleteTutorial("account_creation", (v, ok) => sent = true);
-			Play.Until(() => sent);
-			Session.Reboot();
-			Play.Until(() => Play.Scene == "LoginScene");
-			Play.Until(() => Play.Scene == "CampScene" && Session.UserCurrent.TutoState == TutorialState.Done, 120);
-			EngineHost.Run(1);
-		}
+			foreach (string key in new[] { "money", "troops", "army" }) a.D[key] = Play.NewPlayer[key].DeepClone();
+			a.User["unlocked"] = Play.NewPlayer["user"]["unlocked"].DeepClone();
+		});
 		PopupSystem.CloseAllPopups();
 	}
 
@@ -345,11 +340,11 @@ public class ArmyTests
 		Assert.Equal(5, Session.UserCurrent.ActiveArmy.GetSquad(0).NumberOfUnit(peasant.m_nameKey));
 		Assert.Equal(premium - price, Session.UserCurrent.Bank.Get(CurrencyType.Premium));
 		Assert.False(button.m_button.activeSelf);
-		Play.Until(() => OnServer(a => J.Int(J.Objs(a.D["troops"]).First(t => J.Str(t["unit_name_key"]) == peasant.m_nameKey)["quantity"]) == 5
+		Play.Until(() => Play.OnServer(a => J.Int(J.Objs(a.D["troops"]).First(t => J.Str(t["unit_name_key"]) == peasant.m_nameKey)["quantity"]) == 5
 			&& J.Int(a.Money["Premium"]) == premium - price && J.Objs(a.D["army"]["squads"]).Any()));
 		UnityEngine.Object.Destroy(button.gameObject);
 		UnityEngine.Object.Destroy(camp);
-		Relog(a => { a.D["troops"] = kept[0]; a.D["army"] = kept[1]; });
+		Play.Relog(a => { a.D["troops"] = kept[0]; a.D["army"] = kept[1]; });
 	}
 
 	[Fact]
@@ -381,7 +376,7 @@ public class ArmyTests
 		EditSquadSystem.Close();
 		Assert.Null(army.GetSquad(1));
 		UnityEngine.Object.Destroy(camp);
-		Relog(a => { a.D["troops"] = kept[0]; a.D["army"] = kept[1]; });
+		Play.Relog(a => { a.D["troops"] = kept[0]; a.D["army"] = kept[1]; });
 	}
 
 	// The server's account as a lost battle leaves it: p_left peasants, no horsemen, the squads
@@ -389,7 +384,7 @@ public class ArmyTests
 	static JsonNode[] Lost(int p_left, Action<Account> p_seed, params JsonObject[] p_squads)
 	{
 		JsonNode[] kept = null;
-		Relog(a =>
+		Play.Relog(a =>
 		{
 			kept = new[] { a.D["troops"].DeepClone(), a.D["army"].DeepClone() };
 			a.D["troops"] = new JsonArray(J.Objs(a.D["troops"]).Where(t => J.Str(t["unit_name_key"]) != "unit.horseman.name").Select(t => t.DeepClone()).ToArray());
@@ -400,23 +395,6 @@ public class ArmyTests
 			p_seed(a);
 		});
 		return kept;
-	}
-
-	// Logs in again (as after a restart) on the server's account as p_seed leaves it.
-	static void Relog(Action<Account> p_seed)
-	{
-		Play.Server.Seed(s => p_seed(s.AccountByToken(RequestManager.Instance.Token)));
-		Session.Reboot();
-		Play.Until(() => Play.Scene == "LoginScene");
-		Play.Until(() => Play.Scene == "CampScene", 120);
-		EngineHost.Run(1);
-	}
-
-	static T OnServer<T>(Func<Account, T> p_read)
-	{
-		T value = default(T);
-		Play.Server.Seed(s => value = p_read(s.AccountByToken(RequestManager.Instance.Token)));
-		return value;
 	}
 
 	// Opens the squad editor on the beach turtle of a free squad slot.

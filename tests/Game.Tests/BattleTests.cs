@@ -140,7 +140,8 @@ public class BattleTests : IDisposable
 	{
 		ConfirmBattle confirm = Confirm(() =>
 		{
-			Play.Server.Seed(s => s.AccountByToken(RequestManager.Instance.Token).Money["Freemium1"] = 5);
+			// The premium to complete it with: other tests spend it.
+			Play.Server.Seed(s => { GameServer.Account a = s.AccountByToken(RequestManager.Instance.Token); a.Money["Freemium1"] = 5; a.Money["Premium"] = 100; });
 			Session.RefreshBank();
 			Play.Until(() => Session.UserCurrent.Bank.Get(CurrencyType.Freemium1) == 5, 10);
 			return StagesContainer.PVEStages.Last().GetName();
@@ -172,8 +173,7 @@ public class BattleTests : IDisposable
 		// The kept plan's order, moved by the player and auto-saved, comes back from the server on a new log-in.
 		Session.PlanEdited.m_squads[0].SetOrder(new Vector3(2, 0, -6), false);
 		Play.Until(() => !AutoSaveSystem.Dirty && !AutoSaveSystem.Saving, 30);
-		Session.Reboot();
-		Play.Until(() => Play.Scene == "CampScene", 60);
+		Play.Relog();
 		Army plan = Session.UserCurrent.GetBattleplan(map).m_plans.Single();
 		Assert.Equal(new Vector3(2, 0, -6), plan.m_squads[0].m_order.m_destination);
 	}
@@ -269,23 +269,12 @@ public class BattleTests : IDisposable
 		Play.Until(() => BattleSystem.Status == BattleStatus.InBattle, 5);
 	}
 
-	// The camp, with the tutorial done the way the game ends it (the account_creation step, then a new log-in).
+	// The camp, with the tutorial done; the map and UI scenes get their content as they load.
 	static void Camp()
 	{
-		Play.Camp();
+		Play.Veteran();
 		SceneManager.sceneLoaded -= SceneLoaded;
 		SceneManager.sceneLoaded += SceneLoaded;
-		if (Session.UserCurrent.TutoState != TutorialState.Done)
-		{
-			GameObject step = new GameObject("CompleteTutorial");
-			step.SetActive(false);
-			step.AddComponent<CompleteTutorial>().m_tutorialKey = "account_creation";
-			step.SetActive(true);
-			EngineHost.Run(1);
-			Session.Reboot();
-			Play.Until(() => Play.Scene == "CampScene" && Session.UserCurrent.TutoState == TutorialState.Done, 60);
-			EngineHost.Run(1);
-		}
 	}
 
 	// The camp with an army as the player sets it up: each hero leads a full squad of peasants. Battles and
@@ -297,14 +286,11 @@ public class BattleTests : IDisposable
 		UnitData peasant = Session.AllUnits.Find(u => u.m_nameKey == "unit.peasant.name");
 		if (Session.UserCurrent.UnitRoster.NumberOfUnit(peasant) < 15 || Session.UserCurrent.Bank.Get(CurrencyType.Freemium1) < 300)
 		{
-			Play.Server.Seed(s =>
+			Play.Relog(account =>
 			{
-				GameServer.Account account = s.AccountByToken(RequestManager.Instance.Token);
 				account.List("troops").OfType<System.Text.Json.Nodes.JsonObject>().First(t => GameServer.J.Str(t["unit_name_key"]) == peasant.m_nameKey)["quantity"] = 15;
 				account.Money["Freemium1"] = Math.Max(300, GameServer.J.Int(account.Money["Freemium1"]));
 			});
-			Session.Reboot();
-			Play.Until(() => Play.Scene == "CampScene" && Session.UserCurrent.UnitRoster.NumberOfUnit(peasant) == 15, 60);
 		}
 		Army army = Session.UserCurrent.ActiveArmy;
 		for (int i = 0; i < Session.UserCurrent.NbTurtleUnlocked; i++)

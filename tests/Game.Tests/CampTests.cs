@@ -18,7 +18,7 @@ public class CampTests : IDisposable
 		Play.Camp();
 		User user = Session.UserCurrent;
 		Assert.False(string.IsNullOrEmpty(AuthenticationSystem.UserID));
-		Assert.Equal(OnServer(a => J.Int(a.Money["Freemium1"])), user.Bank.Get(CurrencyType.Freemium1));
+		Assert.Equal(Play.OnServer(a => J.Int(a.Money["Freemium1"])), user.Bank.Get(CurrencyType.Freemium1));
 		Assert.NotEmpty(user.m_storages);
 		Assert.NotEmpty(user.m_mines);
 		Assert.NotEmpty(user.m_camps);
@@ -61,7 +61,7 @@ public class CampTests : IDisposable
 		Assert.False(PopupSystem.DisplayingPopup);
 		Assert.True(Camp("camp.archer").InConstruction);
 		Assert.Equal(500, Gold);
-		Assert.Equal(500, OnServer(a => J.Int(a.Money["Freemium1"])));
+		Assert.Equal(500, Play.OnServer(a => J.Int(a.Money["Freemium1"])));
 	}
 
 	[Fact]
@@ -80,8 +80,8 @@ public class CampTests : IDisposable
 		Assert.True(Session.UserCurrent.m_storages.Find(b => b.Currency == CurrencyType.Freemium3).InConstruction);
 		Assert.Equal(3, Premium);
 		Assert.Equal(0, Session.UserCurrent.Bank.Get(CurrencyType.Freemium2));
-		Assert.Equal(3, OnServer(a => J.Int(a.Money["Premium"])));
-		Assert.Equal(0, OnServer(a => J.Int(a.Money["Freemium2"])));
+		Assert.Equal(3, Play.OnServer(a => J.Int(a.Money["Premium"])));
+		Assert.Equal(0, Play.OnServer(a => J.Int(a.Money["Freemium2"])));
 	}
 
 	[Fact]
@@ -99,7 +99,7 @@ public class CampTests : IDisposable
 		Assert.Equal(2, Session.UserCurrent.m_mines[0].EvolutionCurrent.m_upgrade.m_level);
 		Assert.True(Camp("camp.archer").InConstruction);
 		Assert.Equal(4, Premium);
-		Assert.Equal(4, OnServer(a => J.Int(a.Money["Premium"])));
+		Assert.Equal(4, Play.OnServer(a => J.Int(a.Money["Premium"])));
 	}
 
 	[Fact]
@@ -128,7 +128,7 @@ public class CampTests : IDisposable
 		Press(Buttons(PopupSystem.CurrentPopup.GetComponent<BuyHQUpgrade>()).m_accelerateButton);
 		Await(a => J.Int(Find(a, "storages", "Freemium1")["level"]) == 3);
 		Assert.Equal(6, Premium);
-		Assert.Equal(6, OnServer(a => J.Int(a.Money["Premium"])));
+		Assert.Equal(6, Play.OnServer(a => J.Int(a.Money["Premium"])));
 		Assert.Equal(6000, Session.UserCurrent.Bank.GetMax(CurrencyType.Freemium1));
 		Assert.Equal(6000, user.m_freemiumSlider.maxValue);
 	}
@@ -151,7 +151,7 @@ public class CampTests : IDisposable
 		Await(a => a.List("camps").Count == 3 && a.List("mines").Count == 2 && a.List("storages").Count == 4);
 
 		Assert.Equal(100, Gold);
-		Assert.Equal(100, OnServer(a => J.Int(a.Money["Freemium1"])));
+		Assert.Equal(100, Play.OnServer(a => J.Int(a.Money["Freemium1"])));
 		Assert.Equal(2000, Session.UserCurrent.Bank.GetMax(CurrencyType.Freemium1));
 		Assert.Equal(1, Session.UserCurrent.m_mines.Find(m => m.m_type == CurrencyType.Freemium2).EvolutionCurrent.m_upgrade.m_level);
 		Assert.Equal(1, horsemen.m_upgradeDisplay.m_level);
@@ -166,7 +166,7 @@ public class CampTests : IDisposable
 		Assert.Equal(600, Gold);
 		Await(a => J.Long(Find(a, "mines", "Freemium1")["last_harvest_at"]) > GameState.Timestamp() - 60);
 		Assert.Equal(600, Gold);
-		Assert.Equal(600, OnServer(a => J.Int(a.Money["Freemium1"])));
+		Assert.Equal(600, Play.OnServer(a => J.Int(a.Money["Freemium1"])));
 	}
 
 	[Fact]
@@ -217,28 +217,22 @@ public class CampTests : IDisposable
 	static int Gold { get { return Session.UserCurrent.Bank.Get(CurrencyType.Freemium1); } }
 	static int Premium { get { return Session.UserCurrent.Bank.Get(CurrencyType.Premium); } }
 
-	static readonly JsonNode s_newPlayer = JsonNode.Parse(System.IO.File.ReadAllText(Server.DefaultSeedFile))["new_player"];
-
 	// Logs in again (as after a restart) once the server's account is past the tutorial, with a new
 	// player's buildings and troops and what p_seed sets.
 	void Login(Action<Account> p_seed)
 	{
 		Play.Camp();
 		PopupSystem.CloseAllPopups();
-		Play.Server.Seed(s =>
+		Play.Relog(a =>
 		{
-			Account a = s.AccountByToken(RequestManager.Instance.Token);
 			JsonArray done = (JsonArray)a.User["tutorial_completed"];
 			if (!done.Any(n => J.Str(n) == "account_creation")) done.Add("account_creation");
-			foreach (string key in new[] { "storages", "mines", "camps", "troops" }) a.D[key] = s_newPlayer[key].DeepClone();
-			a.User["unlocked"] = s_newPlayer["user"]["unlocked"].DeepClone();
+			foreach (string key in new[] { "storages", "mines", "camps", "troops" }) a.D[key] = Play.NewPlayer[key].DeepClone();
+			a.User["unlocked"] = Play.NewPlayer["user"]["unlocked"].DeepClone();
 			a.User["master_lock_level"] = 2;
 			Find(a, "mines", "Freemium1")["last_harvest_at"] = GameState.Timestamp();
 			p_seed(a);
 		});
-		Session.Reboot();
-		Play.Until(() => Play.Scene == "LoginScene");
-		Play.Until(() => Play.Scene == "CampScene", 120);
 		// The camp scene's coroutine host (the animated info texts run on it) and its deployment system
 		// (units in the camp).
 		if (UnityEngine.Object.FindObjectOfType<CoroutineContainer>() == null) new GameObject("CoroutineContainer").AddComponent<CoroutineContainer>();
@@ -246,24 +240,18 @@ public class CampTests : IDisposable
 		EngineHost.Run(1);
 	}
 
-	// Real time passes (the timers follow the server's clock) until p_timestamp, then a second of frames.
+	// Real time passes until the game's clock (the server's time as the game reckons it; its timers read it)
+	// passes p_timestamp, then a second of frames.
 	static void After(long p_timestamp)
 	{
-		while (GameState.Timestamp() <= p_timestamp) System.Threading.Thread.Sleep(100);
+		while (Utils.TimestampDouble() <= p_timestamp) System.Threading.Thread.Sleep(100);
 		EngineHost.Run(1);
-	}
-
-	static T OnServer<T>(Func<Account, T> p_read)
-	{
-		T value = default(T);
-		Play.Server.Seed(s => value = p_read(s.AccountByToken(RequestManager.Instance.Token)));
-		return value;
 	}
 
 	// Waits until the server's account shows the request's effect, then lets its answer come back.
 	static void Await(Func<Account, bool> p_done)
 	{
-		Play.Until(() => OnServer(p_done));
+		Play.Until(() => Play.OnServer(p_done));
 		EngineHost.Run(1);
 	}
 

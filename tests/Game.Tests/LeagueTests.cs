@@ -193,15 +193,7 @@ public class LeagueTests
 	// The game in its camp with the tutorial done (as the server recorded it), no popup open.
 	static void Ready()
 	{
-		Play.Camp();
-		if (Session.UserCurrent.TutoState != TutorialState.Done)
-		{
-			bool recorded = false;
-			Tutorial.CompleteTutorial("account_creation", (p_values, p_success) => recorded = p_success);
-			Play.Until(() => recorded, 10);
-			Session.Reboot();
-			Play.Until(() => Play.Scene == "CampScene" && Session.UserCurrent.TutoState == TutorialState.Done, 60);
-		}
+		Play.Veteran();
 		Play.Until(() => !CameraFade.Loading, 10);
 		Leave();
 	}

@@ -61,6 +61,51 @@ public static class Play
 		Settle();
 	}
 
+	// The camp of an account past its tutorial, as the game completes it (the account_creation step, then a new log-in).
+	public static void Veteran()
+	{
+		Camp();
+		if (Session.UserCurrent.TutoState != TutorialState.Done)
+		{
+			bool done = false;
+			Tutorial.CompleteTutorial("account_creation", (p_values, p_success) => done = true);
+			Until(() => done);
+			Relog();
+		}
+	}
+
+	// A new player's account as the server's seed holds it.
+	public static readonly System.Text.Json.Nodes.JsonNode NewPlayer = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(GameServer.Server.DefaultSeedFile))["new_player"];
+
+	// Logs in again (as after a restart) once the requests in flight are answered, on the server's account
+	// as p_seed leaves it.
+	public static void Relog(Action<GameServer.Account> p_seed = null)
+	{
+		Settle();
+		if (p_seed != null)
+		{
+			Server.Seed(s => p_seed(s.AccountByToken(RequestManager.Instance.Token)));
+		}
+		Session.Reboot();
+		Rebooted();
+	}
+
+	// Waits for a new start of the game (the log-in scene, then the camp) and the requests of the log-in.
+	public static void Rebooted()
+	{
+		Until(() => Scene == "LoginScene");
+		Until(() => Scene == "CampScene" && !Session.LevelLoading, 120);
+		Settle();
+	}
+
+	// What p_read reads from the server's account of the logged-in player.
+	public static T OnServer<T>(Func<GameServer.Account, T> p_read)
+	{
+		T value = default(T);
+		Server.Seed(s => value = p_read(s.AccountByToken(RequestManager.Instance.Token)));
+		return value;
+	}
+
 	// Runs frames until the requests sent so far are answered and handled.
 	public static void Settle()
 	{

@@ -23,7 +23,7 @@ public class SettingsTests
 		Assert.Equal("Your session has expired. Please log in again.", error.m_text.text);
 
 		Press(PopupSystem.CurrentPopup, "Button");
-		Rebooted();
+		Play.Rebooted();
 		Assert.NotEqual("expired", RequestManager.Instance.Token);
 	}
 
@@ -52,7 +52,7 @@ public class SettingsTests
 		Play.Until(() => Session.UserCurrent.Bank.Get(CurrencyType.Freemium1) == wood);
 
 		Fail(400);
-		Rebooted();
+		Play.Rebooted();
 	}
 
 	[Fact]
@@ -66,7 +66,7 @@ public class SettingsTests
 		EngineHost.Pause(false);
 		Assert.Empty(AndroidNotificationManager.Scheduled);
 		Assert.Equal(60, AutoLogout.m_thresholdBackgroundReboot);
-		Rebooted();
+		Play.Rebooted();
 	}
 
 	[Fact]
@@ -142,8 +142,7 @@ public class SettingsTests
 		Assert.Contains("OpenURL https://twitter.com/", Logged(() => Press(settings, "Twitter")));
 		PopupSystem.CloseAllPopups();
 
-		Session.Reboot();
-		Rebooted();
+		Play.Relog();
 		Assert.Equal(nick, Session.UserCurrent.NickName);
 	}
 
@@ -175,7 +174,7 @@ public class SettingsTests
 		PlayerPrefs.DeleteKey("Language");
 		list.GetChild(0).GetComponent<Button>().onClick.Invoke();
 		Assert.Equal("English", PlayerPrefs.GetString("Language"));
-		Rebooted();
+		Play.Rebooted();
 	}
 
 	[Fact]
@@ -217,12 +216,7 @@ public class SettingsTests
 		Play.Until(() => PushManager.DeviceToken != null, 10);
 		Assert.Equal(GoogleCloudMessageService.Instance.registrationId, PushManager.DeviceToken);
 		Assert.Equal("English", PushManager.Language);
-		GameServer.Account account = null;
-		Play.Until(() =>
-		{
-			Play.Server.Seed(p_state => account = p_state.AccountByToken(RequestManager.Instance.Token));
-			return account.List("push_devices").Any(d => (string)d["device_token"] == PushManager.DeviceToken && (string)d["language"] == "english");
-		}, 5);
+		Play.Until(() => Play.OnServer(a => a.List("push_devices").Any(d => (string)d["device_token"] == PushManager.DeviceToken && (string)d["language"] == "english")), 5);
 	}
 
 	[Fact]
@@ -293,23 +287,8 @@ public class SettingsTests
 	// The tutorial done, as the player's account is once it is played through.
 	static void Veteran()
 	{
-		Play.Camp();
-		if (Session.UserCurrent.TutoState != TutorialState.Done)
-		{
-			bool done = false;
-			Tutorial.CompleteTutorial("account_creation", (v, s) => done = true);
-			Play.Until(() => done);
-			Session.Reboot();
-			Rebooted();
-		}
+		Play.Veteran();
 		Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
-	}
-
-	static void Rebooted()
-	{
-		Play.Until(() => Play.Scene == "LoginScene", 5);
-		Play.Until(() => Play.Scene == "CampScene" && !Session.LevelLoading, 120);
-		EngineHost.Run(1);
 	}
 
 	static void Fail(int p_code, string p_url = null)

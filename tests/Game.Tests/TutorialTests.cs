@@ -42,14 +42,14 @@ public class TutorialTests
 			Custom("Reached", "ActionSystemTutorial/CompleteTutorial", "Completed", "account_creation"),
 			Custom("Completed", "ActionSystemTutorial/SetTutorialState", null, "Done")));
 		Assert.Equal(TutorialState.Done, user.TutoState);
-		Play.Until(() => Account().User["tutorial_completed"].AsArray().Any(s => (string)s == "account_creation"));
+		Play.Until(() => Play.OnServer(a => a.User["tutorial_completed"].AsArray().Any(s => (string)s == "account_creation")));
 		UnityEngine.Object.Destroy(player.gameObject);
 
 		// A new start reads the tutorial back as done, with the name and the server's camps.
-		Relogin();
+		Play.Relog();
 		Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
 		Assert.Equal(nick, Session.UserCurrent.NickName);
-		Assert.Equal(Account().List("camps").Count, Session.UserCurrent.m_camps.Count);
+		Assert.Equal(Play.OnServer(a => a.List("camps").Count), Session.UserCurrent.m_camps.Count);
 	}
 
 	[Fact]
@@ -69,7 +69,7 @@ public class TutorialTests
 		{
 			DebugMode.BypassTutorial = false;
 			user.TutoState = before;
-			Relogin();
+			Play.Relog();
 		}
 	}
 
@@ -95,7 +95,7 @@ public class TutorialTests
 		Assert.False(Tutorial.TutorialCompleted(step));
 		System.Threading.Thread.Sleep(900);
 		dialog.Skip();
-		Play.Until(() => Account().User["tutorial_completed"].AsArray().Any(s => (string)s == step));
+		Play.Until(() => Play.OnServer(a => a.User["tutorial_completed"].AsArray().Any(s => (string)s == step)));
 		Assert.Null(GameObject.Find("Dialog"));
 		Assert.Null(GameObject.Find("HelpInfo"));
 
@@ -312,22 +312,6 @@ public class TutorialTests
 	#endregion
 
 	#region helpers
-	// A new start of the game (as Session.Reboot does), back in the camp.
-	static void Relogin()
-	{
-		Session.Reboot();
-		Play.Until(() => Play.Scene == "LoginScene");
-		Play.Camp();
-	}
-
-	// The server's account of the logged-in player.
-	static GameServer.Account Account()
-	{
-		GameServer.Account account = null;
-		Play.Server.Seed(s => account = s.AccountByToken(RequestManager.Instance.Token));
-		return account;
-	}
-
 	// A scene object holding the component, its inspector values set before it wakes.
 	static T Scene<T>(Action<T> p_set) where T : Component
 	{

@@ -16,6 +16,8 @@ namespace UnityEngine
         static readonly List<Task> s_inFlight = new List<Task>();
 
         readonly CancellationTokenSource m_cancel = new CancellationTokenSource();
+        // As in Unity, the player loop shows an answer from the frame after the request was made on.
+        readonly int m_frame = World.s_frame;
         volatile bool m_done;
         byte[] m_bytes = new byte[0];
         string m_error;
@@ -79,24 +81,25 @@ namespace UnityEngine
             }
         }
 
-        public bool isDone => m_done;
-        public float progress => m_done ? 1f : 0f;
-        public float uploadProgress => m_done ? 1f : 0f;
-        public string error => m_done ? m_error : null;
-        public byte[] bytes => m_done ? m_bytes : new byte[0];
-        public string text => m_done ? Encoding.UTF8.GetString(m_bytes) : "";
-        public Dictionary<string, string> responseHeaders => m_done ? m_headers : new Dictionary<string, string>();
-        public override bool keepWaiting => !m_done;
+        public bool isDone => m_done && World.s_frame > m_frame;
+        public float progress => isDone ? 1f : 0f;
+        public float uploadProgress => isDone ? 1f : 0f;
+        public string error => isDone ? m_error : null;
+        public byte[] bytes => isDone ? m_bytes : new byte[0];
+        public string text => isDone ? Encoding.UTF8.GetString(m_bytes) : "";
+        public Dictionary<string, string> responseHeaders => isDone ? m_headers : new Dictionary<string, string>();
+        public override bool keepWaiting => !isDone;
 
         public void Dispose() => m_cancel.Cancel();
 
         internal static bool AnyInFlight { get { lock (s_inFlight) return s_inFlight.Count > 0; } }
 
-        // Waits up to `milliseconds` of real time for a request to finish when some are in flight.
+        // Waits up to `milliseconds` of real time for a request to finish when some are in flight (a finished
+        // one not yet removed must not end the wait at once, or game time runs ahead of the pending ones).
         internal static void WaitForIO(int milliseconds)
         {
             Task[] tasks;
-            lock (s_inFlight) tasks = s_inFlight.ToArray();
+            lock (s_inFlight) tasks = s_inFlight.Where(t => !t.IsCompleted).ToArray();
             if (tasks.Length > 0) Task.WaitAny(tasks, milliseconds);
         }
     }
