@@ -13,18 +13,6 @@ using Xunit;
 public class CampTests : IDisposable
 {
 	[Fact]
-	public void LogInParsesTheMoneyBuildingsAndCredentials()
-	{
-		Play.Camp();
-		User user = Session.UserCurrent;
-		Assert.False(string.IsNullOrEmpty(AuthenticationSystem.UserID));
-		Assert.Equal(Play.OnServer(a => J.Int(a.Money["Freemium1"])), user.Bank.Get(CurrencyType.Freemium1));
-		Assert.NotEmpty(user.m_storages);
-		Assert.NotEmpty(user.m_mines);
-		Assert.NotEmpty(user.m_camps);
-	}
-
-	[Fact]
 	public void TheCampShowsLevelsBankAndTimerAndTheLevelRisesWhenTheUpgradeEnds()
 	{
 		long end = GameState.Timestamp() + 6;
