@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using EVDENIX.Unity;
+using GooglePlayGames;
 
 /// <summary>
 /// The account credentials, the game-service (Google Play games) sign-in and the log-in flow that
@@ -24,23 +25,23 @@ public static class AuthenticationSystem
 
     #region game service
     /// <summary>
-    /// The game-service sign-in can't be had here: it answers "not signed in", on the next frame as
-    /// a real sign-in would answer later.
+    /// Signs in the game service (Google Play games); the answer comes later, on another frame.
     /// </summary>
     public static void GameServiceConnect(Action<bool> p_callback)
     {
-        RequestManager.Instance.StartCoroutine(AnswerNextFrame(() =>
+        PlayGamesPlatform.Instance.localUser.Authenticate(p_success =>
         {
-            IsAuthenticate = false;
+            IsAuthenticate = p_success;
             if (p_callback != null)
             {
-                p_callback(false);
+                p_callback(p_success);
             }
-        }));
+        });
     }
 
     /// <summary>
-    /// The signed-in game service's auth data; without a sign-in there is none (false, empty).
+    /// The signed-in game service's auth data (its player's id); without a sign-in there is none
+    /// (false, empty).
     /// </summary>
     public static void GetGameServiceAuthData(Action<bool, Dictionary<string, object>> p_callback)
     {
@@ -48,7 +49,12 @@ public static class AuthenticationSystem
         {
             if (p_callback != null)
             {
-                p_callback(IsAuthenticate, new Dictionary<string, object>());
+                Dictionary<string, object> l_authData = new Dictionary<string, object>();
+                if (IsAuthenticate)
+                {
+                    l_authData["google_user_id"] = PlayGamesPlatform.Instance.localUser.id;
+                }
+                p_callback(IsAuthenticate, l_authData);
             }
         }));
     }

@@ -70,15 +70,30 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void TheGameServiceCheckEndsWhenNotSignedIn()
+	public void TheCheckOnResumeSendsTheSignedInPlayerAndOffersTheAccountTheServerKnowsItBy()
 	{
 		Veteran();
-		EngineHost.Pause(true);
-		EngineHost.Pause(false);
-		EngineHost.Run(1);
-		Assert.False(AuthenticationSystem.IsAuthenticate);
-		Assert.False(Session.UserCurrent.GameServiceChecked);
-		Assert.False(PopupSystem.DisplayingPopup);
+		Resume();
+		// Once checked, the server knows the signed-in player under this account (the check links it when unknown).
+		Assert.Equal(GooglePlayGames.PlayGamesPlatform.Instance.localUser.id, Play.OnServer(a => GameServer.J.Str(a.D["google_user_id"])));
+		string id = AuthenticationSystem.UserID, password = AuthenticationSystem.UserPassword, nick = Session.UserCurrent.NickName;
+		try
+		{
+			// Another account on this device, its game service still signed in as the same player.
+			OtherAccount();
+			Resume();
+			Assert.True(PopupSystem.PopupDisplayed("changeaccount"));
+			Assert.Equal(nick, PopupSystem.CurrentPopup.transform.Find("Name").GetComponent<Text>().text);
+			Assert.False(Session.UserCurrent.GameServiceChecked);
+		}
+		finally
+		{
+			PopupSystem.CloseAllPopups();
+			AuthenticationSystem.UserID = id;
+			AuthenticationSystem.UserPassword = password;
+			Session.Reboot(true);
+			Play.Rebooted();
+		}
 	}
 
 	[Fact]
@@ -178,35 +193,49 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void LinkingADeviceNeedsAGameServiceSignIn()
+	public void TheOldDevicesLinkCodeBringsItsAccountToANewDevice()
 	{
-		Play.Camp();
-		GameObject settings = OpenSettings();
-		Press(settings, "LinkDevice");
-		AssertError("Sign in to Google Play Games first.");
-		PopupSystem.CloseAllPopups();
-
-		// The link popup as it shows once signed in: every way through it asks for the sign-in.
-		GameObject link = PopupSystem.CreateAndShowPopup(Resources.Load<GameObject>("UIPopupLinkDevice"));
+		// The old device, its account signed in and linked to the game service by the check on resume.
+		Veteran();
+		Resume();
+		Press(OpenSettings(), "LinkDevice");
+		Play.Until(() => PopupSystem.PopupDisplayed("linkdevice"), 5);
+		GameObject link = PopupSystem.CurrentPopup;
 		Press(link, "Choice/OldDevice");
-		Press(link, "Platform/Android");
-		AssertError("This code was made for another platform.");
-		PopupSystem.ClosePopup();
 		Press(link, "Platform/Computer");
-		Assert.False(link.transform.Find("Platform").gameObject.activeSelf);
-		AssertError("Sign in to Google Play Games first.");
-		Assert.False(link.transform.Find("Old").gameObject.activeSelf);
+		InputField shown = link.transform.Find("Old/Code").GetComponent<InputField>();
+		Play.Until(() => !string.IsNullOrEmpty(shown.text), 5);
+		Assert.Matches("^[0-9A-Z]{4} [0-9A-Z]{4}$", shown.text);
+		string code = shown.text, id = AuthenticationSystem.UserID, nick = "Old" + DateTime.UtcNow.Ticks % 1000;
+		Play.Server.Seed(s => { GameServer.Account a = s.AccountByToken(RequestManager.Instance.Token); a.D["nick"] = nick; a.Money["Premium"] = 777; });
 		PopupSystem.CloseAllPopups();
 
-		link = PopupSystem.CreateAndShowPopup(Resources.Load<GameObject>("UIPopupLinkDevice"));
-		Press(link, "Choice/NewDevice");
-		Button confirm = link.transform.Find("New/Confirm").GetComponent<Button>();
-		Assert.False(confirm.interactable);
-		link.transform.Find("New/Code").GetComponent<InputField>().text = "ABCD EFGH";
-		Assert.True(confirm.interactable);
-		confirm.onClick.Invoke();
-		AssertError("Sign in to Google Play Games first.");
-		PopupSystem.CloseAllPopups();
+		// The new device: its own data folder (game-service player, saved credentials) and a new account.
+		string folder = EngineHost.PersistentDataPath, userFile = User.DataPath;
+		try
+		{
+			EngineHost.PersistentDataPath = Path.Combine(Play.DataFolder, "device2");
+			User.DataPath = Path.Combine(Application.persistentDataPath, "user.dat");
+			OtherAccount();
+			Assert.NotEqual(id, AuthenticationSystem.UserID);
+			link = PopupSystem.CreateAndShowPopup(Resources.Load<GameObject>("UIPopupLinkDevice"));
+			Press(link, "Choice/NewDevice");
+			link.transform.Find("New/Code").GetComponent<InputField>().text = code;
+			Press(link, "New/Confirm");
+			Play.Until(() => PopupSystem.PopupDisplayed("confirmlinkaccount"), 5);
+			Assert.Equal("Switch to the account " + nick + "? The account " + Session.UserCurrent.NickName + " on this device will be replaced.",
+				PopupSystem.CurrentPopup.transform.Find("Text").GetComponent<Text>().text);
+			Press(PopupSystem.CurrentPopup, "Confirm");
+			Play.Rebooted();
+			Assert.Equal(id, AuthenticationSystem.UserID);
+			Assert.Equal(nick, Session.UserCurrent.NickName);
+			Assert.Equal(777, Session.UserCurrent.Bank.Get(CurrencyType.Premium));
+		}
+		finally
+		{
+			EngineHost.PersistentDataPath = folder;
+			User.DataPath = userFile;
+		}
 	}
 
 	[Fact]
@@ -289,6 +318,22 @@ public class SettingsTests
 	{
 		Play.Veteran();
 		Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
+	}
+
+	// The game back from the background: the game-service check runs.
+	static void Resume()
+	{
+		EngineHost.Pause(true);
+		EngineHost.Pause(false);
+		Play.Settle();
+	}
+
+	// A new account on this device (no saved credentials), past its tutorial.
+	static void OtherAccount()
+	{
+		Session.Reboot(true, true);
+		Play.Rebooted();
+		Veteran();
 	}
 
 	static void Fail(int p_code, string p_url = null)

@@ -1,11 +1,11 @@
-// Stand-in for Stan's Assets iOS Native ReplayKit: screen recording is not available here, so every call
-// answers on the next frame through its static event with a failed result.
+// Stand-in for Stan's Assets iOS Native ReplayKit: nothing is drawn here, so a recording starts and stops
+// successfully with nothing captured, and the share dialog answers that nothing was shared; every call
+// answers on the next frame through its static event.
 using System;
 using PluginStandIns;
 
 public class ISN_Error
 {
-	public ISN_Error(string description) { Description = description; }
 	public string Description { get; }
 }
 
@@ -24,8 +24,6 @@ public class ReplayKitVideoShareResult
 
 public class ISN_ReplayKit : ISN_Singleton<ISN_ReplayKit>
 {
-	const string NotAvailable = "Screen recording is not available";
-
 	public static event Action<ISN_Result> ActionRecordStarted;
 	public static event Action<ISN_Result> ActionRecordStoped;
 	public static event Action<ISN_Error> ActionRecordInterrupted;
@@ -33,15 +31,15 @@ public class ISN_ReplayKit : ISN_Singleton<ISN_ReplayKit>
 
 	public void StartRecording(bool microphoneEnabled)
 	{
-		PluginRunner.NextFrame(() => ActionRecordStarted?.Invoke(new ISN_Result(new ISN_Error(NotAvailable))));
+		PluginRunner.NextFrame(() => ActionRecordStarted?.Invoke(new ISN_Result(null)));
 	}
 
 	public void StopRecording()
 	{
-		PluginRunner.NextFrame(() => ActionRecordStoped?.Invoke(new ISN_Result(new ISN_Error(NotAvailable))));
+		PluginRunner.NextFrame(() => ActionRecordStoped?.Invoke(new ISN_Result(null)));
 	}
 
-	// Nothing was recorded, so nothing is shared.
+	// Nothing was captured, so nothing is shared.
 	public void ShowVideoShareDialog()
 	{
 		PluginRunner.NextFrame(() => ActionShareDialogFinished?.Invoke(new ReplayKitVideoShareResult(new string[0])));
