@@ -254,7 +254,7 @@ public class BattleTests : IDisposable
 	}
 
 	// The battle launched, landed and started by the player's start button.
-	static void Fight(Func<string> p_name, Func<Outpost> p_outpost = null)
+	internal static void Fight(Func<string> p_name, Func<Outpost> p_outpost = null)
 	{
 		ConfirmBattle confirm = Confirm(p_name, p_outpost);
 		confirm.Launch();

@@ -282,31 +282,33 @@ public class TutorialTests
 	}
 
 	[Fact]
-	public void WithoutScreenRecordingNoReplayCanBeShared()
+	public void AfterARecordedBattleTheShareButtonShowsAndSharingGetsTheDialogsAnswer()
 	{
-		Play.Camp();
-		GameObject button = new GameObject("ShareButton");
-		ReplayShare share = Scene<ReplayShare>(s => s.m_buttonShare = button);
-		bool shared = false;
-		Action<ReplayKitVideoShareResult> onShared = r => shared = true;
-		ISN_ReplayKit.ActionShareDialogFinished += onShared;
+		bool answered = false;
+		Action<ReplayKitVideoShareResult> onAnswer = r => answered = true;
+		ISN_ReplayKit.ActionShareDialogFinished += onAnswer;
 		try
 		{
+			Play.Veteran();
 			ReplayKitSystem.RecordEnabled = true;
-			ISN_ReplayKit.Instance.StartRecording(true);
-			EngineHost.Run(0.2f);
+			BattleTests.Fight(() => Session.CampaignCurrent.GetName());
+			GameObject.Find("BattleScene(Clone)/Flee").GetComponent<Button>().onClick.Invoke();
+			UnityEngine.Object.FindObjectOfType<PopupTexts>().transform.Find("Flee").GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null, 20);
+
+			// The result's share button shows once the recording has stopped.
+			GameObject button = new GameObject("ShareButton");
+			button.SetActive(false);
+			ReplayShare share = Scene<ReplayShare>(s => s.m_buttonShare = button);
+			Play.Until(() => button.activeSelf, 3);
 			share.Share();
-			EngineHost.Run(0.2f);
-			Assert.False(button.activeSelf);
-			Assert.False(shared);
-			Assert.Contains("True", File.ReadAllText(PathManager.PersistentDataPath + "rec.dat"));
+			Play.Until(() => answered, 1);
 		}
 		finally
 		{
 			ReplayKitSystem.RecordEnabled = false;
-			ISN_ReplayKit.ActionShareDialogFinished -= onShared;
-			UnityEngine.Object.Destroy(share.gameObject);
-			UnityEngine.Object.Destroy(button);
+			ISN_ReplayKit.ActionShareDialogFinished -= onAnswer;
+			new BattleTests().Dispose();
 		}
 	}
 	#endregion
