@@ -202,6 +202,9 @@ public class SettingsTests
 		Play.Until(() => PopupSystem.PopupDisplayed("linkdevice"), 5);
 		GameObject link = PopupSystem.CurrentPopup;
 		Press(link, "Choice/OldDevice");
+		Press(link, "Platform/Android");
+		AssertError("This code was made for another platform.");
+		PopupSystem.ClosePopup();
 		Press(link, "Platform/Computer");
 		InputField shown = link.transform.Find("Old/Code").GetComponent<InputField>();
 		Play.Until(() => !string.IsNullOrEmpty(shown.text), 5);
@@ -220,8 +223,11 @@ public class SettingsTests
 			Assert.NotEqual(id, AuthenticationSystem.UserID);
 			link = PopupSystem.CreateAndShowPopup(Resources.Load<GameObject>("UIPopupLinkDevice"));
 			Press(link, "Choice/NewDevice");
+			Button confirm = link.transform.Find("New/Confirm").GetComponent<Button>();
+			Assert.False(confirm.interactable);
 			link.transform.Find("New/Code").GetComponent<InputField>().text = code;
-			Press(link, "New/Confirm");
+			Assert.True(confirm.interactable);
+			confirm.onClick.Invoke();
 			Play.Until(() => PopupSystem.PopupDisplayed("confirmlinkaccount"), 5);
 			Assert.Equal("Switch to the account " + nick + "? The account " + Session.UserCurrent.NickName + " on this device will be replaced.",
 				PopupSystem.CurrentPopup.transform.Find("Text").GetComponent<Text>().text);
