@@ -117,6 +117,24 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void ADragGivesTheSelectedSquadAnOrderItFollows()
+	{
+		Fight(() => Session.CampaignCurrent.GetName());
+		Group group = Group.m_allGroups.First(g => g.m_team == TeamPlayer.Active && g.m_units.Count > 0);
+		Vector3 destination = group.m_move.Centroid + new Vector3(0, 0, -8);
+		InputSystem input = UnityEngine.Object.FindObjectOfType<InputSystem>();
+		// The player's finger on the squad (no raycasts here), dragged to the destination and lifted.
+		Squad.Selected = group.m_squad;
+		input.UpdateInput(InputType.PointerDown);
+		input.UpdateInput(InputType.Drag);
+		ActiveOrderSystem.ActiveOrderPosition = destination;
+		input.UpdateInput(InputType.PointerUp);
+		Assert.Null(Squad.Selected);
+		Assert.Equal(MoveType.Player, group.m_move.m_moveType);
+		Play.Until(() => Vector3.Distance(group.m_move.Centroid, destination) < 2, 20);
+	}
+
+	[Fact]
 	public void FleeingARaidCountsAsALossAndReturnsToTheCamp()
 	{
 		ConfirmBattle confirm = Confirm(() => "Grimbold");
