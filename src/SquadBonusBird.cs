@@ -189,9 +189,9 @@ public class SquadBonusBird : SquadBonus
 
         _areaDetection = m_gameObject.GetComponent<AreaDetection>();
         var jumperBundle = UnitsBundleManager.GetUnitBundle("unit.jumper.name", false);
-        // Invisibility detection depends on a mutagen in that unit's bundle, and this assumes both
-        // the bundle and an AreaDetection exist.
-        _areaDetection.m_detectInvisibility = jumperBundle.HasMutagen("BirdDetectInvisibility");
+        // Invisibility detection depends on a mutagen in that unit's bundle (none without that
+        // unit); this assumes an AreaDetection exists.
+        _areaDetection.m_detectInvisibility = jumperBundle != null && jumperBundle.HasMutagen("BirdDetectInvisibility");
         _rotateThis = m_gameObject.GetComponentInChildren<RotateThis>();
 
         UpdateBirdCircleRadius();

@@ -212,6 +212,44 @@ public class BattleTests : IDisposable
 		Play.Until(() => Session.State == UserState.EditingPassive && DeploymentSystem.Init, 30);
 	}
 
+	[Fact]
+	public void EachHerosSkillsArePlacedInItsPlanAndActInItsPractice()
+	{
+		Plan();
+		foreach (string name in new[] { "unit.sculptor.name", "unit.priestess.name" }.Where(h => !Session.PlanEdited.m_squads.Any(q => q.m_hero.m_nameKey == h)))
+		{
+			Squad squad = Session.PlanEdited.AddSquad(TeamPlayer.Passive, Session.PlanEdited.m_squads.Count);
+			squad.m_hero = Session.AllUnits.Find(u => u.m_nameKey == name);
+			squad.Fill(Session.AllUnits.Find(u => u.m_nameKey == "unit.peasant.name"), false);
+			squad.SetDeployPosition(DeploymentSystem.Position(squad.m_index, TeamPlayer.Passive), true, false);
+			squad.Load();
+		}
+		// The dwarf's trap and ice trap, the sculptor's meteor and teleporter (both heroes of level 3), the priestess's bird.
+		Play.Until(() => Session.PlanEdited.m_squads.SelectMany(q => q.m_bonuses).Select(b => b.GetBonusType()).Distinct().Count() == 5, 5);
+		// The player drags each skill onto the attackers' landing (the meteor onto the left turtle, the orb far off) and lets it go.
+		Vector3 left = new Vector3(-5, 0, -8), orb = new Vector3(-20, 0, 20);
+		var places = new System.Collections.Generic.Dictionary<string, Vector3> { { "TrapFlask", new Vector3(0, 0, -8) }, { "IceTrap", left }, { "Bird", left }, { "Meteor", new Vector3(-6, 0, -14) }, { "Teleporter", orb } };
+		foreach (ElementInteraction skill in UnityEngine.Object.FindObjectsOfType<ElementInteraction>())
+		{
+			skill.transform.position = places[skill.name.Split('_')[0]];
+			skill.m_onPointerUp.Invoke();
+		}
+		Play.Until(() => !AutoSaveSystem.Dirty && !AutoSaveSystem.Saving, 30);
+		UnityEngine.Object.FindObjectOfType<Practice>().m_practiceButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 4, 30);
+		Func<Group, string, bool> hero = (g, h) => g.m_team == TeamPlayer.Passive && g.m_squad.m_hero.m_nameKey == h;
+		Group priestess = Group.m_allGroups.Single(g => hero(g, "unit.priestess.name")), sculptor = Group.m_allGroups.Single(g => hero(g, "unit.sculptor.name"));
+		Func<Group, int> life = g => g.m_units.Sum(u => (int)typeof(UnitLife).GetField("_lifeCurrent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(u.m_life));
+		var attackers = Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active).ToDictionary(g => g, life);
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Start").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		// Far from the defenders, the meteor hits the left squad and the trap the right one; the ice trap freezes the left one.
+		Play.Until(() => attackers.All(a => life(a.Key) < a.Value) && attackers.Keys.Any(g => g.OneUnitHasFlag(UnitFlag.Frozen) && g.m_move.Centroid.x < -3), 5);
+		// The bird sends the priestess's squad where it saw an attacker (within its radius of 5), the orb takes the sculptor's away at 10 s.
+		Play.Until(() => priestess.m_move.m_moveType == MoveType.Player && Vector3.Distance(priestess.m_move.CurrentDestination, left) < 5, 5);
+		Play.Until(() => Vector3.Distance(sculptor.m_move.Centroid, orb) < 2, 15);
+	}
+
 	// The defense plan of an outpost the player holds, opened from the world map, with one squad in it.
 	static void Plan()
 	{
