@@ -79,7 +79,7 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
-	public void ARaidWonByItsObjectivesPaysTheRewardAndUploadsTheReplay()
+	public void ARaidWonByItsObjectivesPaysTheRewardCountedUpByItsPopupAndUploadsTheReplay()
 	{
 		PVEStage stage = null;
 		int pearls = 0;
@@ -107,6 +107,11 @@ public class BattleTests : IDisposable
 		Assert.Equal("You won the raid against the skulls on " + LanguageManager.GetStringForKey(Session.MapCurrent.m_nameKey), popup.m_info.text);
 		Assert.Equal(pearls + stage.GetReward().ComputeRewardPrice(1f).Value(CurrencyType.Freemium2), Session.UserCurrent.Bank.Get(CurrencyType.Freemium2));
 		Assert.Equal(score + stage.GetReward().ComputeRewardLeaguePoint(1f), Session.LeagueCurrent.UserEntry.Score);
+		// The popup counts the reward up as it shows the objectives taken, to what the server paid.
+		int paid = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2) - pearls;
+		Play.Until(() => popup.m_resourcesDisplay.m_price.Value(CurrencyType.Freemium2) > 0, 5);
+		Assert.True(popup.m_resourcesDisplay.m_price.Value(CurrencyType.Freemium2) < paid);
+		Play.Until(() => popup.m_resourcesDisplay.m_price.Value(CurrencyType.Freemium2) == paid, 5);
 		using (var http = new System.Net.Http.HttpClient())
 		{
 			Assert.NotEmpty(http.GetByteArrayAsync(upload).Result);
@@ -151,6 +156,25 @@ public class BattleTests : IDisposable
 		Play.Until(() => Play.Scene == "CampScene", 30);
 		Assert.Equal(BattleStatus.NoBattle, BattleSystem.Status);
 		Assert.DoesNotContain(StagesContainer.PVPStages, s => s.GetName() == "Grimbold");
+	}
+
+	[Fact]
+	public void AResultTheServerRefusesShowsItsErrorPopup()
+	{
+		ConfirmBattle confirm = Confirm(() => StagesContainer.PVEStages[0].GetName());
+		confirm.Launch();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
+		// A game the server does not know (lost on its side).
+		Session.GameId = "lost";
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Flee").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		UnityEngine.Object.FindObjectOfType<PopupTexts>().transform.Find("Flee").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => UnityEngine.Object.FindObjectsOfType<PopupTexts>().Any(p => p.name == "UIPopupBattleResultError(Clone)"), 30);
+		PopupTexts error = UnityEngine.Object.FindObjectsOfType<PopupTexts>().First(p => p.name == "UIPopupBattleResultError(Clone)");
+		Assert.Equal("Result not sent", error.m_title.text);
+		Assert.Equal("Something went wrong. Please try again.", error.m_text.text);
+		error.transform.Find("GiveUp").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => Play.Scene == "CampScene", 30);
 	}
 
 	[Fact]
