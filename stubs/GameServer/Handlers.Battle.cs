@@ -103,6 +103,7 @@ namespace GameServer
             game["type"] = type;
             game["reward"] = J.Copy(reward);
             game["control_points"] = Math.Max(1, controlPoints);
+            game["started_at"] = c.Now;
             _games[id] = game;
             return new JsonObject { ["game_id"] = id, ["upload_url"] = c.BaseUrl + "/uploads/" + id, ["upload_file_name"] = id + ".replay" };
         }
@@ -187,7 +188,8 @@ namespace GameServer
         /// Closes the game: pays the reward tier of the control points secured (league points go to
         /// the league score), takes the casualties off the troops, and on a victory (half the
         /// control points or more) moves the campaign on, brings a raided location back for the
-        /// next refresh, or hands the outpost over. A PVP game leaves a replay to its defender.
+        /// next refresh, or hands the outpost over with a defence plan for it. A PVP game takes the
+        /// money paid (the loot) from its defender's account and leaves a replay to the defender.
         /// </summary>
         private JsonObject Result(Call c, string type, JsonObject body)
         {
@@ -228,11 +230,21 @@ namespace GameServer
                 outpost["captured_at"] = c.Now;
                 outpost["last_harvest_at"] = c.Now;
                 outpost["protected_until"] = c.Now + J.Int(_seed["outpost_protection_seconds"]);
+                if (!J.Objs(a.D["battle_plans"]).Any(p => J.Str(p["outpost_name_key"]) == J.Str(outpost["name_key"])))
+                {
+                    a.List("battle_plans").Add(new JsonObject { ["id"] = NewId(), ["index"] = 0, ["outpost_name_key"] = J.Str(outpost["name_key"]),
+                        ["owner"] = a.Nick, ["modifiers"] = new JsonObject(), ["squads"] = new JsonArray() });
+                }
+            }
+            var loot = new JsonObject();
+            foreach (string currency in Currencies.Where(tier.ContainsKey)) loot[currency] = J.Int(tier[currency]);
+            Account defender = AccountById(J.Str(game["passive"]));
+            if (defender != null)
+            {
+                foreach (var taken in loot) defender.Money[taken.Key] = Math.Max(0, J.Int(defender.Money[taken.Key]) - J.Int(taken.Value));
             }
             if (game["passive"] != null && !J.Bool(body["no_replay"]))
             {
-                var loot = new JsonObject();
-                foreach (string currency in Currencies.Where(tier.ContainsKey)) loot[currency] = J.Int(tier[currency]);
                 _replays.Add(new JsonObject
                 {
                     ["id"] = id,
@@ -310,13 +322,16 @@ namespace GameServer
             var outposts = new JsonArray();
             foreach (JsonObject outpost in J.Objs(_outposts))
             {
+                // A conquest game on the outpost is open for its battle's time at most.
+                JsonObject attack = _games.Values.FirstOrDefault(g => J.Str(g["outpost"]) == J.Str(outpost["name_key"])
+                    && J.Long(g["started_at"]) + J.Int(_seed["conquest_battle_seconds"]) > c.Now);
                 outposts.Add(new JsonObject
                 {
                     ["name_key"] = J.Str(outpost["name_key"]),
                     ["controlled_by_me"] = J.Str(outpost["owner"]) == c.Account.Id,
                     ["user_nick"] = J.Str(outpost["owner_nick"]),
-                    ["attacked_by"] = null,
-                    ["cannot_attack_until"] = null,
+                    ["attacked_by"] = attack != null ? AccountById(J.Str(attack["account"])).Nick : null,
+                    ["cannot_attack_until"] = attack != null ? J.Long(attack["started_at"]) + J.Int(_seed["conquest_battle_seconds"]) : null,
                     ["protected_until"] = J.Copy(outpost["protected_until"]),
                     ["captured_at"] = J.Copy(outpost["captured_at"]),
                     ["last_harvest_at"] = J.Copy(outpost["last_harvest_at"])

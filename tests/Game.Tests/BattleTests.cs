@@ -92,16 +92,7 @@ public class BattleTests : IDisposable
 		string upload = Session.ReplayUploadInfo.m_uploadURL;
 		int score = Session.LeagueCurrent.UserEntry.Score;
 		Play.Until(() => Unit.m_allUnits.Where(u => u.m_team == TeamPlayer.Passive).All(u => u.HasFlag(UnitFlag.Dead)), 60);
-		foreach (Objective objective in Objective.m_allObjectives.ToList())
-		{
-			// The player's orders: every squad onto the objective.
-			foreach (Group group in Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active))
-			{
-				group.MoveTo(objective.transform.position, MoveType.Player);
-			}
-			Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive, 30);
-		}
-		Play.Until(() => BattleSystem.Status == BattleStatus.ActiveWin, 5);
+		TakeTheObjectives();
 		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null && Session.ReplayUploadInfo == null, 20);
 		BattleResultDisplay popup = UnityEngine.Object.FindObjectOfType<BattleResultDisplay>();
 		Assert.Equal("You won the raid against the skulls on " + LanguageManager.GetStringForKey(Session.MapCurrent.m_nameKey), popup.m_info.text);
@@ -145,6 +136,7 @@ public class BattleTests : IDisposable
 		ConfirmBattle confirm = Confirm(() => "Grimbold");
 		confirm.Launch();
 		Assert.NotNull(WorldMapPopup.BattleToConfirm);
+		Assert.StartsWith("Players defend with their best squads", GameObject.Find("HelpInfo/Text").GetComponent<UnityEngine.UI.Text>().text);
 		confirm.Launch();
 		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
 		Assert.Equal("Grimbold", Session.OpponentArmyCurrent.m_ownerName);
@@ -274,6 +266,64 @@ public class BattleTests : IDisposable
 		Play.Until(() => Vector3.Distance(sculptor.m_move.Centroid, orb) < 2, 15);
 	}
 
+	[Fact]
+	public void AConquestWonTakesTheOutpostWithAPlanForItAndTheDefendersLoot()
+	{
+		Army();
+		GameServer.Account defender = OtherPlayer("Defender", "map.outpost.3");
+		Play.Server.Seed(s => defender.Money["Freemium2"] = 1000);
+		Session.SyncLeague();
+		Func<Outpost> outpost = () => StagesContainer.Outposts.Single(o => o.Data.m_map.m_nameKey == "map.outpost.3");
+		Play.Until(() => outpost().OwnerName == "Defender", 10);
+		int pearls = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2);
+		Fight(() => null, outpost);
+		TakeTheObjectives();
+		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null && !Session.LevelLoading, 20);
+		Play.Settle();
+		Assert.Equal(OutpostOwner.Me, outpost().Owner);
+		Assert.False(string.IsNullOrEmpty(Session.UserCurrent.GetBattleplan("map.outpost.3").m_plans.Single().m_id));
+		int loot = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2) - pearls;
+		Assert.Equal(1000 - loot, Play.OnServer(a => GameServer.J.Int(defender.Money["Freemium2"])));
+	}
+
+	[Fact]
+	public void TheWorldMapsInfoPopupsOpenWithTheirData()
+	{
+		Camp();
+		// Another player's conquest of Grimbold's outpost is under way: the outpost can't be attacked, its shield info opens.
+		GameServer.Account raider = OtherPlayer("Raider");
+		Play.Server.Seed(s => s.Dispatch(new GameServer.Call { Account = raider, Now = GameServer.GameState.Timestamp() }, "conquest_pvp_start_battle", new System.Text.Json.Nodes.JsonObject { ["outpost_name_key"] = "map.outpost.1" }));
+		Session.SyncLeague();
+		Play.Until(() => StagesContainer.Outposts.Single(o => o.Data.m_map.m_nameKey == "map.outpost.1").UnderAttack, 10);
+		GameObject map = WorldMap();
+		Play.Until(() => map.GetComponentsInChildren<OpenOutpost>().Any(o => o.m_title.text == "Grimbold"), 10);
+		OpenOutpost grimbold = map.GetComponentsInChildren<OpenOutpost>().First(o => o.m_title.text == "Grimbold");
+		Assert.Equal("Under attack!", grimbold.m_underAttackText.text);
+		grimbold.Open();
+		Assert.Equal("Grimbold", map.GetComponentInChildren<OutpostShieldDisplay>().m_title.text);
+		// The player's own details, from the camp's marker on the map.
+		GameObject point = new GameObject("Camp", typeof(UnityEngine.UI.Image));
+		point.transform.SetParent(map.transform, false);
+		OpenCamp camp = new GameObject("OpenCamp").AddComponent<OpenCamp>();
+		camp.transform.SetParent(point.transform, false);
+		camp.OpenInfo();
+		Assert.Equal(Session.LeagueCurrent.UserEntry.Score.ToString(), map.GetComponentInChildren<PlayerDetailsDisplay>().m_score.text);
+		Assert.NotNull(map.GetComponentInChildren<RefillTroopButton>());
+		// A launch without an army asks for one.
+		Session.UserCurrent.ActiveArmy.Clear();
+		map.GetComponentsInChildren<BattleDisplay>().First().GetComponent<OpenBattle>().Launch();
+		map.GetComponentInChildren<ConfirmBattle>().Launch();
+		Assert.Equal("No army", GameObject.Find("UIPopupNeedActiveArmy(Clone)/Title").GetComponent<UnityEngine.UI.Text>().text);
+		OpenWorldmap.DisplayWorldMap(false);
+		// A terrain zone of a battle map tells its name.
+		MapArea zone = new GameObject("Zone") { tag = "Quicksand" }.AddComponent<MapArea>();
+		EngineHost.Frame();
+		zone.DisplayInfo();
+		Assert.Equal("Quicksand", UnityEngine.Object.FindObjectOfType<MapAreaDisplay>().m_title.text);
+		UnityEngine.Object.Destroy(zone.gameObject);
+		MapArea.CleanPopup();
+	}
+
 	// The defense plan of an outpost the player holds, opened from the world map, with one squad in it.
 	static void Plan()
 	{
@@ -343,10 +393,40 @@ public class BattleTests : IDisposable
 		{
 			confirm.Launch();
 		}
-		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && DeploymentSystem.Init, 30);
 		EngineHost.Frame();
 		GameObject.Find("BattleScene(Clone)/Start").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Play.Until(() => BattleSystem.Status == BattleStatus.InBattle, 5);
+	}
+
+	// The player's orders: every squad onto each objective in turn, until the battle is won.
+	static void TakeTheObjectives()
+	{
+		foreach (Objective objective in Objective.m_allObjectives.ToList())
+		{
+			foreach (Group group in Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active))
+			{
+				group.MoveTo(objective.transform.position, MoveType.Player);
+			}
+			Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive, 30);
+		}
+		Play.Until(() => BattleSystem.Status == BattleStatus.ActiveWin, 5);
+	}
+
+	// Another player's account on the server (as another device makes it), holding p_outpost with an empty defense plan.
+	static GameServer.Account OtherPlayer(string p_nick, string p_outpost = null)
+	{
+		var call = new GameServer.Call { Now = GameServer.GameState.Timestamp() };
+		Play.Server.Seed(s =>
+		{
+			s.Dispatch(call, "user_create", new System.Text.Json.Nodes.JsonObject { ["nick"] = p_nick });
+			if (p_outpost != null)
+			{
+				s.Dispatch(call, "user_battleplans_new", new System.Text.Json.Nodes.JsonObject { ["index"] = 0, ["outpost_name_key"] = p_outpost, ["squads"] = new System.Text.Json.Nodes.JsonArray() });
+				s.GiveOutpost(call.Account.Id, p_outpost, 0);
+			}
+		});
+		return call.Account;
 	}
 
 	// The camp, with the tutorial done; the map and UI scenes get their content as they load.
