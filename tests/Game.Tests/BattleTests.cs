@@ -270,10 +270,12 @@ public class BattleTests : IDisposable
 	public void AConquestWonTakesTheOutpostWithAPlanForItAndTheDefendersLoot()
 	{
 		Army();
-		GameServer.Account defender = OtherPlayer("Defender", "map.outpost.3");
+		GameServer.Account defender = OtherPlayer("Defender", "map.outpost.2");
+		// Held by another player with pearls to lose; the player keeps no plan for it.
+		Play.OnServer(a => GameServer.J.Objs(a.D["battle_plans"]).Where(p => GameServer.J.Str(p["outpost_name_key"]) == "map.outpost.2").ToList().All(a.List("battle_plans").Remove));
 		Play.Server.Seed(s => defender.Money["Freemium2"] = 1000);
 		Session.SyncLeague();
-		Func<Outpost> outpost = () => StagesContainer.Outposts.Single(o => o.Data.m_map.m_nameKey == "map.outpost.3");
+		Func<Outpost> outpost = () => StagesContainer.Outposts.Single(o => o.Data.m_map.m_nameKey == "map.outpost.2");
 		Play.Until(() => outpost().OwnerName == "Defender", 10);
 		int pearls = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2);
 		Fight(() => null, outpost);
@@ -281,7 +283,7 @@ public class BattleTests : IDisposable
 		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null && !Session.LevelLoading, 20);
 		Play.Settle();
 		Assert.Equal(OutpostOwner.Me, outpost().Owner);
-		Assert.False(string.IsNullOrEmpty(Session.UserCurrent.GetBattleplan("map.outpost.3").m_plans.Single().m_id));
+		Assert.False(string.IsNullOrEmpty(Session.UserCurrent.GetBattleplan("map.outpost.2").m_plans.Single().m_id));
 		int loot = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2) - pearls;
 		Assert.Equal(1000 - loot, Play.OnServer(a => GameServer.J.Int(defender.Money["Freemium2"])));
 	}
