@@ -229,7 +229,7 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
-	public void EachHerosSkillsArePlacedInItsPlanAndActInItsPractice()
+	public void TheHeroesSkillsArePlacedInTheirPlanAndActInItsPractice()
 	{
 		Plan();
 		foreach (string name in new[] { "unit.sculptor.name", "unit.priestess.name" }.Where(h => !Session.PlanEdited.m_squads.Any(q => q.m_hero.m_nameKey == h)))
@@ -255,6 +255,7 @@ public class BattleTests : IDisposable
 		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 4, 30);
 		Func<Group, string, bool> hero = (g, h) => g.m_team == TeamPlayer.Passive && g.m_squad.m_hero.m_nameKey == h;
 		Group priestess = Group.m_allGroups.Single(g => hero(g, "unit.priestess.name")), sculptor = Group.m_allGroups.Single(g => hero(g, "unit.sculptor.name"));
+		// The units' life (what their life bars would show) is private.
 		Func<Group, int> life = g => g.m_units.Sum(u => (int)typeof(UnitLife).GetField("_lifeCurrent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(u.m_life));
 		var attackers = Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active).ToDictionary(g => g, life);
 		EngineHost.Frame();
