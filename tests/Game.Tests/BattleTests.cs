@@ -79,7 +79,7 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
-	public void ARaidWonByItsObjectivesPaysTheRewardAndUploadsTheReplay()
+	public void ARaidWonByItsObjectivesPaysTheRewardCountedUpByItsPopupAndUploadsTheReplay()
 	{
 		PVEStage stage = null;
 		int pearls = 0;
@@ -92,21 +92,17 @@ public class BattleTests : IDisposable
 		string upload = Session.ReplayUploadInfo.m_uploadURL;
 		int score = Session.LeagueCurrent.UserEntry.Score;
 		Play.Until(() => Unit.m_allUnits.Where(u => u.m_team == TeamPlayer.Passive).All(u => u.HasFlag(UnitFlag.Dead)), 60);
-		foreach (Objective objective in Objective.m_allObjectives.ToList())
-		{
-			// The player's orders: every squad onto the objective.
-			foreach (Group group in Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active))
-			{
-				group.MoveTo(objective.transform.position, MoveType.Player);
-			}
-			Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive, 30);
-		}
-		Play.Until(() => BattleSystem.Status == BattleStatus.ActiveWin, 5);
+		TakeTheObjectives();
 		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null && Session.ReplayUploadInfo == null, 20);
 		BattleResultDisplay popup = UnityEngine.Object.FindObjectOfType<BattleResultDisplay>();
 		Assert.Equal("You won the raid against the skulls on " + LanguageManager.GetStringForKey(Session.MapCurrent.m_nameKey), popup.m_info.text);
 		Assert.Equal(pearls + stage.GetReward().ComputeRewardPrice(1f).Value(CurrencyType.Freemium2), Session.UserCurrent.Bank.Get(CurrencyType.Freemium2));
 		Assert.Equal(score + stage.GetReward().ComputeRewardLeaguePoint(1f), Session.LeagueCurrent.UserEntry.Score);
+		// The popup counts the reward up as it shows the objectives taken, to what the server paid.
+		int paid = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2) - pearls;
+		Play.Until(() => popup.m_resourcesDisplay.m_price.Value(CurrencyType.Freemium2) > 0, 5);
+		Assert.True(popup.m_resourcesDisplay.m_price.Value(CurrencyType.Freemium2) < paid);
+		Play.Until(() => popup.m_resourcesDisplay.m_price.Value(CurrencyType.Freemium2) == paid, 5);
 		using (var http = new System.Net.Http.HttpClient())
 		{
 			Assert.NotEmpty(http.GetByteArrayAsync(upload).Result);
@@ -117,11 +113,30 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void ADragGivesTheSelectedSquadAnOrderItFollows()
+	{
+		Fight(() => Session.CampaignCurrent.GetName());
+		Group group = Group.m_allGroups.First(g => g.m_team == TeamPlayer.Active && g.m_units.Count > 0);
+		Vector3 destination = group.m_move.Centroid + new Vector3(0, 0, -8);
+		InputSystem input = UnityEngine.Object.FindObjectOfType<InputSystem>();
+		// The player's finger on the squad (no raycasts here), dragged to the destination and lifted.
+		Squad.Selected = group.m_squad;
+		input.UpdateInput(InputType.PointerDown);
+		input.UpdateInput(InputType.Drag);
+		ActiveOrderSystem.ActiveOrderPosition = destination;
+		input.UpdateInput(InputType.PointerUp);
+		Assert.Null(Squad.Selected);
+		Assert.Equal(MoveType.Player, group.m_move.m_moveType);
+		Play.Until(() => Vector3.Distance(group.m_move.Centroid, destination) < 2, 20);
+	}
+
+	[Fact]
 	public void FleeingARaidCountsAsALossAndReturnsToTheCamp()
 	{
 		ConfirmBattle confirm = Confirm(() => "Grimbold");
 		confirm.Launch();
 		Assert.NotNull(WorldMapPopup.BattleToConfirm);
+		Assert.StartsWith("Players defend with their best squads", GameObject.Find("HelpInfo/Text").GetComponent<UnityEngine.UI.Text>().text);
 		confirm.Launch();
 		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
 		Assert.Equal("Grimbold", Session.OpponentArmyCurrent.m_ownerName);
@@ -133,6 +148,25 @@ public class BattleTests : IDisposable
 		Play.Until(() => Play.Scene == "CampScene", 30);
 		Assert.Equal(BattleStatus.NoBattle, BattleSystem.Status);
 		Assert.DoesNotContain(StagesContainer.PVPStages, s => s.GetName() == "Grimbold");
+	}
+
+	[Fact]
+	public void AResultTheServerRefusesShowsItsErrorPopup()
+	{
+		ConfirmBattle confirm = Confirm(() => StagesContainer.PVEStages[0].GetName());
+		confirm.Launch();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
+		// A game the server does not know (lost on its side).
+		Session.GameId = "lost";
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Flee").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		UnityEngine.Object.FindObjectOfType<PopupTexts>().transform.Find("Flee").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => UnityEngine.Object.FindObjectsOfType<PopupTexts>().Any(p => p.name == "UIPopupBattleResultError(Clone)"), 30);
+		PopupTexts error = UnityEngine.Object.FindObjectsOfType<PopupTexts>().First(p => p.name == "UIPopupBattleResultError(Clone)");
+		Assert.Equal("Result not sent", error.m_title.text);
+		Assert.Equal("Something went wrong. Please try again.", error.m_text.text);
+		error.transform.Find("GiveUp").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => Play.Scene == "CampScene", 30);
 	}
 
 	[Fact]
@@ -192,6 +226,105 @@ public class BattleTests : IDisposable
 		Assert.Equal("UIPopupBattleResultPractice(Clone)", UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().name);
 		UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().transform.Find("Exit").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Play.Until(() => Session.State == UserState.EditingPassive && DeploymentSystem.Init, 30);
+	}
+
+	[Fact]
+	public void TheHeroesSkillsArePlacedInTheirPlanAndActInItsPractice()
+	{
+		Plan();
+		foreach (string name in new[] { "unit.sculptor.name", "unit.priestess.name" }.Where(h => !Session.PlanEdited.m_squads.Any(q => q.m_hero.m_nameKey == h)))
+		{
+			Squad squad = Session.PlanEdited.AddSquad(TeamPlayer.Passive, Session.PlanEdited.m_squads.Count);
+			squad.m_hero = Session.AllUnits.Find(u => u.m_nameKey == name);
+			squad.Fill(Session.AllUnits.Find(u => u.m_nameKey == "unit.peasant.name"), false);
+			squad.SetDeployPosition(DeploymentSystem.Position(squad.m_index, TeamPlayer.Passive), true, false);
+			squad.Load();
+		}
+		// The dwarf's trap and ice trap, the sculptor's meteor and teleporter (both heroes of level 3), the priestess's bird.
+		Play.Until(() => Session.PlanEdited.m_squads.SelectMany(q => q.m_bonuses).Select(b => b.GetBonusType()).Distinct().Count() == 5, 5);
+		// The player drags each skill onto the attackers' landing (the meteor onto the left turtle, the orb far off) and lets it go.
+		Vector3 left = new Vector3(-5, 0, -8), orb = new Vector3(-20, 0, 20);
+		var places = new System.Collections.Generic.Dictionary<string, Vector3> { { "TrapFlask", new Vector3(0, 0, -8) }, { "IceTrap", left }, { "Bird", left }, { "Meteor", new Vector3(-6, 0, -14) }, { "Teleporter", orb } };
+		foreach (ElementInteraction skill in UnityEngine.Object.FindObjectsOfType<ElementInteraction>())
+		{
+			skill.transform.position = places[skill.name.Split('_')[0]];
+			skill.m_onPointerUp.Invoke();
+		}
+		Play.Until(() => !AutoSaveSystem.Dirty && !AutoSaveSystem.Saving, 30);
+		UnityEngine.Object.FindObjectOfType<Practice>().m_practiceButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 4, 30);
+		Func<Group, string, bool> hero = (g, h) => g.m_team == TeamPlayer.Passive && g.m_squad.m_hero.m_nameKey == h;
+		Group priestess = Group.m_allGroups.Single(g => hero(g, "unit.priestess.name")), sculptor = Group.m_allGroups.Single(g => hero(g, "unit.sculptor.name"));
+		// The units' life (what their life bars would show) is private.
+		Func<Group, int> life = g => g.m_units.Sum(u => (int)typeof(UnitLife).GetField("_lifeCurrent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(u.m_life));
+		var attackers = Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active).ToDictionary(g => g, life);
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Start").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		// Far from the defenders, the meteor hits the left squad and the trap the right one; the ice trap freezes the left one.
+		Play.Until(() => attackers.All(a => life(a.Key) < a.Value) && attackers.Keys.Any(g => g.OneUnitHasFlag(UnitFlag.Frozen) && g.m_move.Centroid.x < -3), 5);
+		// The bird sends the priestess's squad where it saw an attacker (within its radius of 5), the orb takes the sculptor's away at 10 s.
+		Play.Until(() => priestess.m_move.m_moveType == MoveType.Player && Vector3.Distance(priestess.m_move.CurrentDestination, left) < 5, 5);
+		Play.Until(() => Vector3.Distance(sculptor.m_move.Centroid, orb) < 2, 15);
+	}
+
+	[Fact]
+	public void AConquestWonTakesTheOutpostWithAPlanForItAndTheDefendersLoot()
+	{
+		Army();
+		GameServer.Account defender = OtherPlayer("Defender", "map.outpost.2");
+		// Held by another player with pearls to lose; the player keeps no plan for it.
+		Play.OnServer(a => GameServer.J.Objs(a.D["battle_plans"]).Where(p => GameServer.J.Str(p["outpost_name_key"]) == "map.outpost.2").ToList().All(a.List("battle_plans").Remove));
+		Play.Server.Seed(s => defender.Money["Freemium2"] = 1000);
+		Session.SyncLeague();
+		Func<Outpost> outpost = () => StagesContainer.Outposts.Single(o => o.Data.m_map.m_nameKey == "map.outpost.2");
+		Play.Until(() => outpost().OwnerName == "Defender", 10);
+		int pearls = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2);
+		Fight(() => null, outpost);
+		TakeTheObjectives();
+		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null && !Session.LevelLoading, 20);
+		Play.Settle();
+		Assert.Equal(OutpostOwner.Me, outpost().Owner);
+		Assert.False(string.IsNullOrEmpty(Session.UserCurrent.GetBattleplan("map.outpost.2").m_plans.Single().m_id));
+		int loot = Session.UserCurrent.Bank.Get(CurrencyType.Freemium2) - pearls;
+		Assert.Equal(1000 - loot, Play.OnServer(a => GameServer.J.Int(defender.Money["Freemium2"])));
+	}
+
+	[Fact]
+	public void TheWorldMapsInfoPopupsOpenWithTheirData()
+	{
+		Camp();
+		// Another player's conquest of Grimbold's outpost is under way: the outpost can't be attacked, its shield info opens.
+		GameServer.Account raider = OtherPlayer("Raider");
+		Play.Server.Seed(s => s.Dispatch(new GameServer.Call { Account = raider, Now = GameServer.GameState.Timestamp() }, "conquest_pvp_start_battle", new System.Text.Json.Nodes.JsonObject { ["outpost_name_key"] = "map.outpost.1" }));
+		Session.SyncLeague();
+		Play.Until(() => StagesContainer.Outposts.Single(o => o.Data.m_map.m_nameKey == "map.outpost.1").UnderAttack, 10);
+		GameObject map = WorldMap();
+		Play.Until(() => map.GetComponentsInChildren<OpenOutpost>().Any(o => o.m_title.text == "Grimbold"), 10);
+		OpenOutpost grimbold = map.GetComponentsInChildren<OpenOutpost>().First(o => o.m_title.text == "Grimbold");
+		Assert.Equal("Under attack!", grimbold.m_underAttackText.text);
+		grimbold.Open();
+		Assert.Equal("Grimbold", map.GetComponentInChildren<OutpostShieldDisplay>().m_title.text);
+		// The player's own details, from the camp's marker on the map.
+		GameObject point = new GameObject("Camp", typeof(UnityEngine.UI.Image));
+		point.transform.SetParent(map.transform, false);
+		OpenCamp camp = new GameObject("OpenCamp").AddComponent<OpenCamp>();
+		camp.transform.SetParent(point.transform, false);
+		camp.OpenInfo();
+		Assert.Equal(Session.LeagueCurrent.UserEntry.Score.ToString(), map.GetComponentInChildren<PlayerDetailsDisplay>().m_score.text);
+		Assert.NotNull(map.GetComponentInChildren<RefillTroopButton>());
+		// A launch without an army asks for one.
+		Session.UserCurrent.ActiveArmy.Clear();
+		map.GetComponentsInChildren<BattleDisplay>().First().GetComponent<OpenBattle>().Launch();
+		map.GetComponentInChildren<ConfirmBattle>().Launch();
+		Assert.Equal("No army", GameObject.Find("UIPopupNeedActiveArmy(Clone)/Title").GetComponent<UnityEngine.UI.Text>().text);
+		OpenWorldmap.DisplayWorldMap(false);
+		// A terrain zone of a battle map tells its name.
+		MapArea zone = new GameObject("Zone") { tag = "Quicksand" }.AddComponent<MapArea>();
+		EngineHost.Frame();
+		zone.DisplayInfo();
+		Assert.Equal("Quicksand", UnityEngine.Object.FindObjectOfType<MapAreaDisplay>().m_title.text);
+		UnityEngine.Object.Destroy(zone.gameObject);
+		MapArea.CleanPopup();
 	}
 
 	// The defense plan of an outpost the player holds, opened from the world map, with one squad in it.
@@ -263,10 +396,40 @@ public class BattleTests : IDisposable
 		{
 			confirm.Launch();
 		}
-		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 2, 30);
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && DeploymentSystem.Init, 30);
 		EngineHost.Frame();
 		GameObject.Find("BattleScene(Clone)/Start").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Play.Until(() => BattleSystem.Status == BattleStatus.InBattle, 5);
+	}
+
+	// The player's orders: every squad onto each objective in turn, until the battle is won.
+	static void TakeTheObjectives()
+	{
+		foreach (Objective objective in Objective.m_allObjectives.ToList())
+		{
+			foreach (Group group in Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active))
+			{
+				group.MoveTo(objective.transform.position, MoveType.Player);
+			}
+			Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive, 30);
+		}
+		Play.Until(() => BattleSystem.Status == BattleStatus.ActiveWin, 5);
+	}
+
+	// Another player's account on the server (as another device makes it), holding p_outpost with an empty defense plan.
+	static GameServer.Account OtherPlayer(string p_nick, string p_outpost = null)
+	{
+		var call = new GameServer.Call { Now = GameServer.GameState.Timestamp() };
+		Play.Server.Seed(s =>
+		{
+			s.Dispatch(call, "user_create", new System.Text.Json.Nodes.JsonObject { ["nick"] = p_nick });
+			if (p_outpost != null)
+			{
+				s.Dispatch(call, "user_battleplans_new", new System.Text.Json.Nodes.JsonObject { ["index"] = 0, ["outpost_name_key"] = p_outpost, ["squads"] = new System.Text.Json.Nodes.JsonArray() });
+				s.GiveOutpost(call.Account.Id, p_outpost, 0);
+			}
+		});
+		return call.Account;
 	}
 
 	// The camp, with the tutorial done; the map and UI scenes get their content as they load.
