@@ -19,7 +19,7 @@ public class BattleTests : IDisposable
 	// Scenes are not written: what the map and UI scenes hold comes from the prefabs in Scenes/ as they load.
 	static void SceneLoaded(Scene p_scene, LoadSceneMode p_mode)
 	{
-		string content = p_scene.name.StartsWith("map.") ? "BattleMap" : p_scene.name == "BattleScene" || p_scene.name == "OutpostScene" ? p_scene.name : null;
+		string content = Session.MapCurrent != null && p_scene.name == Session.MapCurrent.m_nameKey ? "BattleMap" : p_scene.name == "BattleScene" || p_scene.name == "OutpostScene" ? p_scene.name : null;
 		if (content != null)
 		{
 			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("../tests/Game.Tests/Scenes/" + content));

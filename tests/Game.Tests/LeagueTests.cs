@@ -24,7 +24,7 @@ public class LeagueTests
 		Assert.True(cell.m_raidDefeat.activeSelf);
 		cell.transform.Find("Watch").GetComponent<Button>().onClick.Invoke();
 		Play.Until(() => Session.State == UserState.WatchingReplay && !CameraFade.Loading, 20);
-		Assert.Equal("map.outpost.1", Play.Scene);
+		Assert.Equal("Vindil", Play.Scene);
 
 		// What the replay scene holds: its battle system and the map's control point.
 		PopupSystem.CloseAllPopups();
@@ -46,7 +46,7 @@ public class LeagueTests
 	public void AReplayThatFailsToDownloadLeavesTheCampShown()
 	{
 		Ready();
-		Replay replay = new Replay(new System.Collections.Hashtable { { "id", "lost" }, { "battle_plan_index", 0 }, { "map_name_key", "map.outpost.1" },
+		Replay replay = new Replay(new System.Collections.Hashtable { { "id", "lost" }, { "battle_plan_index", 0 }, { "map_name_key", "Vindil" },
 			{ "created_at", 1 }, { "passive_user_is_victorious", true }, { "active_user", "Ghost" }, { "url", Play.Server.BaseUrl + "/uploads/missing" },
 			{ "passive_user_loot", null }, { "passive_user_auto_harvest", null }, { "game_type", "raid:pvp" } });
 		DefenseLogCell cell = UnityEngine.Object.Instantiate(Resources.Load<DefenseLogCell>("DefenseLogCell"));
@@ -221,7 +221,7 @@ public class LeagueTests
 	// frame 60), uploaded by the game to a battle's upload url.
 	static string UploadReplay(bool p_activeWins)
 	{
-		Army plan = new Army(Session.AllMaps.Find(m => m.m_nameKey == "map.outpost.1"));
+		Army plan = new Army(Session.AllMaps.Find(m => m.m_nameKey == "Vindil"));
 		plan.m_id = "plan-1";
 		Replay record = new Replay(plan, Session.UserCurrent.ActiveArmy);
 		CommandData taken = new CommandData(new CommandObjective(0, ObjectiveOwner.PlayerActive));
@@ -245,7 +245,7 @@ public class LeagueTests
 	static void Defended(string p_url, string p_raider)
 	{
 		Play.Server.Seed(s => s.AddReplay(AuthenticationSystem.UserID, new JsonObject { ["id"] = Guid.NewGuid().ToString("N"), ["battle_plan_index"] = 0,
-			["map_name_key"] = "map.outpost.1", ["created_at"] = s_lastReplayAt = Math.Max(s_lastReplayAt + 1, DateTimeOffset.UtcNow.ToUnixTimeSeconds()), ["passive_user_is_victorious"] = false,
+			["map_name_key"] = "Vindil", ["created_at"] = s_lastReplayAt = Math.Max(s_lastReplayAt + 1, DateTimeOffset.UtcNow.ToUnixTimeSeconds()), ["passive_user_is_victorious"] = false,
 			["active_user"] = p_raider, ["url"] = p_url, ["passive_user_loot"] = new JsonObject { ["Freemium1"] = 40 }, ["passive_user_auto_harvest"] = new JsonObject(),
 			["game_type"] = "raid:pvp" }));
 	}
