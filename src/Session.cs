@@ -561,6 +561,7 @@ public static class Session
                     AudioGlobalEmitter.PostEvent("Screen_Camp");
 
                     SceneManager.LoadScene("CampScene", LoadSceneMode.Single);
+                    Tutorial.PlayTutorial();
                 }, true, 0.2f, 0.2f);
 
             AudioGlobalEmitter.SetMusic("Music_Camp", false);

@@ -281,11 +281,11 @@ public static class Tutorial
             {
                 user.UnitRoster.SetStock(Sculptor, 0);
             }
-            else if (user.TutoState <= TutorialState.Step6_ExampleEvolutionAppear1_Done)
+            else if (user.TutoState <= TutorialState.Step08_TrainingHero)
             {
-                // In the example evolution steps the level 3 peasant leadership upgrade is changed
-                // to a duration of 4 and a first price of 10; this edits the shared unit data
-                // itself.
+                // Up to the hero training step, where the player trains it, the level 3 peasant
+                // leadership upgrade is changed to a duration of 4 and a first price of 10; this
+                // edits the shared unit data itself.
                 UnitEvolutionData SculptorFirstEvolution = Sculptor.m_evolutions.Find(e => e.m_category == "leadership_peasant" && e.m_upgrade.m_level == 3);
                 if (SculptorFirstEvolution != null)
                 {
@@ -349,11 +349,11 @@ public static class Tutorial
             {
                 Camp campPeasant = Session.UserCurrent.m_camps.Find(c => c.Data == campDataPeasant);
 
-                if (Session.UserCurrent.TutoState <= TutorialState.Step7_ClickOnNewCamp)
+                if (Session.UserCurrent.TutoState <= TutorialState.Step09_UpgradePeasants)
                 {
                     // Any camp set that does not match the step is cleared and replaced by a
-                    // single peasant camp at level 1 before the new camp step, or level 2 after
-                    // it.
+                    // single peasant camp at level 1 up to the peasant upgrade step, where the
+                    // player upgrades it, or level 2 after it.
                     if(campPeasant == null || campPeasant.EvolutionCurrent.m_upgrade.m_level != 1)
                     {
                         user.m_camps.Clear();
@@ -367,7 +367,7 @@ public static class Tutorial
                         UnitEvolutionsContainer.ParseUnitEvolutions(campPeasant.Data.m_unit, null);
                     }
                 }
-                else if (Session.UserCurrent.TutoState > TutorialState.Step7_ClickOnNewCamp)
+                else if (Session.UserCurrent.TutoState > TutorialState.Step09_UpgradePeasants)
                 {
                     if(campPeasant == null || campPeasant.EvolutionCurrent.m_upgrade.m_level != 2)
                     {
@@ -402,6 +402,23 @@ public static class Tutorial
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Plays the tutorial sequence of the saved step (GlobalData.m_tutorial holds one a step, its
+    /// m_id the step's name; a new account starts with the first) after rebuilding that step's
+    /// world. It plays on the persistent SequenceSystem, so it goes on through the tutorial's
+    /// battles and scenes; each step's sequence plays the next one. Nothing plays once done.
+    /// </summary>
+    public static void PlayTutorial()
+    {
+        UpdateTutorialData();
+        if (Session.UserCurrent.TutoState != TutorialState.Done)
+        {
+            SequenceData sequence = Session.Data.m_tutorial.Find(s => s.m_id == Session.UserCurrent.TutoState.ToString()) ?? Session.Data.m_tutorial[0];
+            SequenceSystem owner = Object.FindObjectOfType<SequenceSystem>();
+            SequenceSystem.PlaySequence(sequence, null, owner, owner.transform);
         }
     }
 

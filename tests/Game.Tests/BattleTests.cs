@@ -17,7 +17,7 @@ public class BattleTests : IDisposable
 	}
 
 	// Scenes are not written: what the map and UI scenes hold comes from the prefabs in Scenes/ as they load.
-	static void SceneLoaded(Scene p_scene, LoadSceneMode p_mode)
+	internal static void SceneLoaded(Scene p_scene, LoadSceneMode p_mode)
 	{
 		string content = Session.MapCurrent != null && p_scene.name == Session.MapCurrent.m_nameKey ? "BattleMap" : p_scene.name == "BattleScene" || p_scene.name == "OutpostScene" ? p_scene.name : null;
 		if (content != null)
@@ -302,12 +302,17 @@ public class BattleTests : IDisposable
 		AutoSaveSystem.Dirty = true;
 	}
 
-	static GameObject s_camera;
+	internal static GameObject s_camera;
 
 	// The camp's world map (the camp scene holds OpenWorldmap), opened by its button.
 	static GameObject WorldMap()
 	{
 		Camp();
+		return OpenMap();
+	}
+
+	internal static GameObject OpenMap()
+	{
 		s_camera = Camera.main.gameObject;
 		OpenWorldmap open = new GameObject("OpenWorldmap").AddComponent<OpenWorldmap>();
 		open.m_popupWorldmap = Resources.Load<GameObject>("UIWorldmap");

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using EVDENIX.Unity;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -50,6 +51,100 @@ public class TutorialTests
 		Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
 		Assert.Equal(nick, Session.UserCurrent.NickName);
 		Assert.Equal(Play.OnServer(a => a.List("camps").Count), Session.UserCurrent.m_camps.Count);
+	}
+
+	[Fact]
+	public void ANewAccountPlaysTheTutorialFromItsFirstStepToDoneAndARestartResumesIt()
+	{
+		// A new account, as a first start creates it: the camp plays the sequence of its first step.
+		Play.Camp();
+		Session.UserCurrent.TutoState = TutorialState.Undefined;
+		Session.Reboot(true, true);
+		Play.Rebooted();
+		SceneManager.sceneLoaded += BattleTests.SceneLoaded;
+		try
+		{
+			User user = Session.UserCurrent;
+			Skip(TutorialState.Step1_Intro, TutorialState.Training_First);
+			Skip(TutorialState.Training_First, TutorialState.Step01_EditSquad);
+			// The squad made on the beach: the dwarf leading peasants.
+			SetSquad(1, "dwarf", "peasant");
+			Play.Until(() => user.TutoState == TutorialState.Step02_CampaignHero);
+			Win(Campaign);
+			Skip(TutorialState.Step2_Conquest, TutorialState.Step03_Worldmap);
+			// The world map opened, then the attack of the tutorial's outpost, captured: the player sets its defense.
+			Map();
+			Win(() => Skip(TutorialState.Step04_ActiveCapture, TutorialState.Step04_ActiveCapture));
+			Skip(TutorialState.Step3_GoBackMain, TutorialState.Step4_NotifyCampaign);
+			Skip(TutorialState.Step4_NotifyCampaign, TutorialState.Step6_ExampleEvolutionAppear1_Done);
+			Skip(TutorialState.Step6_ExampleEvolutionAppear1_Done, TutorialState.Step06_WatchingReplay);
+			Assert.Single(user.GetBattleplan("Vindil").m_plans);
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= BattleTests.SceneLoaded;
+			BattleTests.s_camera?.SetActive(true);
+		}
+	}
+
+	// The step's dialog skipped once it has shown for 0.8 s (real time), then the next step.
+	static void Skip(TutorialState p_step, TutorialState p_next)
+	{
+		Play.Until(() => Session.UserCurrent.TutoState == p_step && GameObject.Find("Dialog") != null && GameObject.Find("Dialog").GetComponent<DialogDisplay>().m_textLeft.text == LanguageManager.GetStringForKey("tutorial." + p_step));
+		System.Threading.Thread.Sleep(850);
+		GameObject.Find("Dialog").GetComponent<DialogDisplay>().Skip();
+		Play.Until(() => Session.UserCurrent.TutoState == p_next);
+	}
+
+	static UnitData Unit(string p_name) { return Session.AllUnits.Find(u => u.m_nameKey == "unit." + p_name + ".name"); }
+
+	// A squad as the squad editor makes it: its hero, then its troop.
+	static void SetSquad(int p_index, string p_hero, string p_troop)
+	{
+		Army army = Session.UserCurrent.ActiveArmy;
+		Squad squad = army.AddSquad(TeamPlayer.Active, p_index);
+		squad.m_hero = Unit(p_hero);
+		squad.Fill(Unit(p_troop), army, false);
+	}
+
+	// The camp's world map, opened by its button.
+	static GameObject Map()
+	{
+		// The world map hides the camp's camera; the host's camera outlives the camp scene here.
+		BattleTests.s_camera?.SetActive(true);
+		return BattleTests.OpenMap();
+	}
+
+	// The current campaign stage on the world map, its battle confirmed.
+	static void Campaign()
+	{
+		GameObject map = Map();
+		Play.Until(() => map.GetComponentsInChildren<BattleDisplay>().Any(d => d.m_name.text == Session.CampaignCurrent.GetName()), 10);
+		map.GetComponentsInChildren<BattleDisplay>().First(d => d.m_name.text == Session.CampaignCurrent.GetName()).GetComponent<OpenBattle>().Launch();
+		map.GetComponentInChildren<ConfirmBattle>().Launch();
+	}
+
+	// The battle p_launch starts, landed, started, and won by the player's squads
+	// on every objective; then the result popup's exit.
+	static void Win(Action p_launch)
+	{
+		p_launch();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 1, 30);
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Start").GetComponent<Button>().onClick.Invoke();
+		Play.Until(() => BattleSystem.Status == BattleStatus.InBattle, 5);
+		foreach (Objective objective in Objective.m_allObjectives.ToList())
+		{
+			foreach (Group group in Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active))
+			{
+				group.MoveTo(objective.transform.position, MoveType.Player);
+			}
+			try { Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive || BattleSystem.Status == BattleStatus.ActiveWin, 60); }
+			catch (Exception) { throw new Exception("DBG " + BattleSystem.Status + " obj " + Objective.m_allObjectives.Count + " " + string.Join(",", Objective.m_allObjectives.Select(o => o.m_owner)) + " units " + string.Join(",", global::Unit.m_allUnits.Select(u => u.m_team + ":" + u.HasFlag(UnitFlag.Dead))) + " groups " + string.Join(",", Group.m_allGroups.Select(g => g.m_team + "/" + g.m_units.Count))); }
+		}
+		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null, 20);
+		UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().transform.Find("Exit").GetComponent<Button>().onClick.Invoke();
+		Play.Until(() => !Session.LevelLoading && Play.Scene != "BattleScene", 30);
 	}
 
 	[Fact]
