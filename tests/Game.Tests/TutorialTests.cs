@@ -79,6 +79,57 @@ public class TutorialTests
 			Skip(TutorialState.Step4_NotifyCampaign, TutorialState.Step6_ExampleEvolutionAppear1_Done);
 			Skip(TutorialState.Step6_ExampleEvolutionAppear1_Done, TutorialState.Step06_WatchingReplay);
 			Assert.Single(user.GetBattleplan("Vindil").m_plans);
+			// The raid on the outpost that the defense log (the scene's Report) shows: its replay watched, then back
+			// to the camp by its button.
+			GameObject report = new GameObject("Report", typeof(Report));
+			Play.Until(() => UnityEngine.Object.FindObjectOfType<DefenseLogCell>() != null);
+			UnityEngine.Object.FindObjectOfType<DefenseLogCell>().transform.Find("Watch").GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => user.TutoState == TutorialState.Step07_BackToCamp);
+			UnityEngine.Object.Destroy(report);
+			new GameObject("OpenCamp").AddComponent<OpenCamp>().Open();
+			Play.Until(() => user.TutoState == TutorialState.Step7_ClickOnNewCamp);
+			Skip(TutorialState.Step7_ClickOnNewCamp, TutorialState.Step08_DefendFirstBattle);
+			Skip(TutorialState.Step08_DefendFirstBattle, TutorialState.Step08_TrainingHero);
+			// The sculptor's training, from the hero tent's list: its peasant leadership.
+			Hidden<HeroTentDisplay>().Upgrade();
+			PopupSystem.CurrentPopup.GetComponentsInChildren<HeroUpgrade>().First(h => h.GetComponent<UnitDataDisplay>().m_unit == Unit("sculptor")).m_button.onClick.Invoke();
+			EngineHost.Run(0.2f);
+			PopupSystem.CurrentPopup.GetComponentsInChildren<UnitEvolutionDisplay>().First(c => c.UnitEvolution != null && c.UnitEvolution.Category == "leadership_peasant").GetComponent<CellSelectionDisplay>().Select();
+			EngineHost.Run(0.2f);
+			PopupSystem.CurrentPopup.GetComponentsInChildren<Button>().First(b => b.name == "Buy").onClick.Invoke();
+			Play.Until(() => user.TutoState == TutorialState.Step09_UpgradePeasants);
+			// The peasant camp's upgrade.
+			CampDisplay camp = Hidden<CampDisplay>();
+			camp.m_unit = Unit("peasant");
+			camp.UpdateDisplay();
+			camp.Upgrade();
+			PopupSystem.CurrentPopup.GetComponentInChildren<EvolutionButtonsDisplay>().m_buyButton.GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => user.TutoState == TutorialState.Step10_CampaignTroop);
+			UnityEngine.Object.Destroy(camp.gameObject);
+			Win(Campaign);
+			Skip(TutorialState.Step10_OpenCampList_1, TutorialState.Step11_CreateCamp_1);
+			Skip(TutorialState.Step11_CreateCamp_1, TutorialState.Step11_SetupArcher);
+			SetSquad(0, "sculptor", "archer");
+			Play.Until(() => user.TutoState == TutorialState.Step12_PlayerName);
+
+			// A restart resumes at the saved step: the settings popup asks for the name; closed once named, the
+			// tutorial is done and the server keeps it.
+			Play.Relog();
+			Assert.Equal(TutorialState.Step12_PlayerName, Session.UserCurrent.TutoState);
+			Play.Until(() => PopupSystem.PopupDisplayed("settings"));
+			string nick = "Chief" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			PopupSystem.CurrentPopup.GetComponent<GameSettings>().m_name.text = nick;
+			PopupSystem.CurrentPopup.transform.Find("Ok").GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => Play.OnServer(a => a.Nick == nick));
+			PopupSystem.CurrentPopup.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => Session.UserCurrent.TutoState == TutorialState.Done && GameObject.Find("Dialog") == null);
+			Play.Until(() => Play.OnServer(a => a.User["tutorial_completed"].AsArray().Any(n => (string)n == "account_creation")));
+
+			// The next log-in comes back done, with the server's camps and the hero shop the troop battle unlocked.
+			Play.Relog();
+			Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
+			Assert.Equal(Play.OnServer(a => a.List("camps").Count), Session.UserCurrent.m_camps.Count);
+			Assert.True(Session.UserCurrent.TutoShop);
 		}
 		finally
 		{
@@ -94,6 +145,13 @@ public class TutorialTests
 		System.Threading.Thread.Sleep(850);
 		GameObject.Find("Dialog").GetComponent<DialogDisplay>().Skip();
 		Play.Until(() => Session.UserCurrent.TutoState == p_next);
+	}
+
+	static T Hidden<T>() where T : Component
+	{
+		GameObject go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		return go.AddComponent<T>();
 	}
 
 	static UnitData Unit(string p_name) { return Session.AllUnits.Find(u => u.m_nameKey == "unit." + p_name + ".name"); }
@@ -139,8 +197,7 @@ public class TutorialTests
 			{
 				group.MoveTo(objective.transform.position, MoveType.Player);
 			}
-			try { Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive || BattleSystem.Status == BattleStatus.ActiveWin, 60); }
-			catch (Exception) { throw new Exception("DBG " + BattleSystem.Status + " obj " + Objective.m_allObjectives.Count + " " + string.Join(",", Objective.m_allObjectives.Select(o => o.m_owner)) + " units " + string.Join(",", global::Unit.m_allUnits.Select(u => u.m_team + ":" + u.HasFlag(UnitFlag.Dead))) + " groups " + string.Join(",", Group.m_allGroups.Select(g => g.m_team + "/" + g.m_units.Count))); }
+			Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive || BattleSystem.Status == BattleStatus.ActiveWin, 60);
 		}
 		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null, 20);
 		UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().transform.Find("Exit").GetComponent<Button>().onClick.Invoke();
