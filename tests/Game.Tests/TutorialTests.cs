@@ -56,8 +56,11 @@ public class TutorialTests
 	[Fact]
 	public void ANewAccountPlaysTheTutorialFromItsFirstStepToDoneAndARestartResumesIt()
 	{
-		// A new account, as a first start creates it: the camp plays the sequence of its first step.
+		// A new account, as a first start creates it: the camp plays the sequence of its first step. The shared
+		// game's account is logged in again at the end.
 		Play.Camp();
+		string id = AuthenticationSystem.UserID, password = AuthenticationSystem.UserPassword;
+		TutorialState before = Session.UserCurrent.TutoState;
 		Session.UserCurrent.TutoState = TutorialState.Undefined;
 		Session.Reboot(true, true);
 		Play.Rebooted();
@@ -110,7 +113,7 @@ public class TutorialTests
 			Skip(TutorialState.Step10_OpenCampList_1, TutorialState.Step11_CreateCamp_1);
 			Skip(TutorialState.Step11_CreateCamp_1, TutorialState.Step11_SetupArcher);
 			SetSquad(0, "sculptor", "archer");
-			Play.Until(() => user.TutoState == TutorialState.Step12_PlayerName);
+			Play.Until(() => PopupSystem.PopupDisplayed("settings"));
 
 			// A restart resumes at the saved step: the settings popup asks for the name; closed once named, the
 			// tutorial is done and the server keeps it.
@@ -135,6 +138,11 @@ public class TutorialTests
 		{
 			SceneManager.sceneLoaded -= BattleTests.SceneLoaded;
 			BattleTests.s_camera?.SetActive(true);
+			Session.UserCurrent.TutoState = before;
+			AuthenticationSystem.UserID = id;
+			AuthenticationSystem.UserPassword = password;
+			Session.Reboot(true);
+			Play.Rebooted();
 		}
 	}
 
