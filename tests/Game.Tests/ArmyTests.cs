@@ -233,7 +233,7 @@ public class ArmyTests
 	}
 
 	// A scene component whose OnEnable would need inspector fields the test doesn't use.
-	static T Hidden<T>() where T : Component
+	internal static T Hidden<T>() where T : Component
 	{
 		GameObject go = new GameObject(typeof(T).Name);
 		go.SetActive(false);

@@ -81,7 +81,6 @@ public class TutorialTests
 			Skip(TutorialState.Step3_GoBackMain, TutorialState.Step4_NotifyCampaign);
 			Skip(TutorialState.Step4_NotifyCampaign, TutorialState.Step6_ExampleEvolutionAppear1_Done);
 			Skip(TutorialState.Step6_ExampleEvolutionAppear1_Done, TutorialState.Step06_WatchingReplay);
-			Assert.Single(user.GetBattleplan("Vindil").m_plans);
 			// The raid on the outpost that the defense log (the scene's Report) shows: its replay watched, then back
 			// to the camp by its button.
 			GameObject report = new GameObject("Report", typeof(Report));
@@ -94,7 +93,7 @@ public class TutorialTests
 			Skip(TutorialState.Step7_ClickOnNewCamp, TutorialState.Step08_DefendFirstBattle);
 			Skip(TutorialState.Step08_DefendFirstBattle, TutorialState.Step08_TrainingHero);
 			// The sculptor's training, from the hero tent's list: its peasant leadership.
-			Hidden<HeroTentDisplay>().Upgrade();
+			ArmyTests.Hidden<HeroTentDisplay>().Upgrade();
 			PopupSystem.CurrentPopup.GetComponentsInChildren<HeroUpgrade>().First(h => h.GetComponent<UnitDataDisplay>().m_unit == Unit("sculptor")).m_button.onClick.Invoke();
 			EngineHost.Run(0.2f);
 			PopupSystem.CurrentPopup.GetComponentsInChildren<UnitEvolutionDisplay>().First(c => c.UnitEvolution != null && c.UnitEvolution.Category == "leadership_peasant").GetComponent<CellSelectionDisplay>().Select();
@@ -102,7 +101,7 @@ public class TutorialTests
 			PopupSystem.CurrentPopup.GetComponentsInChildren<Button>().First(b => b.name == "Buy").onClick.Invoke();
 			Play.Until(() => user.TutoState == TutorialState.Step09_UpgradePeasants);
 			// The peasant camp's upgrade.
-			CampDisplay camp = Hidden<CampDisplay>();
+			CampDisplay camp = ArmyTests.Hidden<CampDisplay>();
 			camp.m_unit = Unit("peasant");
 			camp.UpdateDisplay();
 			camp.Upgrade();
@@ -114,6 +113,7 @@ public class TutorialTests
 			Skip(TutorialState.Step11_CreateCamp_1, TutorialState.Step11_SetupArcher);
 			SetSquad(0, "sculptor", "archer");
 			Play.Until(() => PopupSystem.PopupDisplayed("settings"));
+			Assert.Single(user.GetBattleplan("Vindil").m_plans);
 
 			// A restart resumes at the saved step: the settings popup asks for the name; closed once named, the
 			// tutorial is done and the server keeps it.
@@ -155,13 +155,6 @@ public class TutorialTests
 		Play.Until(() => Session.UserCurrent.TutoState == p_next);
 	}
 
-	static T Hidden<T>() where T : Component
-	{
-		GameObject go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		return go.AddComponent<T>();
-	}
-
 	static UnitData Unit(string p_name) { return Session.AllUnits.Find(u => u.m_nameKey == "unit." + p_name + ".name"); }
 
 	// A squad as the squad editor makes it: its hero, then its troop.
@@ -190,8 +183,8 @@ public class TutorialTests
 		map.GetComponentInChildren<ConfirmBattle>().Launch();
 	}
 
-	// The battle p_launch starts, landed, started, and won by the player's squads
-	// on every objective; then the result popup's exit.
+	// The battle p_launch starts, landed, started and won by the player's squads on every objective; then the
+	// result popup's exit.
 	static void Win(Action p_launch)
 	{
 		p_launch();
