@@ -17,9 +17,9 @@ public class BattleTests : IDisposable
 	}
 
 	// Scenes are not written: what the map and UI scenes hold comes from the prefabs in Scenes/ as they load.
-	static void SceneLoaded(Scene p_scene, LoadSceneMode p_mode)
+	internal static void SceneLoaded(Scene p_scene, LoadSceneMode p_mode)
 	{
-		string content = p_scene.name.StartsWith("map.") ? "BattleMap" : p_scene.name == "BattleScene" || p_scene.name == "OutpostScene" ? p_scene.name : null;
+		string content = Session.MapCurrent != null && p_scene.name == Session.MapCurrent.m_nameKey ? "BattleMap" : p_scene.name == "BattleScene" || p_scene.name == "OutpostScene" ? p_scene.name : null;
 		if (content != null)
 		{
 			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("../tests/Game.Tests/Scenes/" + content));
@@ -295,9 +295,9 @@ public class BattleTests : IDisposable
 		Camp();
 		// Another player's conquest of Grimbold's outpost is under way: the outpost can't be attacked, its shield info opens.
 		GameServer.Account raider = OtherPlayer("Raider");
-		Play.Server.Seed(s => s.Dispatch(new GameServer.Call { Account = raider, Now = GameServer.GameState.Timestamp() }, "conquest_pvp_start_battle", new System.Text.Json.Nodes.JsonObject { ["outpost_name_key"] = "map.outpost.1" }));
+		Play.Server.Seed(s => s.Dispatch(new GameServer.Call { Account = raider, Now = GameServer.GameState.Timestamp() }, "conquest_pvp_start_battle", new System.Text.Json.Nodes.JsonObject { ["outpost_name_key"] = "Vindil" }));
 		Session.SyncLeague();
-		Play.Until(() => StagesContainer.Outposts.Single(o => o.Data.m_map.m_nameKey == "map.outpost.1").UnderAttack, 10);
+		Play.Until(() => StagesContainer.Outposts.Single(o => o.Data.m_map.m_nameKey == "Vindil").UnderAttack, 10);
 		GameObject map = WorldMap();
 		Play.Until(() => map.GetComponentsInChildren<OpenOutpost>().Any(o => o.m_title.text == "Grimbold"), 10);
 		OpenOutpost grimbold = map.GetComponentsInChildren<OpenOutpost>().First(o => o.m_title.text == "Grimbold");
@@ -465,12 +465,17 @@ public class BattleTests : IDisposable
 		AutoSaveSystem.Dirty = true;
 	}
 
-	static GameObject s_camera;
+	internal static GameObject s_camera;
 
 	// The camp's world map (the camp scene holds OpenWorldmap), opened by its button.
 	static GameObject WorldMap()
 	{
 		Camp();
+		return OpenMap();
+	}
+
+	internal static GameObject OpenMap()
+	{
 		s_camera = Camera.main.gameObject;
 		OpenWorldmap open = new GameObject("OpenWorldmap").AddComponent<OpenWorldmap>();
 		open.m_popupWorldmap = Resources.Load<GameObject>("UIWorldmap");

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using EVDENIX.Unity;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -50,6 +51,158 @@ public class TutorialTests
 		Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
 		Assert.Equal(nick, Session.UserCurrent.NickName);
 		Assert.Equal(Play.OnServer(a => a.List("camps").Count), Session.UserCurrent.m_camps.Count);
+	}
+
+	[Fact]
+	public void ANewAccountPlaysTheTutorialFromItsFirstStepToDoneAndARestartResumesIt()
+	{
+		// A new account, as a first start creates it: the camp plays the sequence of its first step. The shared
+		// game's account is logged in again at the end.
+		Play.Camp();
+		string id = AuthenticationSystem.UserID, password = AuthenticationSystem.UserPassword;
+		TutorialState before = Session.UserCurrent.TutoState;
+		Session.UserCurrent.TutoState = TutorialState.Undefined;
+		Session.Reboot(true, true);
+		Play.Rebooted();
+		SceneManager.sceneLoaded += BattleTests.SceneLoaded;
+		try
+		{
+			User user = Session.UserCurrent;
+			Skip(TutorialState.Step1_Intro, TutorialState.Training_First);
+			Skip(TutorialState.Training_First, TutorialState.Step01_EditSquad);
+			// The squad made on the beach: the dwarf leading peasants.
+			SetSquad(1, "dwarf", "peasant");
+			Play.Until(() => user.TutoState == TutorialState.Step02_CampaignHero);
+			Win(Campaign);
+			Skip(TutorialState.Step2_Conquest, TutorialState.Step03_Worldmap);
+			// The world map opened, then the attack of the tutorial's outpost, captured: the player sets its defense.
+			Map();
+			Win(() => Skip(TutorialState.Step04_ActiveCapture, TutorialState.Step04_ActiveCapture));
+			Skip(TutorialState.Step3_GoBackMain, TutorialState.Step4_NotifyCampaign);
+			Skip(TutorialState.Step4_NotifyCampaign, TutorialState.Step6_ExampleEvolutionAppear1_Done);
+			Skip(TutorialState.Step6_ExampleEvolutionAppear1_Done, TutorialState.Step06_WatchingReplay);
+			// The raid on the outpost that the defense log (the scene's Report) shows: its replay watched, then back
+			// to the camp by its button.
+			GameObject report = new GameObject("Report", typeof(Report));
+			Play.Until(() => UnityEngine.Object.FindObjectOfType<DefenseLogCell>() != null);
+			UnityEngine.Object.FindObjectOfType<DefenseLogCell>().transform.Find("Watch").GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => user.TutoState == TutorialState.Step07_BackToCamp);
+			UnityEngine.Object.Destroy(report);
+			new GameObject("OpenCamp").AddComponent<OpenCamp>().Open();
+			Play.Until(() => user.TutoState == TutorialState.Step7_ClickOnNewCamp);
+			Skip(TutorialState.Step7_ClickOnNewCamp, TutorialState.Step08_DefendFirstBattle);
+			Skip(TutorialState.Step08_DefendFirstBattle, TutorialState.Step08_TrainingHero);
+			// The sculptor's training, from the hero tent's list: its peasant leadership.
+			ArmyTests.Hidden<HeroTentDisplay>().Upgrade();
+			PopupSystem.CurrentPopup.GetComponentsInChildren<HeroUpgrade>().First(h => h.GetComponent<UnitDataDisplay>().m_unit == Unit("sculptor")).m_button.onClick.Invoke();
+			EngineHost.Run(0.2f);
+			PopupSystem.CurrentPopup.GetComponentsInChildren<UnitEvolutionDisplay>().First(c => c.UnitEvolution != null && c.UnitEvolution.Category == "leadership_peasant").GetComponent<CellSelectionDisplay>().Select();
+			EngineHost.Run(0.2f);
+			PopupSystem.CurrentPopup.GetComponentsInChildren<Button>().First(b => b.name == "Buy").onClick.Invoke();
+			Play.Until(() => user.TutoState == TutorialState.Step09_UpgradePeasants);
+			// The peasant camp's upgrade.
+			CampDisplay camp = ArmyTests.Hidden<CampDisplay>();
+			camp.m_unit = Unit("peasant");
+			camp.UpdateDisplay();
+			camp.Upgrade();
+			PopupSystem.CurrentPopup.GetComponentInChildren<EvolutionButtonsDisplay>().m_buyButton.GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => user.TutoState == TutorialState.Step10_CampaignTroop);
+			UnityEngine.Object.Destroy(camp.gameObject);
+			Win(Campaign);
+			Skip(TutorialState.Step10_OpenCampList_1, TutorialState.Step11_CreateCamp_1);
+			Skip(TutorialState.Step11_CreateCamp_1, TutorialState.Step11_SetupArcher);
+			SetSquad(0, "sculptor", "archer");
+			Play.Until(() => PopupSystem.PopupDisplayed("settings"));
+			Assert.Single(user.GetBattleplan("Vindil").m_plans);
+
+			// A restart resumes at the saved step: the settings popup asks for the name; closed once named, the
+			// tutorial is done and the server keeps it.
+			Play.Relog();
+			Assert.Equal(TutorialState.Step12_PlayerName, Session.UserCurrent.TutoState);
+			Play.Until(() => PopupSystem.PopupDisplayed("settings"));
+			string nick = "Chief" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			PopupSystem.CurrentPopup.GetComponent<GameSettings>().m_name.text = nick;
+			PopupSystem.CurrentPopup.transform.Find("Ok").GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => Play.OnServer(a => a.Nick == nick));
+			PopupSystem.CurrentPopup.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
+			Play.Until(() => Session.UserCurrent.TutoState == TutorialState.Done && GameObject.Find("Dialog") == null);
+			Play.Until(() => Play.OnServer(a => a.User["tutorial_completed"].AsArray().Any(n => (string)n == "account_creation")));
+
+			// The next log-in comes back done, with the server's camps and the hero shop the troop battle unlocked.
+			Play.Relog();
+			Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
+			Assert.Equal(Play.OnServer(a => a.List("camps").Count), Session.UserCurrent.m_camps.Count);
+			Assert.True(Session.UserCurrent.TutoShop);
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= BattleTests.SceneLoaded;
+			BattleTests.s_camera?.SetActive(true);
+			Session.UserCurrent.TutoState = before;
+			AuthenticationSystem.UserID = id;
+			AuthenticationSystem.UserPassword = password;
+			Session.Reboot(true);
+			Play.Rebooted();
+		}
+	}
+
+	// The step's dialog skipped once it has shown for 0.8 s (real time), then the next step.
+	static void Skip(TutorialState p_step, TutorialState p_next)
+	{
+		Play.Until(() => Session.UserCurrent.TutoState == p_step && GameObject.Find("Dialog") != null && GameObject.Find("Dialog").GetComponent<DialogDisplay>().m_textLeft.text == LanguageManager.GetStringForKey("tutorial." + p_step));
+		System.Threading.Thread.Sleep(850);
+		GameObject.Find("Dialog").GetComponent<DialogDisplay>().Skip();
+		Play.Until(() => Session.UserCurrent.TutoState == p_next);
+	}
+
+	static UnitData Unit(string p_name) { return Session.AllUnits.Find(u => u.m_nameKey == "unit." + p_name + ".name"); }
+
+	// A squad as the squad editor makes it: its hero, then its troop.
+	static void SetSquad(int p_index, string p_hero, string p_troop)
+	{
+		Army army = Session.UserCurrent.ActiveArmy;
+		Squad squad = army.AddSquad(TeamPlayer.Active, p_index);
+		squad.m_hero = Unit(p_hero);
+		squad.Fill(Unit(p_troop), army, false);
+	}
+
+	// The camp's world map, opened by its button.
+	static GameObject Map()
+	{
+		// The world map hides the camp's camera; the host's camera outlives the camp scene here.
+		BattleTests.s_camera?.SetActive(true);
+		return BattleTests.OpenMap();
+	}
+
+	// The current campaign stage on the world map, its battle confirmed.
+	static void Campaign()
+	{
+		GameObject map = Map();
+		Play.Until(() => map.GetComponentsInChildren<BattleDisplay>().Any(d => d.m_name.text == Session.CampaignCurrent.GetName()), 10);
+		map.GetComponentsInChildren<BattleDisplay>().First(d => d.m_name.text == Session.CampaignCurrent.GetName()).GetComponent<OpenBattle>().Launch();
+		map.GetComponentInChildren<ConfirmBattle>().Launch();
+	}
+
+	// The battle p_launch starts, landed, started and won by the player's squads on every objective; then the
+	// result popup's exit.
+	static void Win(Action p_launch)
+	{
+		p_launch();
+		Play.Until(() => BattleSystem.Status == BattleStatus.WaitingLanding && Group.m_allGroups.Count > 1, 30);
+		EngineHost.Frame();
+		GameObject.Find("BattleScene(Clone)/Start").GetComponent<Button>().onClick.Invoke();
+		Play.Until(() => BattleSystem.Status == BattleStatus.InBattle, 5);
+		foreach (Objective objective in Objective.m_allObjectives.ToList())
+		{
+			foreach (Group group in Group.m_allGroups.Where(g => g.m_team == TeamPlayer.Active))
+			{
+				group.MoveTo(objective.transform.position, MoveType.Player);
+			}
+			Play.Until(() => objective.m_owner == ObjectiveOwner.PlayerActive || BattleSystem.Status == BattleStatus.ActiveWin, 60);
+		}
+		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null, 20);
+		UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().transform.Find("Exit").GetComponent<Button>().onClick.Invoke();
+		Play.Until(() => !Session.LevelLoading && Play.Scene != "BattleScene", 30);
 	}
 
 	[Fact]
