@@ -169,7 +169,7 @@ public static class GAKey
     /// </summary>
     public static string NameForCurrency(CurrencyType p_currency)
     {
-        if (p_currency == CurrencyType.Freemium)
+        if (p_currency == CurrencyType.Freemium1)
         {
             return "gold";
         }
@@ -196,7 +196,7 @@ public static class GAKey
     /// </summary>
     public static int MetForCurrency(CurrencyType p_currency)
     {
-        if (p_currency == CurrencyType.Freemium)
+        if (p_currency == CurrencyType.Freemium1)
         {
             return MetGold;
         }

@@ -87,6 +87,8 @@ public class HQDisplay : MonoBehaviour
 
             if (popup != null)
             {
+                // The building is given the animation key this display reads, as BuildingDisplay does.
+                HQStorage.AnimationUpgradeName = HQStorage.Data.m_nameKey;
                 popup = Instantiate(popup) as GameObject;
                 popup.GetComponent<BuyHQUpgrade>().SetStorage(HQStorage);
                 PopupSystem.ShowPopup(popup);

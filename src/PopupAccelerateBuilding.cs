@@ -63,8 +63,10 @@ public class PopupAccelerateBuilding : MonoBehaviour {
         }
 
         // Closes and fires OnAccelerate even when nothing was bought or the in-app popup was
-        // opened.
+        // opened. Its Update stops too, or the zero price would close the popup OnAccelerate
+        // opens.
         PopupSystem.ClosePopup(true);
+        enabled = false;
 
         if (OnAccelerate != null) {
             OnAccelerate ();

@@ -113,11 +113,14 @@ namespace UnityEngine.UI
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         [SerializeField] protected string m_Text = "";
+        [SerializeField] protected Text m_TextComponent;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public SubmitEvent onEndEdit { get => m_OnEndEdit ??= new SubmitEvent(); set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged ??= new OnChangeEvent(); set => m_OnValueChanged = value; }
+        // The label that shows what is typed: it follows text.
+        public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
 
         public string text
         {
@@ -127,8 +130,14 @@ namespace UnityEngine.UI
                 value ??= "";
                 if (m_Text == value) return;
                 m_Text = value;
+                UpdateLabel();
                 onValueChanged.Invoke(m_Text);
             }
+        }
+
+        void UpdateLabel()
+        {
+            if (m_TextComponent != null) m_TextComponent.text = m_Text;
         }
     }
 
