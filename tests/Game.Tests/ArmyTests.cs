@@ -72,6 +72,10 @@ public class ArmyTests
 
 		forge.OpenPopup();
 		EngineHost.Run(0.2f);
+		Press("Info");
+		PopupInfoDisplay info = PopupSystem.CurrentPopup.GetComponent<PopupInfoDisplay>();
+		Assert.Equal(new[] { "Forge", "The forge makes your troops stronger." }, new[] { info.TitleLabel.text, info.DescriptionLabel.text });
+		Press("Close");
 		Card(peasant).GetComponent<CellSelectionDisplay>().Select();
 		EngineHost.Run(0.2f);
 		Assert.Equal("popup_forge_evolution", PopupSystem.CurrentPopup.GetComponent<Popup>().m_name);
@@ -324,6 +328,12 @@ public class ArmyTests
 			["units"] = new JsonArray(new JsonObject { ["name_key"] = peasant.m_nameKey, ["quantity"] = 2 }),
 			["data"] = "{\"number\":0,\"unit_type\":\"unit.peasant.name\",\"bonus\":\"\"}" });
 		GameObject camp = Camp();
+		OpenNewSquad turtle = new GameObject("Turtle").AddComponent<OpenNewSquad>();
+		turtle.m_training = new GameObject("Training");
+		turtle.Init(0, TeamPlayer.Active);
+		EngineHost.Frame();
+		// The squad's turtle on the beach counts down the three peasants to come, 25 s each.
+		Assert.Matches("^1m 1[0-5]s$", turtle.m_training.GetComponentInChildren<TurtleTrainingLoaderDisplay>().m_trainingText.text);
 		RefillTroopButton button = new GameObject("RefillTroopButton").AddComponent<RefillTroopButton>();
 		button.m_button = new GameObject("Buy");
 		EngineHost.Frame();
@@ -343,6 +353,7 @@ public class ArmyTests
 		Play.Until(() => Play.OnServer(a => J.Int(J.Objs(a.D["troops"]).First(t => J.Str(t["unit_name_key"]) == peasant.m_nameKey)["quantity"]) == 5
 			&& J.Int(a.Money["Premium"]) == premium - price && J.Objs(a.D["army"]["squads"]).Any()));
 		UnityEngine.Object.Destroy(button.gameObject);
+		UnityEngine.Object.Destroy(turtle.gameObject);
 		UnityEngine.Object.Destroy(camp);
 		Play.Relog(a => { a.D["troops"] = kept[0]; a.D["army"] = kept[1]; });
 	}

@@ -170,8 +170,14 @@ public class BattleTests : IDisposable
 		multiplan.DisplayPopup(0);
 		multiplan.ErasePlan();
 		Play.Until(() => Session.UserCurrent.GetBattleplan(map).m_plans.Count == 1 && !AutoSaveSystem.Saving, 10);
-		// The kept plan's order, moved by the player and auto-saved, comes back from the server on a new log-in.
-		Session.PlanEdited.m_squads[0].SetOrder(new Vector3(2, 0, -6), false);
+		// The squad's banner dropped back on the squad gives no order; dragged away, its order is auto-saved
+		// and comes back from the server on a new log-in.
+		Squad squad = Session.PlanEdited.m_squads[0];
+		ElementInteraction banner = squad.m_group.m_groupEdition.OrderGameObject.GetComponent<ElementInteraction>();
+		Drag(banner, squad.Position);
+		Assert.Null(squad.m_order);
+		Drag(banner, new Vector3(2, 0, -6));
+		Assert.NotNull(squad.m_order.m_transformWaypoint);
 		Play.Until(() => !AutoSaveSystem.Dirty && !AutoSaveSystem.Saving, 30);
 		Play.Relog();
 		Army plan = Session.UserCurrent.GetBattleplan(map).m_plans.Single();
@@ -192,6 +198,16 @@ public class BattleTests : IDisposable
 		Assert.Equal("UIPopupBattleResultPractice(Clone)", UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().name);
 		UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().transform.Find("Exit").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Play.Until(() => Session.State == UserState.EditingPassive && DeploymentSystem.Init, 30);
+	}
+
+	// The player's drag of an order banner to p_to (no touches here: its events as the input system raises them).
+	static void Drag(ElementInteraction p_banner, Vector3 p_to)
+	{
+		p_banner.m_onPointerDown.Invoke();
+		p_banner.transform.position = p_to;
+		p_banner.m_onDrag.Invoke();
+		p_banner.m_onPointerUp.Invoke();
+		EngineHost.Frame();
 	}
 
 	// The defense plan of an outpost the player holds, opened from the world map, with one squad in it.

@@ -43,6 +43,10 @@ public class CampTests : IDisposable
 		EngineHost.Run(0.2f);
 		Assert.Equal("Level 1", popup.m_level.text);
 		Assert.Equal("Upgrade to level 2", Buttons(popup).m_buyButtonText.text);
+		Press(popup.transform.Find("Info").gameObject);
+		UnitDataDisplay troop = PopupSystem.CurrentPopup.GetComponent<UnitDataDisplay>();
+		Assert.Equal(new[] { "Archer", "Level 1" }, new[] { troop.m_unitName.text, troop.m_levelLabel.text });
+		Press(troop.transform.Find("Close").gameObject);
 
 		Press(Buttons(popup).m_buyButton);
 		Await(a => Find(a, "camps", "camp.archer")["next_level_at"] != null);
@@ -73,9 +77,9 @@ public class CampTests : IDisposable
 	}
 
 	[Fact]
-	public void ASecondUpgradeOffersToAccelerateTheRunningOneFirst()
+	public void ASecondUpgradeOffersToAccelerateTheRunningOneThenToPayTheMissingGold()
 	{
-		Login(a => { Money(a, 5, 900); Find(a, "mines", "Freemium1")["next_level_at"] = GameState.Timestamp() + 50; });
+		Login(a => { Money(a, 5, 100); Find(a, "mines", "Freemium1")["next_level_at"] = GameState.Timestamp() + 50; });
 		CampView("unit.archer.name").Upgrade();
 		Press(Buttons(PopupSystem.CurrentPopup.GetComponent<BuyCampUpgrade>()).m_buyButton);
 
@@ -83,11 +87,16 @@ public class CampTests : IDisposable
 		Assert.Equal("Gold mine is already being upgraded. Speed it up to start upgrading Archer camp?", other.m_text.text);
 		Assert.Equal("1", other.m_premiumPrice.text);
 		Press(other.transform.Find("Buy").gameObject);
+		// Then the camp's missing gold, in premium: the popup stays open until the player buys.
+		EngineHost.Run(1);
+		PopupMissingResources missing = PopupSystem.CurrentPopup.GetComponent<PopupMissingResources>();
+		Assert.Equal("2", missing.m_premiumPrice.text);
+		Press(missing.transform.Find("Buy").gameObject);
 		Await(a => J.Int(Find(a, "mines", "Freemium1")["level"]) == 2 && Find(a, "camps", "camp.archer")["next_level_at"] != null);
 		Assert.Equal(2, Session.UserCurrent.m_mines[0].EvolutionCurrent.m_upgrade.m_level);
 		Assert.True(Camp("camp.archer").InConstruction);
-		Assert.Equal(4, Premium);
-		Assert.Equal(4, Play.OnServer(a => J.Int(a.Money["Premium"])));
+		Assert.Equal(2, Premium);
+		Assert.Equal(2, Play.OnServer(a => J.Int(a.Money["Premium"])));
 	}
 
 	[Fact]
@@ -122,6 +131,24 @@ public class CampTests : IDisposable
 	}
 
 	[Fact]
+	public void TheHQUpgradeBoughtFromItsDisplayRaisesItsLevel()
+	{
+		Login(a => Money(a, 5, 900));
+		HQDisplay hq = Created("HQDisplay").AddComponent<HQDisplay>();
+		hq.m_upgradeDisplay = hq.gameObject.AddComponent<UpgradeDisplay>();
+		hq.Upgrade();
+		Press(Buttons(PopupSystem.CurrentPopup.GetComponent<BuyHQUpgrade>()).m_buyButton);
+		Await(a => Find(a, "storages", "Freemium1")["next_level_at"] != null);
+		Assert.Equal(100, Gold);
+
+		hq.Upgrade();
+		Press(Buttons(PopupSystem.CurrentPopup.GetComponent<BuyHQUpgrade>()).m_accelerateButton);
+		Await(a => J.Int(Find(a, "storages", "Freemium1")["level"]) == 2);
+		Assert.Equal(2, Session.UserCurrent.m_storages[0].EvolutionCurrent.m_upgrade.m_level);
+		Assert.Equal(2, hq.m_upgradeDisplay.m_level);
+	}
+
+	[Fact]
 	public void BuyingAStorageAMineAndACampBuildsThemAtLevelOne()
 	{
 		Login(a =>
@@ -150,8 +177,12 @@ public class CampTests : IDisposable
 	public void HarvestingAMinePaysWhatItProducedSinceTheLastHarvest()
 	{
 		Login(a => { Money(a, 0, 500); Find(a, "mines", "Freemium1")["last_harvest_at"] = GameState.Timestamp() - 3600; });
-		Press(HarvestButton(Place<MineDisplay>(d => d.m_currencyType = CurrencyType.Freemium1)));
+		GameObject harvest = HarvestButton(Place<MineDisplay>(d => d.m_currencyType = CurrencyType.Freemium1));
+		GoogleAnalyticsV3.Hits.Clear();
+		Press(harvest);
 		Assert.Equal(600, Gold);
+		// Tracked under the gold metric.
+		Assert.Equal("100", GoogleAnalyticsV3.Hits.Single(h => h.GetValueOrDefault("action") == "Collect")["cm1"]);
 		Await(a => J.Long(Find(a, "mines", "Freemium1")["last_harvest_at"]) > GameState.Timestamp() - 60);
 		Assert.Equal(600, Gold);
 		Assert.Equal(600, Play.OnServer(a => J.Int(a.Money["Freemium1"])));

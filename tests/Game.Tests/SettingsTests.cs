@@ -127,9 +127,10 @@ public class SettingsTests
 		Play.Camp();
 		GameObject settings = OpenSettings();
 		string nick = "Renamed" + DateTime.UtcNow.Ticks % 1000;
-		settings.GetComponent<GameSettings>().m_name.text = nick;
+		settings.GetComponent<GameSettings>().m_inputField.text = nick;
 		Press(settings, "Ok");
 		Play.Until(() => GameObject.Find("UILoadingBattleResult(Clone)") == null);
+		Assert.Equal(nick, Play.OnServer(a => a.Nick));
 
 		bool music = AudioGlobalEmitter.MusicEnabled;
 		Press(settings, "Music");
@@ -152,7 +153,7 @@ public class SettingsTests
 		Play.Camp();
 		GameObject settings = OpenSettings();
 		string nick = Session.UserCurrent.NickName;
-		settings.GetComponent<GameSettings>().m_name.text = " ab ";
+		settings.GetComponent<GameSettings>().m_inputField.text = " ab ";
 		Press(settings, "Ok");
 		Assert.Null(GameObject.Find("UILoadingBattleResult(Clone)"));
 		Assert.Equal(nick, Session.UserCurrent.NickName);
@@ -160,21 +161,25 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void ChoosingTheLanguageSavesItAndReboots()
+	public void ChoosingAnotherLanguageSavesItAndTheGameRestartsInIt()
 	{
 		Play.Camp();
-		GameObject settings = OpenSettings();
-		Assert.Equal("English", settings.transform.Find("Language/Text").GetComponent<Text>().text);
-		Press(settings, "Language");
-		Transform list = PopupSystem.CurrentPopup.transform.Find("FadeEffect/List");
-		Play.Until(() => list.childCount == 1, 1);
-		Assert.Equal("English", list.GetChild(0).GetComponentInChildren<Text>().text);
-		Assert.False(list.GetChild(0).GetComponent<Button>().interactable);
-
-		PlayerPrefs.DeleteKey("Language");
-		list.GetChild(0).GetComponent<Button>().onClick.Invoke();
-		Assert.Equal("English", PlayerPrefs.GetString("Language"));
+		Button[] languages = Languages();
+		Assert.Equal(new[] { "English", "Français" }, languages.Select(b => b.GetComponentInChildren<Text>().text));
+		Assert.False(languages[0].interactable);
+		languages[1].onClick.Invoke();
+		Assert.Equal("French", PlayerPrefs.GetString("Language"));
 		Play.Rebooted();
+		GameObject settings = OpenSettings();
+		Assert.Equal("Français", settings.transform.Find("Language/Text").GetComponent<Text>().text);
+		Assert.Equal(AudioGlobalEmitter.MusicEnabled ? "Activé" : "Désactivé", settings.transform.Find("Music/Text").GetComponent<Text>().text);
+
+		// Back to English for the other tests.
+		PopupSystem.CloseAllPopups();
+		Languages()[0].onClick.Invoke();
+		Play.Rebooted();
+		Assert.Equal("Level [1]", LanguageManager.GetStringForKey("common.level"));
+		Play.Until(() => PushManager.Language == "English", 10);
 	}
 
 	[Fact]
@@ -191,7 +196,8 @@ public class SettingsTests
 		Press(link, "Choice/OldDevice");
 		Press(link, "Platform/Android");
 		AssertError("This code was made for another platform.");
-		PopupSystem.ClosePopup();
+		Press(PopupSystem.CurrentPopup, "Button");
+		Assert.Same(link, PopupSystem.CurrentPopup);
 		Press(link, "Platform/Computer");
 		Assert.False(link.transform.Find("Platform").gameObject.activeSelf);
 		AssertError("Sign in to Google Play Games first.");
@@ -319,6 +325,15 @@ public class SettingsTests
 		GameObject settings = PopupSystem.CreateAndShowPopup(Resources.Load<GameObject>("UIPopupSettings"));
 		EngineHost.Frame();
 		return settings;
+	}
+
+	// The buttons of the language list, as the settings' language button opens it.
+	static Button[] Languages()
+	{
+		Press(OpenSettings(), "Language");
+		Transform list = PopupSystem.CurrentPopup.transform.Find("FadeEffect/List");
+		Play.Until(() => list.childCount == 2, 1);
+		return list.Cast<Transform>().Select(b => b.GetComponent<Button>()).ToArray();
 	}
 
 	// The store, as the camp's premium button opens it, once its products are listed.
