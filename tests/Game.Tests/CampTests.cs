@@ -133,6 +133,7 @@ public class CampTests : IDisposable
 	[Fact]
 	public void TheHQUpgradeBoughtFromItsDisplayRaisesItsLevel()
 	{
+		// No storage display in the scene names the storage's upgrade animation: the HQ display does.
 		Login(a => Money(a, 5, 900));
 		HQDisplay hq = Created("HQDisplay").AddComponent<HQDisplay>();
 		hq.m_upgradeDisplay = hq.gameObject.AddComponent<UpgradeDisplay>();
