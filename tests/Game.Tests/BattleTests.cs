@@ -251,7 +251,7 @@ public class BattleTests : IDisposable
 		// The player drags each skill onto the attackers' landing (the meteor onto the left turtle, the orb far off) and lets it go.
 		Vector3 left = new Vector3(-5, 0, -8), orb = new Vector3(-20, 0, 20);
 		var places = new System.Collections.Generic.Dictionary<string, Vector3> { { "TrapFlask", new Vector3(0, 0, -8) }, { "IceTrap", left }, { "Bird", left }, { "Meteor", new Vector3(-6, 0, -14) }, { "Teleporter", orb } };
-		foreach (ElementInteraction skill in UnityEngine.Object.FindObjectsOfType<ElementInteraction>())
+		foreach (ElementInteraction skill in UnityEngine.Object.FindObjectsOfType<ElementInteraction>().Where(e => places.ContainsKey(e.name.Split('_')[0])))
 		{
 			skill.transform.position = places[skill.name.Split('_')[0]];
 			skill.m_onPointerUp.Invoke();
