@@ -133,6 +133,11 @@ public class TutorialTests
 			Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
 			Assert.Equal(Play.OnServer(a => a.List("camps").Count), Session.UserCurrent.m_camps.Count);
 			Assert.True(Session.UserCurrent.TutoShop);
+			// Until the first purchase, the hero shop opens with its hint.
+			new GameObject("BuySystem").AddComponent<BuySystem>().m_popupBuyHero = Resources.Load<GameObject>("UIPopupBuyHero");
+			BuySystem.OpenBuyHero();
+			Play.Until(() => GameObject.Find("Dialog")?.GetComponent<DialogDisplay>().m_textLeft.text == LanguageManager.GetStringForKey("tutorial.heroshop"));
+			GameObject.Find("Dialog").GetComponent<DialogDisplay>().Skip();
 		}
 		finally
 		{
