@@ -34,7 +34,7 @@ public static class ActionSystemTutorial
 		if (!Session.Replays.Exists((Replay r) => r.m_userActiveName == "Raider77"))
 		{
 			Session.UserCurrent.m_replayNew = true;
-			Replay replay = new Replay(string.Empty, Utils.Timestamp(true), "Raider77", "Defender12", true);
+			Replay replay = new Replay(string.Empty, Utils.Timestamp(true), "Raider77", "Vindil", true);
 			replay.m_passiveUserLoot = new Price(CurrencyType.Freemium1, 0);
 			replay.m_battleType = BattleType.RaidPVP;
 			// The stage is stored on the replay so it can be recognised as the sample replay.

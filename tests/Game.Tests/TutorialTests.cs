@@ -13,47 +13,6 @@ public class TutorialTests
 {
 	#region tutorial
 	[Fact]
-	public void ANewAccountGoesThroughTheTutorialToItsNameAndTheServerKeepsItDone()
-	{
-		Play.Camp();
-		User user = Session.UserCurrent;
-		UnitData archer = Session.AllUnits.Find(u => u.m_nameKey == "unit.archer.name");
-
-		// The tutorial sequences set each step in turn; every step rebuilds the player's world.
-		ActionSystemTutorial.SetTutorialState(null, null, TutorialState.Step1_Intro);
-		Assert.Single(user.m_camps);
-		Assert.Equal(1, user.m_camps[0].EvolutionCurrent.m_upgrade.m_level);
-		Assert.DoesNotContain(archer, user.m_unlockedUnits);
-		Assert.Single(StagesContainer.Outposts);
-		for (TutorialState step = TutorialState.Training_First; step <= TutorialState.Step12_PlayerName; step++)
-		{
-			ActionSystemTutorial.SetTutorialState(null, null, step);
-		}
-		Assert.Contains(archer, user.m_unlockedUnits);
-		Assert.Equal(new[] { 2, 1 }, user.m_camps.Select(c => c.EvolutionCurrent.m_upgrade.m_level));
-		Assert.Equal(2, StagesContainer.Outposts.Count);
-
-		// The last step: the player's name, then the scene's tutorial sequence completes the tutorial.
-		string nick = "Tuto" + Guid.NewGuid().ToString("N").Substring(0, 6);
-		bool named = false;
-		Session.EditName((values, success) => named = success, nick);
-		Play.Until(() => named);
-		SequencePlayer player = Scene<SequencePlayer>(p => p.m_sequenceBase = Sequence(
-			Condition("OnStart", ConditionMode.All, "Reached", null, Method("ActionSystemCondition/TutorialState", "Step12_PlayerName")),
-			Custom("Reached", "ActionSystemTutorial/CompleteTutorial", "Completed", "account_creation"),
-			Custom("Completed", "ActionSystemTutorial/SetTutorialState", null, "Done")));
-		Assert.Equal(TutorialState.Done, user.TutoState);
-		Play.Until(() => Play.OnServer(a => a.User["tutorial_completed"].AsArray().Any(s => (string)s == "account_creation")));
-		UnityEngine.Object.Destroy(player.gameObject);
-
-		// A new start reads the tutorial back as done, with the name and the server's camps.
-		Play.Relog();
-		Assert.Equal(TutorialState.Done, Session.UserCurrent.TutoState);
-		Assert.Equal(nick, Session.UserCurrent.NickName);
-		Assert.Equal(Play.OnServer(a => a.List("camps").Count), Session.UserCurrent.m_camps.Count);
-	}
-
-	[Fact]
 	public void ANewAccountPlaysTheTutorialFromItsFirstStepToDoneAndARestartResumesIt()
 	{
 		// A new account, as a first start creates it: the camp plays the sequence of its first step. The shared
@@ -70,9 +29,13 @@ public class TutorialTests
 			User user = Session.UserCurrent;
 			Skip(TutorialState.Step1_Intro, TutorialState.Training_First);
 			Skip(TutorialState.Training_First, TutorialState.Step01_EditSquad);
-			// The squad made on the beach: the dwarf leading peasants.
-			SetSquad(1, "dwarf", "peasant");
-			Play.Until(() => user.TutoState == TutorialState.Step02_CampaignHero);
+			// The dialog's skip gives the squad on the beach: the dwarf leading peasants.
+			Skip(TutorialState.Step01_EditSquad, TutorialState.Step02_CampaignHero);
+			// A restart before Done keeps no army: the step gives the squad again, and its battle is launched.
+			Play.Relog();
+			user = Session.UserCurrent;
+			Assert.Equal(TutorialState.Step02_CampaignHero, user.TutoState);
+			Play.Until(() => user.ActiveArmy.m_squads.Count == 1 && user.ActiveArmy.m_squads[0].m_hero == Unit("dwarf"));
 			Win(Campaign);
 			Skip(TutorialState.Step2_Conquest, TutorialState.Step03_Worldmap);
 			// The world map opened, then the attack of the tutorial's outpost, captured: the player sets its defense.
@@ -85,6 +48,7 @@ public class TutorialTests
 			// to the camp by its button.
 			GameObject report = new GameObject("Report", typeof(Report));
 			Play.Until(() => UnityEngine.Object.FindObjectOfType<DefenseLogCell>() != null);
+			Assert.Contains(LanguageManager.GetStringForKey("Vindil"), UnityEngine.Object.FindObjectOfType<DefenseLogCell>().m_replayMap.text);
 			UnityEngine.Object.FindObjectOfType<DefenseLogCell>().transform.Find("Watch").GetComponent<Button>().onClick.Invoke();
 			Play.Until(() => user.TutoState == TutorialState.Step07_BackToCamp);
 			UnityEngine.Object.Destroy(report);
@@ -111,16 +75,24 @@ public class TutorialTests
 			Win(Campaign);
 			Skip(TutorialState.Step10_OpenCampList_1, TutorialState.Step11_CreateCamp_1);
 			Skip(TutorialState.Step11_CreateCamp_1, TutorialState.Step11_SetupArcher);
-			SetSquad(0, "sculptor", "archer");
+			Skip(TutorialState.Step11_SetupArcher, TutorialState.Step12_PlayerName);
 			Play.Until(() => PopupSystem.PopupDisplayed("settings"));
+			Assert.Equal(new[] { "dwarf", "sculptor" }, user.ActiveArmy.m_squads.Select(q => q.m_hero.m_nameKey.Split('.')[1]));
 			Assert.Single(user.GetBattleplan("Vindil").m_plans);
+			Assert.Equal(new[] { 2, 1 }, user.m_camps.Select(c => c.EvolutionCurrent.m_upgrade.m_level));
+			Assert.Equal(2, StagesContainer.Outposts.Count);
 
 			// A restart resumes at the saved step: the settings popup asks for the name; closed once named, the
 			// tutorial is done and the server keeps it.
 			Play.Relog();
 			Assert.Equal(TutorialState.Step12_PlayerName, Session.UserCurrent.TutoState);
 			Play.Until(() => PopupSystem.PopupDisplayed("settings"));
+			// A name of two letters is refused.
 			string nick = "Chief" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			PopupSystem.CurrentPopup.GetComponent<GameSettings>().m_name.text = "Ab";
+			PopupSystem.CurrentPopup.transform.Find("Ok").GetComponent<Button>().onClick.Invoke();
+			Play.Settle();
+			Assert.NotEqual("Ab", Play.OnServer(a => a.Nick));
 			PopupSystem.CurrentPopup.GetComponent<GameSettings>().m_name.text = nick;
 			PopupSystem.CurrentPopup.transform.Find("Ok").GetComponent<Button>().onClick.Invoke();
 			Play.Until(() => Play.OnServer(a => a.Nick == nick));
@@ -151,25 +123,19 @@ public class TutorialTests
 		}
 	}
 
-	// The step's dialog skipped once it has shown for 0.8 s (real time), then the next step.
+	// The step's dialog skipped once it has shown for 0.8 s (real time), then the next step; a tap before is no skip.
 	static void Skip(TutorialState p_step, TutorialState p_next)
 	{
 		Play.Until(() => Session.UserCurrent.TutoState == p_step && GameObject.Find("Dialog") != null && GameObject.Find("Dialog").GetComponent<DialogDisplay>().m_textLeft.text == LanguageManager.GetStringForKey("tutorial." + p_step));
+		GameObject.Find("Dialog").GetComponent<DialogDisplay>().Skip();
+		EngineHost.Frame();
+		Assert.Equal(p_step, Session.UserCurrent.TutoState);
 		System.Threading.Thread.Sleep(850);
 		GameObject.Find("Dialog").GetComponent<DialogDisplay>().Skip();
 		Play.Until(() => Session.UserCurrent.TutoState == p_next);
 	}
 
 	static UnitData Unit(string p_name) { return Session.AllUnits.Find(u => u.m_nameKey == "unit." + p_name + ".name"); }
-
-	// A squad as the squad editor makes it: its hero, then its troop.
-	static void SetSquad(int p_index, string p_hero, string p_troop)
-	{
-		Army army = Session.UserCurrent.ActiveArmy;
-		Squad squad = army.AddSquad(TeamPlayer.Active, p_index);
-		squad.m_hero = Unit(p_hero);
-		squad.Fill(Unit(p_troop), army, false);
-	}
 
 	// The camp's world map, opened by its button.
 	static GameObject Map()
