@@ -279,7 +279,7 @@ public static class ActionSystemCondition
 
     public static bool PracticeMode(Sequence p_sequence, bool p_enabled)
     {
-        return Session.Practice;
+        return Session.Practice == p_enabled;
 
     }
 
@@ -450,11 +450,11 @@ public static class ActionSystemCondition
         object ownerEl = p_sequence.GetElement(p_group, null);
         // The type match is exact: only a Group or a Unit element is resolved, and any other
         // element leaves owner null, so the result is !p_yes.
-        if (ownerEl.GetType() == typeof(Group))
+        if (ownerEl != null && ownerEl.GetType() == typeof(Group))
         {
             owner = ownerEl as Group;
         }
-        else if(ownerEl.GetType() == typeof(Unit))
+        else if(ownerEl != null && ownerEl.GetType() == typeof(Unit))
         {
             Unit u = ownerEl as Unit;
             owner = u.m_group;
