@@ -353,9 +353,8 @@ public static class ActionSystemCustomMethod
                 }
             }
 
-            // Uses Dictionary.Add, so a second run with the same destination key throws instead of
-            // overwriting it.
-            p_sequence.m_context.Add(p_groupDest, result);
+            // A second run with the same destination key overwrites the earlier list.
+            p_sequence.m_context[p_groupDest] = result;
         }
     }
 
