@@ -4,9 +4,9 @@ public static class ActionSystemEffect
 	{
 		var unit = (Unit)p_effect.m_target;
 
-		// Positive values heal and negative values damage; zero changes nothing. Healing skips the
-		// m_life null check that the damage branch makes.
-		if (p_effect.m_computedEffectIntValue > 0)
+		// Positive values heal and negative values damage; zero changes nothing. Both branches
+		// make the same m_life null check.
+		if (p_effect.m_computedEffectIntValue > 0 && unit.m_life != null)
 		{
 			unit.m_life.RegisterLifeModification(p_effect.m_computedEffectIntValue, p_effect.m_template.m_tag, (UnityEngine.Vector3)p_effect.m_context[SequenceSystem.kSelfPos]);
 		}
