@@ -23,9 +23,8 @@ public static class ActionSystemTargeting
 
 			if( sourceAgent != null && sourceAgent.m_transform != null )
 			{
-				// The source uses localPosition but targets use world position, so both should
-				// share a parent space.
-				sourcePosition = sourceAgent.m_transform.localPosition;
+				// The source and the targets both use world position.
+				sourcePosition = sourceAgent.m_transform.position;
 				founded = true;
 			}
 		}
