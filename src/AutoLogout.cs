@@ -209,7 +209,7 @@ public class AutoLogout : MonoBehaviour
 
 			if (remainingTime > 5)
 			{
-				string notif = LanguageManager.GetStringForKey("localnotification.troops").Replace("[LEAGUE]", Session.LeagueCurrent.Data.NameLocalized);
+				string notif = LanguageManager.GetStringForKey("localnotification.troops").Replace("[LEAGUE]", (Session.LeagueCurrent != null && Session.LeagueCurrent.Data != null) ? Session.LeagueCurrent.Data.NameLocalized : string.Empty);
 
 				AndroidNotificationManager.Instance.ScheduleLocalNotification("Battleplans", notif, remainingTime);
 				SaveLocalData();
