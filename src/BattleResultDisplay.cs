@@ -164,9 +164,9 @@ public class BattleResultDisplay : MonoBehaviour
 			if (league_point != 0)
 			{
 				m_league.SetActive(true);
-				// The starting display is the reward at 0% objectives plus the user's points, not
-				// the final total.
-				UpdateLeaguePoint(_result.m_reward.ComputeRewardLeaguePoint(0) + _result.m_activeUserLeaguePoints);
+				// With a reward, the starting display is the reward at 0% objectives plus the user's
+				// points, not the final total; without one it is the final total.
+				UpdateLeaguePoint(_result.m_reward != null ? _result.m_reward.ComputeRewardLeaguePoint(0) + _result.m_activeUserLeaguePoints : league_point);
 			}
 			else
 			{

@@ -35,6 +35,9 @@ public class LeagueTests
 		Play.Until(() => point.m_owner == ObjectiveOwner.PlayerActive, 10);
 		Assert.True(CommandSystem.CurrentFrame >= 30);
 		Play.Until(() => BattleSystem.Status == BattleStatus.ActiveWin, 10);
+		// The result popup shows the league points the battle's record holds.
+		Play.Until(() => UnityEngine.Object.FindObjectOfType<BattleResultDisplay>() != null, 10);
+		Assert.Equal("12", UnityEngine.Object.FindObjectOfType<BattleResultDisplay>().m_leagueValue.text);
 
 		// The result popup's exit button.
 		NotificationCenter.Notify(null, "Exit");
@@ -229,6 +232,7 @@ public class LeagueTests
 		taken.Frame = 30;
 		BattleResult result = new BattleResult(BattleType.RaidPVP, p_activeWins ? BattleStatus.ActiveWin : BattleStatus.ActiveLose, true, 1, 1, false);
 		result.m_rewardPrice = new Price();
+		result.m_rewardLeaguePoint = 12;
 		CommandData end = new CommandData(new CommandBattleEnd(result, true));
 		record.Record(end);
 		end.Frame = 60;
