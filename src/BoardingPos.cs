@@ -97,6 +97,7 @@ public class BoardingPos {
             // Zero marks "not taken yet"; UpdateLanding captures the real start position on the
             // first jump frame.
             m_startPos = Vector3.zero;
+            _landingPos = Vector3.zero;
             _jumpTimeCurrent = 0f;
             _postLandingDelayCurrent = 0f;
             // Staggers units by id so they do not jump together: ids ending in 0 to 9 wait 0 to
@@ -170,8 +171,8 @@ public class BoardingPos {
                 if(m_startPos == Vector3.zero) {
                     m_startPos = m_unit.m_transform.position;
                 }
-                // Cached once per unit and never cleared here, so later landings reuse the first
-                // sampled point; each unit is offset by id around the landing transform.
+                // Sampled once per landing, as SetLanding clears it; each unit is offset by id
+                // around the landing transform.
                 if(_landingPos == Vector3.zero) {
                     NavMeshHit hit;
                     NavMesh.SamplePosition(m_landingTransform.position + GroupMove.OffsetPos(m_unit.m_id % 10, 10) * Session.Data.m_unitSeparation / 3f, out hit, 10f, -1);
