@@ -39,6 +39,11 @@ public abstract class BuyBuildingUpgrade : MonoBehaviour
         StartUpdateDisplay();
     }
 
+    private void OnDisable()
+    {
+        _coroutine = false;
+    }
+
     private void OnDestroy()
     {
         StopAllCoroutines();
@@ -110,7 +115,7 @@ public abstract class BuyBuildingUpgrade : MonoBehaviour
         if (m_title != null)
         {
             string upgradeTitle = GetTitleString();
-            if(upgradeTitle == null)
+            if(upgradeTitle == null && GetBuilding() != null)
             {
                 upgradeTitle = EVDENIX.Unity.LanguageManager.GetStringForKey("upgradecamp.title") + GetBuilding().EvolutionCurrent.m_upgrade.m_level;
             }
