@@ -65,10 +65,13 @@ public class BuyUnit : MonoBehaviour
         _unit = p_data;
         
         // The rank string uses the next ordinal: owning zero units reads rank key 1.
-        int numberUnit = Session.UserCurrent.UnitRoster.NumberOfUnit(_unit);
+        int numberUnit = _unit != null ? Session.UserCurrent.UnitRoster.NumberOfUnit(_unit) : 0;
         string rank = LanguageManager.GetStringForKey("league.rank." + (1 + numberUnit));
-        // _unit is dereferenced here before the null check below, so a null unit throws here.
-        m_buttonLabel.text = LanguageManager.GetStringForKey("buyhero.button").Replace("[1]", rank).Replace("[UNIT]", _unit.LocalizedName);
+        // The label names the unit only when unit data is given.
+        if (_unit != null)
+        {
+            m_buttonLabel.text = LanguageManager.GetStringForKey("buyhero.button").Replace("[1]", rank).Replace("[UNIT]", _unit.LocalizedName);
+        }
 
         if (_unit != null
 			&& _unit.m_availability == Availability.Available
