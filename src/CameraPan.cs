@@ -214,7 +214,7 @@ public class CameraPan : MonoBehaviour, IInputController
 
                     if (_velocity != Vector3.zero)
                     {
-                        _transform.position = _transform.position + _velocity;
+                        _transform.position = positionOffset;
                         ConstrainToBounds();
                     }
                 }
