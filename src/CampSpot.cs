@@ -87,9 +87,9 @@ public class CampSpot : MonoBehaviour
                         // second.
                         unit.m_transform.rotation = Quaternion.Lerp(unit.m_transform.rotation, Quaternion.Euler(euler), Time.deltaTime * 5);
 
-                        // Arrival counts only once the yaw is within 1 degree. The raw angle
-                        // difference is used, so headings on either side of 0/360 never match.
-                        if (Mathf.Abs(unit.m_transform.rotation.eulerAngles.y - euler.y) < 1)
+                        // Arrival counts only once the yaw is within 1 degree. The shortest angle
+                        // difference is used, so headings on either side of 0/360 also match.
+                        if (Mathf.Abs(Mathf.DeltaAngle(unit.m_transform.rotation.eulerAngles.y, euler.y)) < 1)
                         {
                             _unitReachSpot = true;
                             if (m_sequenceOnEnter != null)

@@ -74,11 +74,12 @@ namespace UnityEngine
 		public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
 		public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
-		public static float LerpAngle(float a, float b, float t)
+		public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
+
+		public static float DeltaAngle(float current, float target)
 		{
-			float delta = Repeat(b - a, 360f);
-			if (delta > 180f) delta -= 360f;
-			return a + delta * Clamp01(t);
+			float delta = Repeat(target - current, 360f);
+			return delta > 180f ? delta - 360f : delta;
 		}
 
 		public static float MoveTowards(float current, float target, float maxDelta) =>
