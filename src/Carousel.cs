@@ -110,8 +110,9 @@ public class Carousel : MonoBehaviour
 				}
 				else
 				{
-					// Vertical cells stack downward from the bottom padding, each one a cell plus
+					// Vertical cells stack downward from the top padding, each one a cell plus
 					// margin lower.
+					zero.y = 0f - m_paddingTop;
 					zero.y -= m_cellSize.y * (float)i;
 					zero.y -= m_cellMargin * (float)i;
 					zero.y -= m_cellSize.y * 0.5f;
