@@ -31,8 +31,9 @@ public class ColorTeam : MonoBehaviour {
 
     public void Start() {
         if (m_colorOnStart) {
-            // Start runs before any SetTeam call here, so the team is m_defaultTeam while ColorKey
-            // is computed from the field's current value.
+            // Start runs before any SetTeam call here, so the field is set to m_defaultTeam before
+            // ColorKey is computed from it.
+            _currentTeam = m_defaultTeam;
             UpdateDisplay(m_defaultTeam, ColorKey, true);
         }
     }
