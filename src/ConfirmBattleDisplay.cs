@@ -243,6 +243,10 @@ public class ConfirmBattleDisplay : MonoBehaviour {
 			// Fill requirement if need be
 			if(p_done == false)
 			{
+				// Remove icons from a previous fill
+				foreach(Transform p_child in m_requirementRoot)
+					GameObject.Destroy(p_child.gameObject);
+
 				// Instanciate hero icon and put if valid or not
 				for(int i=0; i<p_units.Count; i++)
 				{
