@@ -67,13 +67,13 @@ namespace EVDENIX.Unity {
                 yield return null;
             }
 
+            // Snapshot of every object taken before the new level's objects are expected to exist.
+            GameObject[] prior = FindObjectsOfType<GameObject>();
+
             // Activate the Scene
             m_AsyncLoadOperation.allowSceneActivation = true;
 
             yield return new WaitForEndOfFrame();
-
-            // Snapshot of every object taken before the new level's objects are expected to exist.
-            GameObject[] prior = FindObjectsOfType<GameObject>();
 
             yield return null;
 
@@ -81,9 +81,6 @@ namespace EVDENIX.Unity {
             while (!m_AsyncLoadOperation.isDone)
             {
                 yield return new WaitForEndOfFrame();
-                // The snapshot is retaken every frame, so it holds the last frame before loading
-                // reported done.
-                prior = FindObjectsOfType<GameObject>();
                 yield return null;
             }
 
