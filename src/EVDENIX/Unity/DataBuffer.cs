@@ -87,6 +87,10 @@ namespace EVDENIX.Unity
 			T _object = default(T);
 			Debug.Log("fetch object in database");
 			_object = p_database.Get<T>(p_id, p_listNodeName, p_nodeName, true);
+			if (_object == null)
+			{
+				return _object;
+			}
 			// Drops one entry before the add, so the cache holds at most _bufferSize records.
 			if (_objectIdList.Count == _bufferSize)
 			{
