@@ -321,17 +321,19 @@ public class TutorialTests
 		}
 		Effect tick = Add("tick", EffectIndirectTrigger.EachTick);
 		Effect end = Add("end", EffectIndirectTrigger.AtEnd, EffectSystem.m_tickRate);
+		Effect late = Add("late", EffectIndirectTrigger.AtEnd);
 		Effect raise = Add("raise", EffectIndirectTrigger.RaiseOnTrue);
 		EngineHost.Run(0.1f);
 		Effect again = Add("tick", EffectIndirectTrigger.EachTick);
 		EngineHost.Run(1.3f);
 
-		// Ticks every 0.5 s: twice before its end at 1.1 s; AtEnd once, on the tick that ends it.
+		// Ticks every 0.5 s: twice before its end at 1.1 s; AtEnd once, when it ends, on a tick or between two.
 		Assert.Equal(10, tick.m_cumulatedComputedValueEffect);
 		Assert.Equal(0, again.m_cumulatedComputedValueEffect);
 		Assert.Equal(5, raise.m_cumulatedComputedValueEffect);
 		Assert.Equal(5, end.m_cumulatedComputedValueEffect);
-		Assert.False(EffectSystem.HasStatus(target, "tick") || EffectSystem.HasStatus(target, "raise") || EffectSystem.HasStatus(target, "end"));
+		Assert.Equal(5, late.m_cumulatedComputedValueEffect);
+		Assert.False(EffectSystem.HasStatus(target, "tick") || EffectSystem.HasStatus(target, "raise") || EffectSystem.HasStatus(target, "end") || EffectSystem.HasStatus(target, "late"));
 	}
 	#endregion
 

@@ -53,14 +53,15 @@ namespace EVDENIX.Unity
 					// The tick counter is reset to zero rather than reduced, so leftover time is
 					// dropped. With steps of 0.3 and a rate of 0.5, ticks fall every 0.6.
 					_currentTick = 0;
-					// An AtEnd effect applies only if the finishing step also completes a tick.
 					if (!m_isFinished && m_template.m_indirectTrigger == EffectIndirectTrigger.EachTick)
-						Apply();
-					else if (m_isFinished && m_template.m_indirectTrigger == EffectIndirectTrigger.AtEnd)
 						Apply();
 				}
 
-				if (m_isFinished)
+				// An AtEnd effect applies on the finishing step, whether or not it completes a tick.
+				if (m_isFinished && m_template.m_indirectTrigger == EffectIndirectTrigger.AtEnd)
+					Apply();
+
+				if (m_isFinished && m_target != null)
 				{
 					EffectSystem.RemoveStatus(m_target, this);
 				}
