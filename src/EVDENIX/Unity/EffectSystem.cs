@@ -113,6 +113,8 @@ namespace EVDENIX.Unity
 			if (Instance._managers.TryGetValue(p_object, out unitStatus))
 			{
 				unitStatus.RemoveAllStatus();
+				// Process the queued removals now, so each status is unapplied before the manager goes.
+				unitStatus.UpdateStatus(0f);
 			}
 			// The manager is dropped even when none was found. A later add for this object starts
 			// a fresh one.
