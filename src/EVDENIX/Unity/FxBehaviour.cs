@@ -38,6 +38,7 @@ namespace EVDENIX.Unity
 		private float						_maxBendHeight;
 		private float						_bendAngle;
 		private Vector3						_moveVector;
+		private Coroutine					_moveRoutine;
 
 		public void OnDestroy()
 		{
@@ -106,7 +107,7 @@ namespace EVDENIX.Unity
 			if (p_destinations != null)
 			{
 				// Destinations that resolve to no transform add nothing to the slot and position
-				// lists. Vector3 destinations add a position but no slot.
+				// lists. Vector3 destinations add a position and an empty slot.
 				for (int i = 0; i < p_destinations.Count; i++)
 				{
 					object dest = p_destinations[i];
@@ -114,6 +115,7 @@ namespace EVDENIX.Unity
 					{
 						if (dest.GetType() == typeof(Vector3))
 						{
+							_destinationsSlot.Add(null);
 							_destinationsPos.Add((Vector3)dest);
 						}
 						else
@@ -181,7 +183,7 @@ namespace EVDENIX.Unity
 				// Initial direction; only move-through flights keep it.
 				_moveVector = (_destinationsPos[0] - _sourcePos).normalized;
 				
-				StartCoroutine(Move());
+				_moveRoutine = StartCoroutine(Move());
 			}
 
 			// Move-through flights never arrive, so their removal is scheduled up front.
@@ -203,7 +205,7 @@ namespace EVDENIX.Unity
 			m_fxData.Finish(m_sequence, NotificationParameter.Set(new object[] {
 					SequenceSystem.kHittenObject, tempDestionations
 				}));
-			if (m_fxData.m_changeParentOnReach && _destinationsSlot.Count > 0)
+			if (m_fxData.m_changeParentOnReach && _destinationsSlot.Count > 0 && _destinationsSlot[0] != null)
 			{
 				// Keeps the world position while attaching to the reached slot.
 				_transform.SetParent(_destinationsSlot[0], true);
@@ -312,6 +314,14 @@ namespace EVDENIX.Unity
 							{
 								_transform.position = destination;
 								DestinationReached();
+								if (_destinationsPos.Count > 0)
+								{
+									_sourcePos = destination;
+									_distance = (_sourcePos - _destinationsPos[0]).magnitude;
+									if (_moveRoutine != null)
+										StopCoroutine(_moveRoutine);
+									_moveRoutine = StartCoroutine(Move());
+								}
 								Clean();
 								return;
 							}
