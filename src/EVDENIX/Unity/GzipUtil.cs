@@ -24,10 +24,9 @@ namespace EVDENIX.Unity
                 {
                     l_gs.Write(l_bytes, 0, l_bytes.Length);
                 }
-                // Compressed bytes are decoded as UTF-8 text, so invalid sequences become
-                // replacement characters and the result cannot be expected to decompress back to
-                // the input.
-                l_compressedString = Encoding.UTF8.GetString(l_mso.ToArray());
+                // Compressed bytes are encoded as Base64 text, so the result decodes back to the
+                // exact gzip bytes.
+                l_compressedString = System.Convert.ToBase64String(l_mso.ToArray());
             }
             return l_compressedString;
         }
