@@ -81,9 +81,9 @@ namespace EVDENIX.Unity
                 }
                 else if (values.Contains("error"))
                 {
-                    // ParseFailed notifies every listener in the batch, including ones already
-                    // called with success above.
-                    ParseFailed(values, p_methodsName, p_listeners, p_requestID);
+                    // ParseFailed notifies the listeners from this entry onward, not the ones
+                    // already called with success above.
+                    ParseFailed(values, p_methodsName.GetRange(i, p_methodsName.Count - i), p_listeners, p_requestID);
                     break;
                 }
                 else
