@@ -513,7 +513,7 @@ namespace EVDENIX.Unity
                 }
 			}
 
-			if (carrierStatus == 1000)
+			if (carrierStatus == 1000 && p_postRequest.error != null)
 			{
 				// Here the code must open the error text: "500 Internal Server Error" gives 500.
 				System.Text.RegularExpressions.Match matchError = System.Text.RegularExpressions.Regex.Match(p_postRequest.error, @"^(\d{3})");
