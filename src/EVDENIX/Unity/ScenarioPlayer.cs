@@ -47,8 +47,8 @@ namespace EVDENIX.Unity
             {
                 foreach (StepAction action in step.m_stepActions)
                 {
-                    // An OnTime action fires once. It then stays in _actionToRemove, which is
-                    // never cleared, so it is skipped from then on.
+                    // An OnTime action fires once. It then stays in _actionToRemove until its
+                    // step is removed, so it is skipped from then on.
                     if (action != null && !_actionToRemove.Contains(action))
                     {
                         if (action.m_trigger == StepActionTrigger.OnTime && m_timers.ContainsKey(action))
@@ -75,13 +75,14 @@ namespace EVDENIX.Unity
                 }
             }
 
-            // LoadStep can run OnEnter actions that queue more steps into _stepToAdd while this
-            // loop enumerates it.
-            foreach (StepData step in _stepToAdd)
+            // LoadStep can run OnEnter actions that queue more steps into _stepToAdd; those are
+            // loaded on the next frame.
+            List<StepData> stepsToLoad = new List<StepData>(_stepToAdd);
+            _stepToAdd.Clear();
+            foreach (StepData step in stepsToLoad)
             {
                 LoadStep(step);
             }
-            _stepToAdd.Clear();
         }
 
         public void MoveStepToOther(StepData p_stepOrigin, StepData p_stepDestination)
@@ -135,6 +136,7 @@ namespace EVDENIX.Unity
                 if (action.m_trigger == StepActionTrigger.OnTime)
                 {
                     m_timers.Remove(action);
+                    _actionToRemove.Remove(action);
                 }
             }
 
@@ -152,8 +154,9 @@ namespace EVDENIX.Unity
         public void LoadScenario(Scenario p_scenarioTemplate)
         {
             m_template = p_scenarioTemplate;
-            // Current steps are cleared without RemoveStep, so their OnExit actions do not run and
-            // their event observers stay registered.
+            // Current steps are removed through RemoveStep, so their OnExit actions run and
+            // their event observers are dropped.
+            RemoveSteps(m_currentSteps);
             m_currentSteps.Clear();
             m_timers.Clear();
 
