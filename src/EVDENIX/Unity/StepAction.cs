@@ -96,6 +96,11 @@ namespace EVDENIX.Unity
                     l_paramCount++;
                 }
             }
+            // Entries beyond the supported parameters are dropped so the stored values match them.
+            if (_actionParameters.Count > l_paramCount)
+            {
+                _actionParameters.RemoveRange(l_paramCount, _actionParameters.Count - l_paramCount);
+            }
         }
 
         //! Property
