@@ -100,9 +100,9 @@ namespace EVDENIX.Unity
             {
                 float l_version = -1f;
                 string l_systemVersion = UnityEngine.SystemInfo.operatingSystem.Replace("iPhone OS ", string.Empty);
-                // Only the first character is parsed, so only a one-digit major version comes
-                // through. If parsing fails, TryParse sets the result to 0, not -1.
-                float.TryParse(l_systemVersion.Substring(0, 1), out l_version);
+                // Only the major version, the part before the first dot, is parsed. If parsing
+                // fails, TryParse sets the result to 0, not -1.
+                float.TryParse(l_systemVersion.Split('.')[0], out l_version);
                 return l_version;
             }
         }
