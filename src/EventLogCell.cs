@@ -28,13 +28,13 @@ public class EventLogCell : MonoBehaviour {
 	public void UpdateWith(EventLogLeagueResult p_eventLog, int p_index) {
 		UpdateBackground(p_index);
 
-		if (m_leagueDataDisplay != null) {
+		if (m_leagueDataDisplay != null && p_eventLog.m_leagueResult != null) {
 			m_leagueDataDisplay.SetLeagueData(p_eventLog.m_leagueResult.m_data, null);
 		}
 		if (m_leagueResultDisplay != null) {
 			m_leagueResultDisplay.SetLeagueResult(p_eventLog.m_leagueResult);
 		}
-		if (m_rankLabel != null) {
+		if (m_rankLabel != null && p_eventLog.m_leagueResult != null) {
 			m_rankLabel.text = LanguageManager.GetStringForKey("league.finalrank").Replace ("[RANK]", LanguageManager.GetStringForKey ("league.rank." + p_eventLog.m_leagueResult.m_rank));
 		}
 		if (m_eventDate != null) {
