@@ -58,7 +58,7 @@ public class FPSCounter : MonoBehaviour
     {
         float timeScale = Time.timeScale / Time.deltaTime;
 
-        _currentWaitBeforeSample += timeScale;
+        _currentWaitBeforeSample += Time.deltaTime;
 
         if ( _currentWaitBeforeSample > _waitBeforeSample )
         {
@@ -73,7 +73,7 @@ public class FPSCounter : MonoBehaviour
                 this.gameObject.SetActive( false );
             }
             
-            _currentSampleDuration += timeScale;
+            _currentSampleDuration += Time.deltaTime;
         }
     }
 }
