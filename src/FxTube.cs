@@ -17,17 +17,18 @@ public class FxTube : MonoBehaviour
 	private Vector3 _mid;
 	private Vector3 _apex;
 	private Vector3 _tgt;
+	private bool _isLocal;
 
 	private Vector3 _dst;
 	public Vector3 Src
 	{
 		get { return _src; }
-		set { _src = value; }
+		set { _src = value; _isLocal = false; }
 	}
 	public Vector3 Dst
 	{
 		get { return _dst; }
-		set { _dst = value; }
+		set { _dst = value; _isLocal = false; }
 	}
 
 	public bool  m_displayGizmo     = false;				// Draw spline do help you see what it is
@@ -92,8 +93,9 @@ public class FxTube : MonoBehaviour
 	// Create a tube between two points
 	public void Init()
 	{
-		// UpdatePositions runs here and again in BuildMesh, so Src and Dst are converted to local
-		// space twice on Init; points are expected in world space before the call.
+		// UpdatePositions runs here and again in BuildMesh, but Src and Dst are converted to local
+		// space only once after they are set; points are expected in world space before the call.
+		_isLocal = false;
 		UpdatePositions();
 		
 		_distance = (_dst - _src).magnitude;
@@ -230,14 +232,17 @@ public class FxTube : MonoBehaviour
 	// Make sure all our points are in local space
 	private void UpdatePositions()
 	{
-		// This converts in place, so every call moves the stored points further if the transform
-		// is not identity.
-		_src = transform.InverseTransformPoint (_src);
-		_tgt = transform.InverseTransformPoint (_tgt);
-		_dst = transform.InverseTransformPoint (_dst);
+		// This converts in place, so it is done only once after Init or a new Src or Dst.
+		if( !_isLocal )
+		{
+			_src = transform.InverseTransformPoint (_src);
+			_tgt = transform.InverseTransformPoint (_tgt);
+			_dst = transform.InverseTransformPoint (_dst);
+			_isLocal = true;
+		}
 
 		// Update center position & Apex position
-		_mid = (_dst - _src) / 2;
+		_mid = (_dst + _src) / 2;
 		_apex = SampleParabola(_src, _dst, _modifiedBendHeight, m_bendAngle, 0.5f);
 	}
 
