@@ -121,9 +121,9 @@ public class GroupAI : MonoBehaviour
 						// chosen by path length measured from LastDestination.
 						if (distanceVector < Session.Data.m_aiRange && distanceAI < Session.Data.m_aiRange + Session.Data.m_rangeDetourAddedDistance && distanceAI < objectiveDistance) {
 							targetObjective = o;
-							// The stored distance is measured from the centroid, not from
-							// LastDestination, so later comparisons mix the two origins.
-							objectiveDistance = Utils.NavMeshDistance (o.m_transform.position, m_group.m_move.Centroid);
+							// The stored distance is measured from LastDestination, like the
+							// comparisons that use it.
+							objectiveDistance = distanceAI;
 						}
 					}
 				}
@@ -142,7 +142,7 @@ public class GroupAI : MonoBehaviour
 							float distanceVector = Vector3.Distance (g.m_move.Centroid, m_group.m_move.LastDestination);
 							if (distanceVector < Session.Data.m_aiRange && distanceAI < Session.Data.m_aiRange + Session.Data.m_rangeDetourAddedDistance && distanceAI < groupDistance) {
 								targetGroup = g;
-								groupDistance = Utils.NavMeshDistance (g.m_move.Centroid, m_group.m_move.Centroid);
+								groupDistance = distanceAI;
 								// give priority to objective
 								if (distanceAI < objectiveDistance) {
 									targetObjective = null;
