@@ -267,14 +267,13 @@ public class GroupMove : MonoBehaviour
 				}
 			}
 
-			// An average is taken only with two or more units; with exactly one non-late unit the
-			// raw sum is its position, but with none it stays zero unless two or more late units
-			// exist.
-			if (count > 1)
+			// The non-late units are averaged; with none, the late units are averaged instead, and
+			// with no units at all it stays zero.
+			if (count > 0)
 			{
 				centroid /= count;
 			}
-			else if(countLate>1)
+			else if(countLate>0)
 			{
 				centroid = centroidLate / countLate;
 			}
