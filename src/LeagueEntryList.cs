@@ -78,6 +78,8 @@ public class LeagueEntryList : MonoBehaviour
         // Entries that already have a row are removed from this list, so only new entries get
         // cells.
         entries.AddRange(_league.Entries.OrderByDescending(p => p.Score));
+        List<LeagueEntry> sortedEntries = new List<LeagueEntry>(entries);
+        Dictionary<LeagueEntry, GameObject> cellByEntry = new Dictionary<LeagueEntry, GameObject>();
 
         // Clear inactive cells
         for (int i = 0; i < m_root.childCount; i++)
@@ -90,6 +92,7 @@ public class LeagueEntryList : MonoBehaviour
                 {
                     if (entries.Contains(entryDisplay.m_leagueEntry))
                     {
+                        cellByEntry[entryDisplay.m_leagueEntry] = go;
                         entries.Remove(entryDisplay.m_leagueEntry);
                     }
                     else
@@ -104,13 +107,19 @@ public class LeagueEntryList : MonoBehaviour
             }
         }
 
-        // New rows are appended after the kept rows, so sorted order holds only when all rows are
-        // new. The alternating background depends on this list's index.
+        // New rows are appended, then all rows are moved to the end in sorted order. The
+        // alternating background depends on the sorted index.
         for (int i = 0; i < entries.Count; i++)
         {
             LeagueEntry currentEntry = entries[i];
             GameObject newLeagueEntry = AddCell();
-            newLeagueEntry.GetComponent<LeagueEntryDisplay>().SetLeague(currentEntry, i % 2 == 1, _previousRanking);
+            cellByEntry[currentEntry] = newLeagueEntry;
+        }
+        for (int i = 0; i < sortedEntries.Count; i++)
+        {
+            GameObject cell = cellByEntry[sortedEntries[i]];
+            cell.transform.SetAsLastSibling();
+            cell.GetComponent<LeagueEntryDisplay>().SetLeague(sortedEntries[i], i % 2 == 1, _previousRanking);
         }
         UpdateHeaders();
         LayoutRebuilder.MarkLayoutForRebuild(m_content);
