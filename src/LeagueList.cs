@@ -38,7 +38,7 @@ public class LeagueList : MonoBehaviour
             GameObject go = m_root.GetChild(i).gameObject;
             GameObject.Destroy(go);
         }
-        int lastLeagueIndex = LeagueContent.IndexOf(_league.Data);
+        int lastLeagueIndex = _league != null ? LeagueContent.IndexOf(_league.Data) : -1;
         List<LeagueReward> leagues = LeagueContent.Leagues;
         RectTransform currentLeagueRT = null;
         for (int i = 0; i < leagues.Count; i++)
