@@ -14,8 +14,13 @@ public class LevelDisplay : MonoBehaviour
 	/// </summary>
 	public Color m_levelColorCompleted = new Color(0.46666667f, 0.07058824f, 0.003921569f);
 
+	private Color _levelIconColor = Color.white;
+
 	private void Awake()
 	{
+		if (m_levelIcon != null)
+			_levelIconColor = m_levelIcon.color;
+
 		if (m_maxLevelReachedImage != null)
 			m_maxLevelReachedImage.material = Instantiate<Material>(m_maxLevelReachedImage.material);
 	}
@@ -67,7 +72,10 @@ public class LevelDisplay : MonoBehaviour
 				m_maxLevelReachedImage.gameObject.SetActive(isMaxLevelReached == maxLevel);
 
 			if (m_levelIcon != null)
+			{
 				m_levelIcon.sprite = isMaxLevelReached ? m_levelIconCompleted : m_levelIcon.sprite;
+				m_levelIcon.color = _levelIconColor;
+			}
 
 			if (m_levelRoot != null)
 				m_levelRoot.SetActive(true);
