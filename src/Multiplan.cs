@@ -85,9 +85,11 @@ public class Multiplan : MonoBehaviour {
     }
 
     public void RetryRequest(Notification p_notification) {
-        // CreateCopy is replayed as CreatePlan, so a retried copy is sent as an empty plan.
+        // Each request is replayed as the same kind of request.
         if (_request == RequestMultiplan.Delete) {
             ErasePlan();
+        } else if (_request == RequestMultiplan.CreateCopy) {
+            CreateCopy();
         } else {
             CreatePlan();
         }
