@@ -59,9 +59,11 @@ public class OpenOutpost : MonoBehaviour
       }
     }
     UpdateDisplay ();
-    // Assumes the matched outpost has a Mine; UpdateHarvestButton guards against a null Mine, this
-    // line does not.
-    m_harvestIcon.sprite = Money.Icon (_outpost.Mine.m_type);
+    // The harvest icon is set only when the matched outpost has a Mine.
+    if (_outpost != null && _outpost.Mine != null)
+    {
+      m_harvestIcon.sprite = Money.Icon (_outpost.Mine.m_type);
+    }
   }
 
   // Private Methods
