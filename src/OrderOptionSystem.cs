@@ -69,6 +69,10 @@ public class OrderOptionSystem : MonoBehaviour
 			// Other popups close first, so only this one is showing.
 			PopupSystem.CloseAllPopups();
 			this._timer = p_timer;
+			if (this._editOrder != null)
+			{
+				UnityEngine.Object.Destroy(this._editOrder);
+			}
 			this._editOrder = UnityEngine.Object.Instantiate<GameObject>(this.m_popupEditOrder);
 			this._orderOption = this._editOrder.GetComponent<OrderOption>();
 			this._orderOption.InitTimer(this._timer);
