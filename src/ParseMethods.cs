@@ -923,7 +923,10 @@ public static class ParseMethods
             // entries, and an empty string gives one empty entry.
             string metaBonus = dicData["bonus"] as string;
             p_squad.m_metaData.Clear();
-            p_squad.m_metaData.AddRange(metaBonus.Split(';'));
+            if (metaBonus != null)
+            {
+                p_squad.m_metaData.AddRange(metaBonus.Split(';'));
+            }
             return true;
         }
         else
