@@ -84,7 +84,12 @@ public class PoolList
 	public void DespawnAllItems()
 	{
 		while( _spawned.Count > 0 )
-			DespawnItem( _spawned[0] );
+		{
+			if( _spawned[0] == null )
+				_spawned.RemoveAt(0);
+			else
+				DespawnItem( _spawned[0] );
+		}
 	}
 
 	//_____________________________________________________________
