@@ -100,6 +100,8 @@ public class Replay : EventLog
 	/// </summary>
 	public Replay(IDictionary p_dictionary)
 	{
+        m_type = EventLog.EventType.Replay;
+
 		if (DictionaryIsValid (p_dictionary)) 
 		{
 			m_id = p_dictionary ["id"].ToString ();
