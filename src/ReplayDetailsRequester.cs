@@ -38,14 +38,23 @@ public class ReplayDetailsRequester : MonoBehaviour
 
         if ( loadFile.error == null ) 
         {
-            // Exact reverse of SendReplay: decrypt first, then decompress.
-            var decryptedData = CryptoSystem.DecryptionBytes(loadFile.bytes); 
+            bool loaded = false;
+            try
+            {
+                // Exact reverse of SendReplay: decrypt first, then decompress.
+                var decryptedData = CryptoSystem.DecryptionBytes(loadFile.bytes); 
 
-            string data = EVDENIX.Unity.GzipUtil.Uncompress(decryptedData);
+                string data = EVDENIX.Unity.GzipUtil.Uncompress(decryptedData);
 
-            p_replay.LoadData(Json.Deserialize( data ) as IDictionary);
+                p_replay.LoadData(Json.Deserialize( data ) as IDictionary);
+                loaded = true;
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException( e );
+            }
 
-            OnDetailsLoaded (p_replay, true);
+            OnDetailsLoaded (p_replay, loaded);
             Destroy( gameObject );
         }
         else

@@ -46,23 +46,28 @@ public class LeagueTests
 	}
 
 	[Fact]
-	public void AReplayThatFailsToDownloadLeavesTheCampShown()
+	public void AReplayThatFailsToDownloadOrToReadLeavesTheCampShown()
 	{
 		Ready();
-		Replay replay = new Replay(new System.Collections.Hashtable { { "id", "lost" }, { "battle_plan_index", 0 }, { "map_name_key", "Vindil" },
-			{ "created_at", 1 }, { "passive_user_is_victorious", true }, { "active_user", "Ghost" }, { "url", Play.Server.BaseUrl + "/uploads/missing" },
-			{ "passive_user_loot", null }, { "passive_user_auto_harvest", null }, { "game_type", "raid:pvp" } });
-		DefenseLogCell cell = UnityEngine.Object.Instantiate(Resources.Load<DefenseLogCell>("DefenseLogCell"));
-		s_made.Add(cell.gameObject);
-		cell.UpdateWith(replay, 0, DefenseLogOrigin.List);
-		cell.LaunchReplay();
-		Assert.True(CameraFade.Loading);
-		Play.Until(() => GameObject.Find("@ReplayDetailsLoader") == null, 10);
-		EngineHost.Run(1);
-		Assert.False(replay.DataLoaded);
-		Assert.Equal(UserState.EditingActive, Session.State);
-		Assert.Equal("CampScene", Play.Scene);
-		Assert.False(CameraFade.Loading);
+		// A file the server lacks, and one it holds that is no replay.
+		new System.Net.Http.HttpClient().PutAsync(Play.Server.BaseUrl + "/uploads/broken", new System.Net.Http.ByteArrayContent(new byte[] { 1, 2, 3 })).Result.EnsureSuccessStatusCode();
+		foreach (string file in new[] { "missing", "broken" })
+		{
+			Replay replay = new Replay(new System.Collections.Hashtable { { "id", file }, { "battle_plan_index", 0 }, { "map_name_key", "Vindil" },
+				{ "created_at", 1 }, { "passive_user_is_victorious", true }, { "active_user", "Ghost" }, { "url", Play.Server.BaseUrl + "/uploads/" + file },
+				{ "passive_user_loot", null }, { "passive_user_auto_harvest", null }, { "game_type", "raid:pvp" } });
+			DefenseLogCell cell = UnityEngine.Object.Instantiate(Resources.Load<DefenseLogCell>("DefenseLogCell"));
+			s_made.Add(cell.gameObject);
+			cell.UpdateWith(replay, 0, DefenseLogOrigin.List);
+			cell.LaunchReplay();
+			Assert.True(CameraFade.Loading);
+			Play.Until(() => GameObject.Find("@ReplayDetailsLoader") == null, 10);
+			EngineHost.Run(1);
+			Assert.False(replay.DataLoaded);
+			Assert.Equal(UserState.EditingActive, Session.State);
+			Assert.Equal("CampScene", Play.Scene);
+			Assert.False(CameraFade.Loading);
+		}
 		Leave();
 	}
 
