@@ -151,14 +151,13 @@ public class Sequence
                 Type objType = m_context[p_group].GetType();
 
                 // A collection value is flattened one level into the result.
-                if (typeof(IEnumerable).IsAssignableFrom(objType))
+                if (typeof(IEnumerable).IsAssignableFrom(objType) && objType != typeof(string))
                 {
-                    IList elems = (IList)m_context[p_group];
+                    IEnumerable elems = (IEnumerable)m_context[p_group];
                     if (elems != null)
                     {
-                        for (int j = 0; j < elems.Count; j++)
+                        foreach (object e in elems)
                         {
-                            object e = elems[j];
                             elements.Add(e);
                         }
                     }
