@@ -78,9 +78,8 @@ public class SequencePlayer : MonoBehaviour
             {
                 context.Add(SequenceSystem.kTargets, m_targets);
             }
-            // The passed sequence plays only when m_sequence is also assigned; with m_sequence
-            // null this call does nothing.
-            if (m_sequence != null)
+            // The passed sequence plays regardless of whether m_sequence is assigned.
+            if (p_sequence != null)
             {
                 SequenceSystem.PlaySequence(p_sequence, context, _owner, _transform, m_animator);
             }
