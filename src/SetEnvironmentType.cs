@@ -135,11 +135,18 @@ public class SetEnvironmentType : MonoBehaviour
     {
         if (_transform.childCount > 0)
         {
-            // Destroy is deferred, so the child count stays stable while this loop runs.
-            for (int i = 0; i < _transform.childCount; i++)
+            // Iterating backwards keeps indices valid whether destruction is deferred or immediate.
+            for (int i = _transform.childCount - 1; i >= 0; i--)
             {
                 Transform child = _transform.GetChild(i);
-                Destroy(child.gameObject);
+                if (Application.isPlaying)
+                {
+                    Destroy(child.gameObject);
+                }
+                else
+                {
+                    DestroyImmediate(child.gameObject);
+                }
             }
         }
     }
