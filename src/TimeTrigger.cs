@@ -8,6 +8,8 @@ public class TimeTrigger : MonoBehaviour {
 
 	private float _timeTotal;
 
+	private bool _triggered;
+
 	public UnityEvent m_onTrigger;
 
 	public void Init(float p_time) {
@@ -21,7 +23,8 @@ public class TimeTrigger : MonoBehaviour {
 		if (_init && BattleSystem.Status == BattleStatus.InBattle) {
 			_timeCurrent += Time.fixedDeltaTime;
 
-			if (_timeCurrent >= _timeTotal) {
+			if (!_triggered && _timeCurrent >= _timeTotal) {
+				_triggered = true;
 				m_onTrigger.Invoke();
 			}
 		}
