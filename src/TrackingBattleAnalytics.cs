@@ -329,8 +329,8 @@ public class TrackingBattleAnalytics : MonoBehaviour
         string map = GAKey.GAMap;
         string result = (win ? "W" : "L");
         string resultOther = (win ? "L" : "W");
-        // Throws if no attacking hero has been picked in any observation phase so far.
-        string hero = _heroAttack.m_nameKey;
+        // Null if no attacking hero has been picked in any observation phase so far.
+        string hero = _heroAttack != null ? _heroAttack.m_nameKey : null;
         string squads = "Squads " + _nbSquadAttack;
         string squadsOhther = "Squads " + _nbSquadDefense;
         string fairness = GAKey.Fairness(_battleValueAttack, _battleValueDefense);
@@ -353,7 +353,10 @@ public class TrackingBattleAnalytics : MonoBehaviour
         killTrackingData.Add("win_lose", result);
         deathTrackingData.Add("win_lose", resultOther);
 
-        killTrackingData.Add("hero", hero);
+        if (hero != null)
+        {
+            killTrackingData.Add("hero", hero);
+        }
 
         killTrackingData.Add("nb_squads", squads);
         deathTrackingData.Add("nb_squads", squadsOhther);
@@ -390,7 +393,10 @@ public class TrackingBattleAnalytics : MonoBehaviour
         eventHitBuilder.SetEventValue(win ? (long)1 : 0);
         eventHitBuilder.SetCustomDimension(7, squads);
         eventHitBuilder.SetCustomDimension(8, fairness);
-        eventHitBuilder.SetCustomDimension(4, hero);
+        if (hero != null)
+        {
+            eventHitBuilder.SetCustomDimension(4, hero);
+        }
         eventHitBuilder.SetCustomDimension(18, _rosterAttack);
         eventHitBuilder.SetCustomDimension(11, GAKey.GABoss);
         // The category is set again further down, after all dimensions; this earlier assignment
