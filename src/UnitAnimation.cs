@@ -56,7 +56,7 @@ public class UnitAnimation : MonoBehaviour
         {
 			if(_updateValueTarget)
 			{
-				if (BattleSystem.Status == BattleStatus.InBattle)
+				if (BattleSystem.Status == BattleStatus.InBattle && m_unit.m_targeting != null)
 				{
 					// Eases the blend toward the targeting mode clamped to 0..1; with a weight of
 					// Time.deltaTime the gap shrinks by about 1.6% per frame at 60 fps, so the
