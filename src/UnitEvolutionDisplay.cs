@@ -197,6 +197,7 @@ public class UnitEvolutionDisplay : MonoBehaviour
             if (l_icon != null)
             {
                 m_icon.sprite = l_icon;
+                m_icon.color = Color.white;
 
                 // The _Desaturate value lands on this card's own material copy made in Awake. Only
                 // shaders that have the property are touched.
