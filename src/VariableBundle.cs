@@ -49,6 +49,12 @@ public class VariableBundle
 			v.Evaluate(_mutagenActived);
 			_variables[v.m_name] = (IVariable)v;
 		}
+		for (int i=0; i<m_boolVariables.Count; ++i)
+		{
+			VariableBool v = m_boolVariables[i];
+			v.Evaluate(_mutagenActived);
+			_variables[v.m_name] = (IVariable)v;
+		}
 		_init = true;
 	}
 
