@@ -260,11 +260,14 @@ public static class ParserArmy
 				}
 			}
 
-			// "bonus" is required and must be a string; it is split on ';' into metadata.
+			// "bonus" is split on ';' into metadata; a squad without it keeps none.
 			string meta = dicData [ "bonus" ] as string;
 			
 			p_squad.m_metaData.Clear();
-			p_squad.m_metaData.AddRange( meta.Split(';') );
+			if (meta != null)
+			{
+				p_squad.m_metaData.AddRange( meta.Split(';') );
+			}
 
             return true;
 		}

@@ -213,7 +213,13 @@ public class BattleTests : IDisposable
 		Drag(banner, new Vector3(2, 0, -6));
 		Assert.NotNull(squad.m_order.m_transformWaypoint);
 		Play.Until(() => !AutoSaveSystem.Dirty && !AutoSaveSystem.Saving, 30);
-		Play.Relog();
+		// A squad whose data has no bonus entry is read all the same.
+		Play.Relog(a => GameServer.J.Objs(a.D["battle_plans"]).SelectMany(p => GameServer.J.Objs(p["squads"])).ToList().ForEach(q =>
+		{
+			System.Text.Json.Nodes.JsonObject data = System.Text.Json.Nodes.JsonNode.Parse(GameServer.J.Str(q["data"])).AsObject();
+			data.Remove("bonus");
+			q["data"] = data.ToJsonString();
+		}));
 		Army plan = Session.UserCurrent.GetBattleplan(map).m_plans.Single();
 		Assert.Equal(new Vector3(2, 0, -6), plan.m_squads[0].m_order.m_destination);
 	}
