@@ -21,7 +21,7 @@ public class FPSCounter : MonoBehaviour
         }
     }
 
-    float _deltaTime;
+    float _fpsTotal;
     int _frames;
     float _sampleDuration;
     float _currentSampleDuration;
@@ -40,7 +40,7 @@ public class FPSCounter : MonoBehaviour
     public static float FPS
     {
         // Returns 0 rather than dividing by zero when no frame has been sampled.
-        get { return Instance._frames > 0 ? Instance._deltaTime / Instance._frames : 0; }
+        get { return Instance._frames > 0 ? Instance._fpsTotal / Instance._frames : 0; }
     }
     
     /// <summary>
@@ -56,7 +56,7 @@ public class FPSCounter : MonoBehaviour
 
     void Update()
     {
-        float timeScale = Time.timeScale / Time.deltaTime;
+        float fps = Time.timeScale / Time.deltaTime;
 
         _currentWaitBeforeSample += Time.deltaTime;
 
@@ -64,7 +64,7 @@ public class FPSCounter : MonoBehaviour
         {
             if ( _currentSampleDuration <= _sampleDuration )
             {
-                _deltaTime += timeScale;
+                _fpsTotal += fps;
                 ++_frames;
             }
             else
