@@ -41,19 +41,19 @@ public class VariableBundle
 			v.Evaluate(_mutagenActived);
 			// A later entry with the same name replaces an earlier one, and floats are added after
 			// ints, so a float wins over an int of the same name.
-			_variables[v.m_name] = (IVariable)v;
+			_variables[v.m_name] = v;
 		}
 		for (int i=0; i<m_floatVariables.Count; ++i)
 		{
 			VariableFloat v = m_floatVariables[i];
 			v.Evaluate(_mutagenActived);
-			_variables[v.m_name] = (IVariable)v;
+			_variables[v.m_name] = v;
 		}
 		for (int i=0; i<m_boolVariables.Count; ++i)
 		{
 			VariableBool v = m_boolVariables[i];
 			v.Evaluate(_mutagenActived);
-			_variables[v.m_name] = (IVariable)v;
+			_variables[v.m_name] = v;
 		}
 		_init = true;
 	}
