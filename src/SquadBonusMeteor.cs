@@ -69,10 +69,9 @@ public class SquadBonusMeteor : SquadBonus
 
 	public override string JSON()
 	{
-		string empty = string.Empty;
 		// Format is id_type_position_triggerTime, e.g. "3_Meteor_(1.0, 0.0, -4.0)_12"; Bind
 		// expects exactly these four underscore-separated parts.
-		return empty + m_id + "_" + GetBonusType() + "_" + m_deployPosition.m_position + "_" + m_timer.m_triggerTime;
+		return string.Empty + m_id + "_" + GetBonusType() + "_" + m_deployPosition.m_position + "_" + m_timer.m_triggerTime;
 	}
 
 	public override void Bind(Squad p_squad)
@@ -82,19 +81,19 @@ public class SquadBonusMeteor : SquadBonus
 		m_deployPosition.m_position = p_squad.Position + new Vector3(0f, 0f, -4f);
 		for (int i = 0; i < p_squad.m_metaData.Count; i++)
 		{
-			string p_metaData = p_squad.m_metaData[i];
-			string[] array = p_metaData.Split('_');
+			string metaData = p_squad.m_metaData[i];
+			string[] metaDataTokens = metaData.Split('_');
 			// Entries with another part count belong to other bonus kinds (the trap uses three)
 			// and are skipped.
-			if (array.Length == 4)
+			if (metaDataTokens.Length == 4)
 			{
-				int num = int.Parse(array[0]);
+				int id = int.Parse(metaDataTokens[0]);
 				// Case-insensitive parse; an unknown name throws rather than being skipped.
-				BonusType bonusType = (BonusType)(int)System.Enum.Parse(typeof(BonusType), array[1], true);
-				if (num == m_id && bonusType == GetBonusType())
+				BonusType bonusType = (BonusType)System.Enum.Parse(typeof(BonusType), metaDataTokens[1], true);
+				if (id == m_id && bonusType == GetBonusType())
 				{
-					m_deployPosition.m_position = EVDENIX.Unity.Utils.ParseVector3(array[2]);
-					m_timer.m_triggerTime = int.Parse(array[3]);
+					m_deployPosition.m_position = EVDENIX.Unity.Utils.ParseVector3(metaDataTokens[2]);
+					m_timer.m_triggerTime = int.Parse(metaDataTokens[3]);
 					break;
 				}
 			}
@@ -108,38 +107,38 @@ public class SquadBonusMeteor : SquadBonus
 		// Must run after Bind, since it places the object at the bound position.
 		m_gameObject = Object.Instantiate(meteorPrefab);
 		m_gameObject.transform.position = m_deployPosition.m_position;
-		HeroObjectSelection component = m_gameObject.GetComponent<HeroObjectSelection>();
-		if (m_squad != null && m_squad.m_hero != null && component != null && component.m_meshSelection != null)
+		HeroObjectSelection heroObjectSelection = m_gameObject.GetComponent<HeroObjectSelection>();
+		if (m_squad != null && m_squad.m_hero != null && heroObjectSelection != null && heroObjectSelection.m_meshSelection != null)
 		{
-			component.m_meshSelection.material.SetColor("_OuterColor", m_squad.m_hero.m_heroBannerColor);
+			heroObjectSelection.m_meshSelection.material.SetColor("_OuterColor", m_squad.m_hero.m_heroBannerColor);
 		}
-		ElementInteraction component2 = m_gameObject.GetComponent<ElementInteraction>();
-		if (component2 != null)
+		ElementInteraction elementInteraction = m_gameObject.GetComponent<ElementInteraction>();
+		if (elementInteraction != null)
 		{
 			// The object can only be interacted with while the user is editing passives.
-			component2.enabled = (Session.State == UserState.EditingPassive);
+			elementInteraction.enabled = (Session.State == UserState.EditingPassive);
 		}
-		DeployPositionContainer component3 = m_gameObject.GetComponent<DeployPositionContainer>();
-		if (component3 != null)
+		DeployPositionContainer deployPositionContainer = m_gameObject.GetComponent<DeployPositionContainer>();
+		if (deployPositionContainer != null)
 		{
 			// Shares the same deploy-position reference, so moving the object updates what JSON
 			// later saves.
-			component3.m_deployPosition = m_deployPosition;
+			deployPositionContainer.m_deployPosition = m_deployPosition;
 		}
-		TimerContainer component4 = m_gameObject.GetComponent<TimerContainer>();
-		if (component4 != null)
+		TimerContainer timerContainer = m_gameObject.GetComponent<TimerContainer>();
+		if (timerContainer != null)
 		{
-			component4.Init(m_timer);
+			timerContainer.Init(m_timer);
 		}
-		TimeTrigger component5 = m_gameObject.GetComponent<TimeTrigger>();
-		if (component5 != null)
+		TimeTrigger timeTrigger = m_gameObject.GetComponent<TimeTrigger>();
+		if (timeTrigger != null)
 		{
-			component5.Init(m_timer.m_triggerTime);
+			timeTrigger.Init(m_timer.m_triggerTime);
 		}
-		SquadContainer component6 = m_gameObject.GetComponent<SquadContainer>();
-		if (component6 != null)
+		SquadContainer squadContainer = m_gameObject.GetComponent<SquadContainer>();
+		if (squadContainer != null)
 		{
-			component6.Init(m_squad);
+			squadContainer.Init(m_squad);
 		}
 	}
 }
