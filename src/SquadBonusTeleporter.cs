@@ -64,10 +64,9 @@ public class SquadBonusTeleporter : SquadBonus
 
 	public override string JSON()
 	{
-		string empty = string.Empty;
 		// Format is id_type_position_triggerTime; Bind expects exactly four underscore-separated
 		// parts.
-		return empty + m_id + "_" + GetBonusType() + "_" + m_deployPosition.m_position + "_" + m_timer.m_triggerTime;
+		return string.Empty + m_id + "_" + GetBonusType() + "_" + m_deployPosition.m_position + "_" + m_timer.m_triggerTime;
 	}
 
 	public override string GetSoundSelect()
@@ -87,18 +86,18 @@ public class SquadBonusTeleporter : SquadBonus
 		m_deployPosition.m_position = p_squad.Position + new Vector3(0f, 0f, -4f);
 		for (int i = 0; i < p_squad.m_metaData.Count; i++)
 		{
-			string p_metaData = p_squad.m_metaData[i];
-			string[] array = p_metaData.Split('_');
+			string metaData = p_squad.m_metaData[i];
+			string[] metaDataTokens = metaData.Split('_');
 			// Only four-part entries can hold a timer; three-part trap entries are skipped.
-			if (array.Length == 4)
+			if (metaDataTokens.Length == 4)
 			{
-				int num = int.Parse(array[0]);
+				int id = int.Parse(metaDataTokens[0]);
 				// Case-insensitive parse; an unknown name throws rather than being skipped.
-				BonusType bonusType = (BonusType)(int)System.Enum.Parse(typeof(BonusType), array[1], true);
-				if (num == m_id && bonusType == GetBonusType())
+				BonusType bonusType = (BonusType)System.Enum.Parse(typeof(BonusType), metaDataTokens[1], true);
+				if (id == m_id && bonusType == GetBonusType())
 				{
-					m_deployPosition.m_position = EVDENIX.Unity.Utils.ParseVector3(array[2]);
-					m_timer.m_triggerTime = int.Parse(array[3]);
+					m_deployPosition.m_position = EVDENIX.Unity.Utils.ParseVector3(metaDataTokens[2]);
+					m_timer.m_triggerTime = int.Parse(metaDataTokens[3]);
 					break;
 				}
 			}
@@ -111,36 +110,36 @@ public class SquadBonusTeleporter : SquadBonus
 		GameObject teleporterPrefab = TeleporterPrefab;
 		m_gameObject = Object.Instantiate(teleporterPrefab);
 		m_gameObject.transform.position = m_deployPosition.m_position;
-		ElementInteraction component = m_gameObject.GetComponent<ElementInteraction>();
-		if (component != null)
+		ElementInteraction elementInteraction = m_gameObject.GetComponent<ElementInteraction>();
+		if (elementInteraction != null)
 		{
-			component.enabled = (Session.State == UserState.EditingPassive);
+			elementInteraction.enabled = (Session.State == UserState.EditingPassive);
 		}
-		DeployPositionContainer component2 = m_gameObject.GetComponent<DeployPositionContainer>();
-		if (component2 != null)
+		DeployPositionContainer deployPositionContainer = m_gameObject.GetComponent<DeployPositionContainer>();
+		if (deployPositionContainer != null)
 		{
 			// Shares the deploy-position reference so moving the object changes what JSON saves.
-			component2.m_deployPosition = m_deployPosition;
+			deployPositionContainer.m_deployPosition = m_deployPosition;
 		}
-		HeroObjectSelection component3 = m_gameObject.GetComponent<HeroObjectSelection>();
-		if (m_squad != null && m_squad.m_hero != null && component3 != null && component3.m_meshSelection != null)
+		HeroObjectSelection heroObjectSelection = m_gameObject.GetComponent<HeroObjectSelection>();
+		if (m_squad != null && m_squad.m_hero != null && heroObjectSelection != null && heroObjectSelection.m_meshSelection != null)
 		{
-			component3.m_meshSelection.material.SetColor("_OuterColor", m_squad.m_hero.m_heroBannerColor);
+			heroObjectSelection.m_meshSelection.material.SetColor("_OuterColor", m_squad.m_hero.m_heroBannerColor);
 		}
-		TimerContainer component4 = m_gameObject.GetComponent<TimerContainer>();
-		if (component4 != null)
+		TimerContainer timerContainer = m_gameObject.GetComponent<TimerContainer>();
+		if (timerContainer != null)
 		{
-			component4.Init(m_timer);
+			timerContainer.Init(m_timer);
 		}
-		TimeTrigger component5 = m_gameObject.GetComponent<TimeTrigger>();
-		if (component5 != null)
+		TimeTrigger timeTrigger = m_gameObject.GetComponent<TimeTrigger>();
+		if (timeTrigger != null)
 		{
-			component5.Init(m_timer.m_triggerTime);
+			timeTrigger.Init(m_timer.m_triggerTime);
 		}
-		SquadContainer component6 = m_gameObject.GetComponent<SquadContainer>();
-		if (component6 != null)
+		SquadContainer squadContainer = m_gameObject.GetComponent<SquadContainer>();
+		if (squadContainer != null)
 		{
-			component6.Init(m_squad);
+			squadContainer.Init(m_squad);
 		}
 	}
 }
