@@ -38,9 +38,8 @@ public class SquadBonusTrap : SquadBonus
 
 	public override string JSON()
 	{
-		string empty = string.Empty;
 		// Three parts, e.g. "2_Trap_(0.0, 0.0, -4.0)"; Bind matches on exactly three.
-		return empty + m_id + "_" + GetBonusType() + "_" + m_deployPosition.m_position;
+		return string.Empty + m_id + "_" + GetBonusType() + "_" + m_deployPosition.m_position;
 	}
 
 	public override string GetSoundSelect()
@@ -60,16 +59,16 @@ public class SquadBonusTrap : SquadBonus
 		m_deployPosition.m_position = p_squad.Position + new Vector3(0f, 0f, -4f);
 		for (int i = 0; i < p_squad.m_metaData.Count; i++)
 		{
-			string p_metaData = p_squad.m_metaData[i];
-			string[] array = p_metaData.Split('_');
+			string metaData = p_squad.m_metaData[i];
+			string[] metaDataTokens = metaData.Split('_');
 			// Four-part timed entries of other bonuses are skipped by this count check.
-			if (array.Length == 3)
+			if (metaDataTokens.Length == 3)
 			{
-				int num = int.Parse(array[0]);
-				BonusType bonusType = (BonusType)(int)System.Enum.Parse(typeof(BonusType), array[1], true);
-				if (num == m_id && bonusType == GetBonusType())
+				int id = int.Parse(metaDataTokens[0]);
+				BonusType bonusType = (BonusType)System.Enum.Parse(typeof(BonusType), metaDataTokens[1], true);
+				if (id == m_id && bonusType == GetBonusType())
 				{
-					m_deployPosition.m_position = EVDENIX.Unity.Utils.ParseVector3(array[2]);
+					m_deployPosition.m_position = EVDENIX.Unity.Utils.ParseVector3(metaDataTokens[2]);
 					break;
 				}
 			}
@@ -82,21 +81,21 @@ public class SquadBonusTrap : SquadBonus
 		GameObject trapPrefab = TrapPrefab;
 		m_gameObject = Object.Instantiate(trapPrefab);
 		m_gameObject.transform.position = m_deployPosition.m_position;
-		ElementInteraction component = m_gameObject.GetComponent<ElementInteraction>();
-		if (component != null)
+		ElementInteraction elementInteraction = m_gameObject.GetComponent<ElementInteraction>();
+		if (elementInteraction != null)
 		{
 			// The object can only be interacted with while the user is editing passives.
-			component.enabled = (Session.State == UserState.EditingPassive);
+			elementInteraction.enabled = (Session.State == UserState.EditingPassive);
 		}
-		HeroObjectSelection component2 = m_gameObject.GetComponent<HeroObjectSelection>();
-		if (m_squad != null && m_squad.m_hero != null && component2 != null && component2.m_meshSelection != null)
+		HeroObjectSelection heroObjectSelection = m_gameObject.GetComponent<HeroObjectSelection>();
+		if (m_squad != null && m_squad.m_hero != null && heroObjectSelection != null && heroObjectSelection.m_meshSelection != null)
 		{
-			component2.m_meshSelection.material.SetColor("_OuterColor", m_squad.m_hero.m_heroBannerColor);
+			heroObjectSelection.m_meshSelection.material.SetColor("_OuterColor", m_squad.m_hero.m_heroBannerColor);
 		}
-		DeployPositionContainer component3 = m_gameObject.GetComponent<DeployPositionContainer>();
-		if (component3 != null)
+		DeployPositionContainer deployPositionContainer = m_gameObject.GetComponent<DeployPositionContainer>();
+		if (deployPositionContainer != null)
 		{
-			component3.m_deployPosition = m_deployPosition;
+			deployPositionContainer.m_deployPosition = m_deployPosition;
 		}
 	}
 }
