@@ -62,8 +62,8 @@ public class SnapSquadContainer : MonoBehaviour
 			Group group = Group.m_allGroups[i];
 			if (group.m_squad != null && group.m_move != null && group.m_squad.m_team == this._snapSquad.m_team && !this._excludedSquad.Contains(group.m_squad))
 			{
-				float num = Vector3.Distance(group.m_move.Centroid, this._transform.position);
-				if (num < this._snapSquad.m_distance)
+				float distance = Vector3.Distance(group.m_move.Centroid, this._transform.position);
+				if (distance < this._snapSquad.m_distance)
 				{
 					result = group.m_squad.m_index;
 				}
@@ -74,11 +74,11 @@ public class SnapSquadContainer : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = this._snapSquad != null && this._snapSquad.SquadId >= 0;
-		if (flag)
+		bool isSnapped = this._snapSquad != null && this._snapSquad.SquadId >= 0;
+		if (isSnapped)
 		{
-			int num = this.CheckSnapping();
-			if (num != this._tempSnapSquadID)
+			int squadInRangeID = this.CheckSnapping();
+			if (squadInRangeID != this._tempSnapSquadID)
 			{
 				// Unsnap plays only when leaving a squad that was found before, not when starting
 				// from -1.
@@ -86,15 +86,15 @@ public class SnapSquadContainer : MonoBehaviour
 				{
 					this.m_animator.SetTrigger("TriggerUnsnap");
 				}
-				this._tempSnapSquadID = num;
+				this._tempSnapSquadID = squadInRangeID;
 			}
 		}
 		if (this.m_animator.isInitialized)
 		{
-			this.m_animator.SetBool("IsSnapped", flag);
+			this.m_animator.SetBool("IsSnapped", isSnapped);
 		}
 		// Follows the snapped squad's centroid every frame unless the marker is selected.
-		if (this._enable && flag)
+		if (this._enable && isSnapped)
 		{
 			Group group = Group.m_allGroups.Find((Group g) => g.m_squad != null && g.m_squad.m_index == this._snapSquad.SquadId && g.m_squad.m_team == this._snapSquad.m_team);
 			if (group != null)
