@@ -41,12 +41,12 @@ public class OrderOption : MonoBehaviour
 		// write back to the timer, mark the save dirty or play the timer sound.
 		this._init = true;
 		this._timer = p_timer;
-		float num = 0f;
-		float num2 = 0f;
+		float bonusTimeMin = 0f;
+		float bonusTimeMax = 0f;
 		if (SquadBonus.Selected != null)
 		{
-			num = SquadBonus.Selected.GetTimeMin();
-			num2 = SquadBonus.Selected.GetTimeMax();
+			bonusTimeMin = SquadBonus.Selected.GetTimeMin();
+			bonusTimeMax = SquadBonus.Selected.GetTimeMax();
 		}
 		if (SquadBonus.Selected != null || Order.Selected != null)
 		{
@@ -71,9 +71,9 @@ public class OrderOption : MonoBehaviour
 				}
 			}
 		}
-		this._minTime = num;
+		this._minTime = bonusTimeMin;
 		// The latest allowed time is the map length minus the bonus maximum, e.g. 120 - 20 = 100.
-		this._maxTime = Session.MapCurrent.m_time - num2;
+		this._maxTime = Session.MapCurrent.m_time - bonusTimeMax;
 		// The slider counts in _step-second steps: 100 / 5 = 20, and a trigger time of 35 gives 7.
 		this.m_slider.minValue = this._minTime / OrderOption._step;
 		this.m_slider.maxValue = this._maxTime / OrderOption._step;
