@@ -63,8 +63,8 @@ public class OrderOptionSystem : MonoBehaviour
 	{
 		// Before the tutorial is done, the popup opens only for the order of the squad with index
 		// 1, and only while not disabled.
-		bool flag = Session.UserCurrent.TutoState == TutorialState.Done || (!this._disabled && Order.Selected != null && Order.Selected.OwnerSquad != null && Order.Selected.OwnerSquad.m_index == 1);
-		if (flag && p_timer != null)
+		bool canOpen = Session.UserCurrent.TutoState == TutorialState.Done || (!this._disabled && Order.Selected != null && Order.Selected.OwnerSquad != null && Order.Selected.OwnerSquad.m_index == 1);
+		if (canOpen && p_timer != null)
 		{
 			// Other popups close first, so only this one is showing.
 			PopupSystem.CloseAllPopups();
