@@ -127,19 +127,19 @@ public class OrderPathDisplay : MonoBehaviour
 	{
 		// Highlighted when the squad is selected, its order is selected, or the selected bonus
 		// belongs to it.
-		bool flag = this._squad != null && (Squad.Selected == this._squad || (this._squad.m_order != null && this._squad.m_order == Order.Selected) || (SquadBonus.Selected != null && this._squad == SquadBonus.Selected.m_squad));
+		bool highlighted = this._squad != null && (Squad.Selected == this._squad || (this._squad.m_order != null && this._squad.m_order == Order.Selected) || (SquadBonus.Selected != null && this._squad == SquadBonus.Selected.m_squad));
 		if (this._activeOrderDisplay != null)
 		{
 			if (this._squad != null && this._squad.m_hero != null)
 			{
 				// Colours are also applied on init, so an unselected trail still shows the hero's
 				// colours.
-				if (flag || p_init)
+				if (highlighted || p_init)
 				{
-					this._activeOrderDisplay.SetColorForType(ActiveOrderType.Normal, new Color?(this._squad.m_hero.m_arrowLitColor), new Color?(this._squad.m_hero.m_arrowUnlitColor), null);
+					this._activeOrderDisplay.SetColorForType(ActiveOrderType.Normal, this._squad.m_hero.m_arrowLitColor, this._squad.m_hero.m_arrowUnlitColor, null);
 				}
 			}
-			if (this._squad != null && this._squad.m_hero != null && flag)
+			if (this._squad != null && this._squad.m_hero != null && highlighted)
 			{
 				this._activeOrderDisplay.SetType(this._squad.m_hero.m_pathTypeOverride);
 			}
@@ -158,11 +158,11 @@ public class OrderPathDisplay : MonoBehaviour
 			}
 			if (this._meshRenderers[1] != null)
 			{
-				this._meshRenderers[1].enabled = flag;
+				this._meshRenderers[1].enabled = highlighted;
 			}
 			if (this._meshRenderers[2] != null)
 			{
-				this._meshRenderers[2].enabled = flag;
+				this._meshRenderers[2].enabled = highlighted;
 			}
 		}
 	}
@@ -181,7 +181,7 @@ public class OrderPathDisplay : MonoBehaviour
 		}
 		if (this._trailRenderer != null)
 		{
-			bool p_show = false;
+			bool show = false;
 			if (this._squad != null && this._squad.m_order != null && this._squad.m_group != null && this._squad.m_group.m_move != null)
 			{
 				List<Vector3> orderPath = this._squad.m_group.m_move.m_orderPath;
@@ -190,47 +190,47 @@ public class OrderPathDisplay : MonoBehaviour
 				Vector3 position = this._squad.Position;
 				if (this._squad.m_order.m_waypointEnabled)
 				{
-					NavMeshPath navMeshPath = new NavMeshPath();
-					NavMeshPath navMeshPath2 = new NavMeshPath();
-					NavMesh.CalculatePath(position, this._squad.m_order.m_waypoint, -1, navMeshPath);
-					NavMesh.CalculatePath(this._squad.m_order.m_waypoint, this._squad.m_order.m_destination, -1, navMeshPath2);
+					NavMeshPath toWaypointPath = new NavMeshPath();
+					NavMeshPath fromWaypointPath = new NavMeshPath();
+					NavMesh.CalculatePath(position, this._squad.m_order.m_waypoint, -1, toWaypointPath);
+					NavMesh.CalculatePath(this._squad.m_order.m_waypoint, this._squad.m_order.m_destination, -1, fromWaypointPath);
 					// If either leg is invalid, the list stays empty and the trail is hidden.
-					if (navMeshPath.status != NavMeshPathStatus.PathInvalid && navMeshPath2.status != NavMeshPathStatus.PathInvalid)
+					if (toWaypointPath.status != NavMeshPathStatus.PathInvalid && fromWaypointPath.status != NavMeshPathStatus.PathInvalid)
 					{
-						orderPath.AddRange(navMeshPath.corners);
-						orderPath.AddRange(navMeshPath2.corners);
+						orderPath.AddRange(toWaypointPath.corners);
+						orderPath.AddRange(fromWaypointPath.corners);
 						// The second leg starts with the waypoint, which is also the first leg's
 						// last corner. Removing index corners.Length drops that repeat: 3 + 4
 						// corners give 7 points, and index 3 is removed, leaving 6.
-						orderPath.RemoveAt(navMeshPath.corners.Length);
+						orderPath.RemoveAt(toWaypointPath.corners.Length);
 					}
 				}
 				else
 				{
-					NavMeshPath navMeshPath3 = new NavMeshPath();
-					NavMesh.CalculatePath(position, this._squad.m_order.m_destination, -1, navMeshPath3);
-					if (navMeshPath3.status != NavMeshPathStatus.PathInvalid)
+					NavMeshPath directPath = new NavMeshPath();
+					NavMesh.CalculatePath(position, this._squad.m_order.m_destination, -1, directPath);
+					if (directPath.status != NavMeshPathStatus.PathInvalid)
 					{
-						orderPath.AddRange(navMeshPath3.corners);
+						orderPath.AddRange(directPath.corners);
 					}
 				}
 				if (orderPath.Count > 0)
 				{
-					List<Vector3> list = new List<Vector3>();
-					Utils.NormalizePath(orderPath.ToArray(), ref list, 50, 2f);
+					List<Vector3> normalizedPath = new List<Vector3>();
+					Utils.NormalizePath(orderPath.ToArray(), ref normalizedPath, 50, 2f);
 					// At least two points are needed. The last point is repeated only in the list
 					// given to the renderer, not in orderPath.
-					if (list.Count > 1)
+					if (normalizedPath.Count > 1)
 					{
-						list.Add(list[list.Count - 1]);
-						this._trailRenderer.SetPath(list);
+						normalizedPath.Add(normalizedPath[normalizedPath.Count - 1]);
+						this._trailRenderer.SetPath(normalizedPath);
 						this._squad.m_order.m_dirty = false;
-						p_show = true;
+						show = true;
 					}
 				}
 			}
 			// Hidden whenever no usable path was built.
-			this._trailRenderer.gameObject.SetActive(p_show);
+			this._trailRenderer.gameObject.SetActive(show);
 			if (this._squad != null && this._squad.m_order != null)
 			{
 				this._squad.m_order.UpdateWaypointTransform(this._squad);
