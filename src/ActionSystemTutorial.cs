@@ -23,8 +23,8 @@ public static class ActionSystemTutorial
 	{
 		// The delay is read from the sequence context as text and parsed with the current culture.
 		// A missing key or a value that does not parse throws here, so the popup is not scheduled.
-		float p_delay = float.Parse(p_sequence.m_context["delay"].ToString());
-		BattleSystem.DelayedPopupBattleResult(p_delay);
+		float delay = float.Parse(p_sequence.m_context["delay"].ToString());
+		BattleSystem.DelayedPopupBattleResult(delay);
 	}
 
 	public static void AddFakeReplay(Sequence p_sequence, CustomStep p_step, PVEStageData p_stage, NotificationParameter p_notificationParameter = null)
@@ -274,41 +274,41 @@ public static class ActionSystemTutorial
 				// The key prefix is "dialog.masterlock" + campaign + "." + "before."/"after." +
 				// index. For example, campaign "2", index "3" and p_after false give
 				// "dialog.masterlock2.before.3".
-				string text = "dialog.masterlock";
-				text = text + p_action.m_context["campaign"].ToString() + ".";
+				string keyPrefix = "dialog.masterlock";
+				keyPrefix = keyPrefix + p_action.m_context["campaign"].ToString() + ".";
 				if (p_after)
 				{
-					text += "after.";
+					keyPrefix += "after.";
 				}
 				else
 				{
-					text += "before.";
+					keyPrefix += "before.";
 				}
-				text += p_action.m_context[p_indexKey].ToString();
+				keyPrefix += p_action.m_context[p_indexKey].ToString();
 				// The full key is the first localization key that starts with the prefix. Its last
 				// two dot-separated parts choose the speaker's side and unit. For example, a key
 				// ending in ".left.archer" shows unit "unit.archer.name" on the left.
-				string keyStartingWith = LanguageManager.GetKeyStartingWith(text);
+				string keyStartingWith = LanguageManager.GetKeyStartingWith(keyPrefix);
 				if (keyStartingWith != null)
 				{
-					string[] array = keyStartingWith.Split(new char[]
+					string[] keyParts = keyStartingWith.Split(new char[]
 					{
 						'.'
 					});
-					if (array.Length > 1)
+					if (keyParts.Length > 1)
 					{
 						// If no unit has the derived name key, the dialog is still shown, with a
 						// null unit.
-						UnitData p_unitData = Session.AllUnits.Find((UnitData u) => u.m_nameKey == "unit." + array[array.Length - 1] + ".name");
-						DialogType p_type = DialogType.Right;
-						string text2 = array[array.Length - 2].ToString();
+						UnitData unitData = Session.AllUnits.Find((UnitData u) => u.m_nameKey == "unit." + keyParts[keyParts.Length - 1] + ".name");
+						DialogType dialogType = DialogType.Right;
+						string side = keyParts[keyParts.Length - 2].ToString();
 						// Only the exact text "left" gives a left-side dialog. Any other value
 						// keeps the right side.
-						if (text2 == "left")
+						if (side == "left")
 						{
-							p_type = DialogType.Left;
+							dialogType = DialogType.Left;
 						}
-						ActionSystemTutorial.ShowDialogHero(p_action, p_type, p_unitData, keyStartingWith, p_eventOnSkip, null, 0f);
+						ActionSystemTutorial.ShowDialogHero(p_action, dialogType, unitData, keyStartingWith, p_eventOnSkip, null, 0f);
 					}
 				}
 			}
@@ -331,8 +331,8 @@ public static class ActionSystemTutorial
 			// has a troop.
 			if (p_action.m_context.ContainsKey("troop"))
 			{
-				UnitData unitData2 = p_action.m_context["troop"] as UnitData;
-				dictionary.Add("[UNITS]", unitData2.LocalizedNamePlural);
+				UnitData troop = p_action.m_context["troop"] as UnitData;
+				dictionary.Add("[UNITS]", troop.LocalizedNamePlural);
 			}
 			ActionSystemTutorial.ShowDialogHero(p_action, p_type, unitData, p_text, p_eventOnSkip, dictionary, p_delay);
 		}
@@ -359,11 +359,11 @@ public static class ActionSystemTutorial
 		// The dialog needs both "troop" and "hero" in the context. Otherwise it is skipped.
 		if (p_action.m_context.ContainsKey("troop") && p_action.m_context.ContainsKey("hero"))
 		{
-			UnitData unitData = p_action.m_context["troop"] as UnitData;
-			UnitData p_unitData = p_action.m_context["hero"] as UnitData;
+			UnitData troop = p_action.m_context["troop"] as UnitData;
+			UnitData hero = p_action.m_context["hero"] as UnitData;
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add("[UNITS]", unitData.LocalizedNamePlural);
-			ActionSystemTutorial.ShowDialogHero(p_action, p_type, p_unitData, p_text, p_eventOnSkip, dictionary, p_delay);
+			dictionary.Add("[UNITS]", troop.LocalizedNamePlural);
+			ActionSystemTutorial.ShowDialogHero(p_action, p_type, hero, p_text, p_eventOnSkip, dictionary, p_delay);
 		}
 	}
 
@@ -385,10 +385,10 @@ public static class ActionSystemTutorial
 		}
 		if (gameObject != null)
 		{
-			DialogDisplay component = gameObject.GetComponent<DialogDisplay>();
-			if (component != null)
+			DialogDisplay dialogDisplay = gameObject.GetComponent<DialogDisplay>();
+			if (dialogDisplay != null)
 			{
-				component.SetDialog(p_action.Agent, p_type, p_text, p_unitData, p_eventOnSkip, p_replaceDic, p_delay);
+				dialogDisplay.SetDialog(p_action.Agent, p_type, p_text, p_unitData, p_eventOnSkip, p_replaceDic, p_delay);
 			}
 		}
 	}
@@ -398,10 +398,10 @@ public static class ActionSystemTutorial
 		GameObject gameObject = GameObject.Find("Dialog");
 		if (gameObject != null)
 		{
-			DialogDisplay component = gameObject.GetComponent<DialogDisplay>();
-			if (component != null)
+			DialogDisplay dialogDisplay = gameObject.GetComponent<DialogDisplay>();
+			if (dialogDisplay != null)
 			{
-				component.Hide(p_delay);
+				dialogDisplay.Hide(p_delay);
 			}
 		}
 	}
@@ -455,12 +455,12 @@ public static class ActionSystemTutorial
 			}
 			if (Camera.main != null)
 			{
-				CameraPan component = Camera.main.GetComponent<CameraPan>();
-				if (component != null)
+				CameraPan cameraPan = Camera.main.GetComponent<CameraPan>();
+				if (cameraPan != null)
 				{
 					// The camera is placed 20 units above the banner and 20 units behind it on z.
 					// For example, a banner at (5, 0, 10) gives a destination of (5, 20, -10).
-					component.SetDestination(orderEdition.gameObject.transform.position + new Vector3(0f, 20f, -20f), true, p_animationTime, p_curve);
+					cameraPan.SetDestination(orderEdition.gameObject.transform.position + new Vector3(0f, 20f, -20f), true, p_animationTime, p_curve);
 				}
 			}
 		}
