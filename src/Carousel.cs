@@ -41,22 +41,22 @@ public class Carousel : MonoBehaviour
 	public GameObject AddCell()
 	{
 		// Cells lacking a CarouselCell get one so presses can reach this carousel.
-		GameObject gameObject = Object.Instantiate(m_dataSource.m_cell, Vector3.zero, Quaternion.identity) as GameObject;
-		CarouselCell carouselCell = gameObject.GetComponentInChildren<CarouselCell>();
+		GameObject cell = Object.Instantiate(m_dataSource.m_cell, Vector3.zero, Quaternion.identity);
+		CarouselCell carouselCell = cell.GetComponentInChildren<CarouselCell>();
 		if (carouselCell == null)
 		{
-			carouselCell = gameObject.AddComponent<CarouselCell>();
+			carouselCell = cell.AddComponent<CarouselCell>();
 		}
 		if (carouselCell != null)
 		{
 			carouselCell.m_carousel = this;
 		}
-		gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+		cell.transform.localScale = new Vector3(1f, 1f, 1f);
 		// Passing false keeps the local layout instead of preserving world position.
-		gameObject.transform.SetParent(m_list, false);
-		gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
-		_cellActive.Add(gameObject);
-		return gameObject;
+		cell.transform.SetParent(m_list, false);
+		cell.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
+		_cellActive.Add(cell);
+		return cell;
 	}
 
 	private void OnEnable()
@@ -66,21 +66,21 @@ public class Carousel : MonoBehaviour
 
 	private void RefreshContentSize()
 	{
-		Vector2 zero = Vector2.zero;
-		Vector2 cellSize = m_cellSize;
+		Vector2 marginsSize = Vector2.zero;
+		Vector2 cellsSize = m_cellSize;
 		if (m_type == CarouselType.Horizontal)
 		{
 			// Margins go only between cells, e.g. 3 cells with margin 10 add 20; with none the
 			// result is negative.
-			zero.x = m_cellMargin * (float)(_cellActive.Count - 1);
-			cellSize.x = m_cellSize.x * (float)_cellActive.Count;
+			marginsSize.x = m_cellMargin * (_cellActive.Count - 1);
+			cellsSize.x = m_cellSize.x * _cellActive.Count;
 		}
 		else
 		{
-			zero.y = m_cellMargin * (float)(_cellActive.Count - 1);
-			cellSize.y = m_cellSize.y * (float)_cellActive.Count;
+			marginsSize.y = m_cellMargin * (_cellActive.Count - 1);
+			cellsSize.y = m_cellSize.y * _cellActive.Count;
 		}
-		m_list.sizeDelta = new Vector2(m_paddingLeft + m_paddingRight + zero.x + cellSize.x, m_paddingTop + m_paddingBottom + zero.y + cellSize.y);
+		m_list.sizeDelta = new Vector2(m_paddingLeft + m_paddingRight + marginsSize.x + cellsSize.x, m_paddingTop + m_paddingBottom + marginsSize.y + cellsSize.y);
 	}
 
 	public void Refresh()
@@ -95,29 +95,28 @@ public class Carousel : MonoBehaviour
 	{
 		for (int i = 0; i < _cellActive.Count; i++)
 		{
-			GameObject gameObject = _cellActive[i];
-			RectTransform component = gameObject.GetComponent<RectTransform>();
-			if (component != null)
+			RectTransform rectTransform = _cellActive[i].GetComponent<RectTransform>();
+			if (rectTransform != null)
 			{
 				// Horizontal x centres start at left padding plus half a cell, e.g. cell 100,
 				// margin 10, padding 5 puts cell 2 at 275.
-				Vector3 zero = new Vector3(m_paddingLeft + m_cellSize.x * 0.5f, m_paddingBottom, 0f);
+				Vector3 position = new Vector3(m_paddingLeft + m_cellSize.x * 0.5f, m_paddingBottom, 0f);
 				if (m_type == CarouselType.Horizontal)
 				{
-					zero.x += m_cellSize.x * (float)i;
-					zero.x += m_cellMargin * (float)i;
-					zero.y += m_cellSize.y * 0.5f;
+					position.x += m_cellSize.x * i;
+					position.x += m_cellMargin * i;
+					position.y += m_cellSize.y * 0.5f;
 				}
 				else
 				{
 					// Vertical cells stack downward from the top padding, each one a cell plus
 					// margin lower.
-					zero.y = 0f - m_paddingTop;
-					zero.y -= m_cellSize.y * (float)i;
-					zero.y -= m_cellMargin * (float)i;
-					zero.y -= m_cellSize.y * 0.5f;
+					position.y = 0f - m_paddingTop;
+					position.y -= m_cellSize.y * i;
+					position.y -= m_cellMargin * i;
+					position.y -= m_cellSize.y * 0.5f;
 				}
-				component.anchoredPosition = zero;
+				rectTransform.anchoredPosition = position;
 			}
 		}
 	}
