@@ -15,7 +15,7 @@ public static class ActionSystemMaterial
 
 			if (owner != null)
 			{
-				List<Transform> transform = new List<Transform>( ) ;
+				List<Transform> transforms = new List<Transform>( ) ;
                 
 				// With p_onGroup, every unit of the owner's group is recoloured; without a group,
 				// it falls back to the owner alone.
@@ -24,22 +24,22 @@ public static class ActionSystemMaterial
 					for (int iUnit = 0 ; iUnit < owner.m_group.m_units.Count ; iUnit++)
 					{
 						Unit unit = owner.m_group.m_units[iUnit];
-						transform.Add(unit.m_transform);
+						transforms.Add(unit.m_transform);
 					}
 				}
 				else
 				{
-					transform.Add(owner.m_transform);
+					transforms.Add(owner.m_transform);
 				}
 
 				// The start swap always targets skinned meshes here, and army colour is reapplied
 				// from the team rather than from a custom colour.
-				SwapMaterial(transform, p_animation.m_swapAtStart, p_setArmyColor, true, false, Color.black) ;
+				SwapMaterial(transforms, p_animation.m_swapAtStart, p_setArmyColor, true, false, Color.black) ;
 
 				// The AnimateMaterial component goes on the agent's object, but it animates all
 				// the collected transforms, which may be the whole group.
 				if ( p_sequence.Agent.m_transform != null )
-					SetAnimateMaterial(p_sequence.Agent.m_transform.gameObject, p_animation, transform, p_setArmyColor, true, false, Color.black);
+					SetAnimateMaterial(p_sequence.Agent.m_transform.gameObject, p_animation, transforms, p_setArmyColor, true, false, Color.black);
 			}
 		}	
 	}
@@ -52,9 +52,9 @@ public static class ActionSystemMaterial
 		if (p_animation != null)
 		{
 			SequenceAgent agent = p_sequence.Agent;
-			List<Transform> transform = new List<Transform>() { agent.m_transform };
+			List<Transform> transforms = new List<Transform>() { agent.m_transform };
          
-			AnimateMaterialGenericInternal(agent.m_transform.gameObject, transform, p_animation, p_setArmyColor, p_defineArmyColor, p_newColor, p_skinnedMesh);
+			AnimateMaterialGenericInternal(agent.m_transform.gameObject, transforms, p_animation, p_setArmyColor, p_defineArmyColor, p_newColor, p_skinnedMesh);
 		}	
 	}
     
