@@ -55,8 +55,8 @@ public static class ActionSystemScene
         PVEStage stage = new PVEStage(-1, p_level.m_name);
 
         Session.BattleCurrent = stage;
-        // The stage's passive flag picks the team: true maps to 1, false to 0.
-        p_level.Load((TeamPlayer)(p_level.m_PVEPassive ? 1 : 0));
+        // The stage's passive flag picks the team: true gives Active, false Passive.
+        p_level.Load(p_level.m_PVEPassive ? TeamPlayer.Active : TeamPlayer.Passive);
         Session.StartPVEPassive();
     }
 }
