@@ -188,8 +188,7 @@ public class Group
 				p_squad.m_group.m_units.Insert (0, p_unit);
 			else
 				p_squad.m_group.m_units.Add (p_unit);
-			Group group = p_squad.m_group;
-			p_unit.m_group = group;
+			p_unit.m_group = p_squad.m_group;
 			p_unit.m_transform.SetParent (p_squad.m_group.m_transform);
 		}
 		// While editing the passive plan, the group is re-sent to the squad position after each

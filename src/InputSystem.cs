@@ -45,14 +45,14 @@ public class InputSystem : MonoBehaviour
     {
         // Builds a new list instead of appending, so a dispatch loop already holding the old list
         // is not changed during iteration.
-        List<IInputController> list = new List<IInputController>();
+        List<IInputController> controllers = new List<IInputController>();
         if (_instance._controllers.ContainsKey(p_priority))
         {
-            list.AddRange(_instance._controllers[p_priority]);
+            controllers.AddRange(_instance._controllers[p_priority]);
         }
-        list.Add(p_controller);
+        controllers.Add(p_controller);
 
-        _instance._controllers[p_priority] = list;
+        _instance._controllers[p_priority] = controllers;
     }
 
     /// <summary>
@@ -127,10 +127,10 @@ public class InputSystem : MonoBehaviour
         }
 
 		// If it's not coming from UI input and pos is far enough
-        var obj = EventSystem.current.currentSelectedGameObject;
+        var selectedObject = EventSystem.current.currentSelectedGameObject;
         // Skips game input while a UI element has focus or during gestures with three or more
         // fingers.
-        if (obj == null && Input.touchCount < 3)
+        if (selectedObject == null && Input.touchCount < 3)
 		{
 			// Register last count
 			_lastInputCount = Input.touchCount;
