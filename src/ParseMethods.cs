@@ -769,20 +769,21 @@ public static class ParseMethods
         }
     }
     /// <summary>
-    /// A null or non-dictionary "army" leaves the active army as it was. ParseArmy returns null
-    /// when "squads" is missing, so m_squads would then be read from null.
+    /// A null or non-dictionary "army", or one without "squads", leaves the active army as it was.
     /// </summary>
     private static void ParseActiveArmy(IDictionary p_response)
     {
         IDictionary armyDic = p_response["army"] as IDictionary;
         if (armyDic != null)
         {
-            // The active army is cleared first, then takes over the squad list of a freshly parsed
-            // army, not a copy of it.
-            Session.UserCurrent.ActiveArmy.Clear();
-
+            // The active army is cleared, then takes over the squad list of a freshly parsed army,
+            // not a copy of it.
             Army plan = ParseMethods.ParseArmy(armyDic, TeamPlayer.Active);
-            Session.UserCurrent.ActiveArmy.m_squads = plan.m_squads;
+            if (plan != null)
+            {
+                Session.UserCurrent.ActiveArmy.Clear();
+                Session.UserCurrent.ActiveArmy.m_squads = plan.m_squads;
+            }
         }
     }
 
@@ -838,8 +839,7 @@ public static class ParseMethods
                 if (squad != null)
                 {
                     // A squad whose m_index is already taken is dropped, so the first squad with
-                    // that index wins. The fallback index is the current squad count, so a squad
-                    // without "data" may share an index with one parsed earlier.
+                    // that index wins.
                     if (army.m_squads.Find(s => s.m_index == squad.m_index) == null)
                     {
                         army.m_squads.Add(squad);
@@ -863,9 +863,11 @@ public static class ParseMethods
             return null;
         }
 
-        // The result of ParseSquadData is ignored. A squad with no "data", or with an infinite
-        // deploy position, is still returned with whatever fields were set before it stopped.
-        ParseSquadData(squad, p_squadDic, p_fallbackIndex);    
+        // A squad with no "data", or with an infinite deploy position, is dropped.
+        if (!ParseSquadData(squad, p_squadDic, p_fallbackIndex))
+        {
+            return null;
+        }
 
         return squad;
     }

@@ -97,12 +97,13 @@ public static class ParserArmy
 		
 		if (activeArmyDictionary != null)
 		{
-			// If the army has no "squads", ParseArmy returns null and the next line throws after
-			// the army was already cleared.
-			Session.UserCurrent.ActiveArmy.Clear();
-
+			// An army with no "squads" parses to null and leaves the active army as it was.
 			Army army = ParseArmy (activeArmyDictionary, TeamPlayer.Active);
-			Session.UserCurrent.ActiveArmy.m_squads = army.m_squads;
+			if (army != null)
+			{
+				Session.UserCurrent.ActiveArmy.Clear();
+				Session.UserCurrent.ActiveArmy.m_squads = army.m_squads;
+			}
 		}
 	}
 
@@ -206,7 +207,7 @@ public static class ParserArmy
 		// Composition comes first so the hero and units are set before the data fields.
 		if (!ParseSquadComposition(squad, p_squadDic)) return null;
 		
-		ParseSquadData(squad, p_squadDic, p_fallbackIndex);
+		if (!ParseSquadData(squad, p_squadDic, p_fallbackIndex)) return null;
 		
 		return squad;
 	}
@@ -289,9 +290,8 @@ public static class ParserArmy
 					p_squad.m_hero = hero;
 				}
 
-				// If the hero name matched no unit, hero is null and the dictionary indexer throws
-				// on this null key.
-				if (p_squadDic.Contains("level") && p_squad.GetArmy != null)
+				// A level is kept only for a hero name that matched a unit.
+				if (hero != null && p_squadDic.Contains("level") && p_squad.GetArmy != null)
 				{
 					p_squad.GetArmy.m_heroLevels[ hero ] = int.Parse(p_squadDic[ "level" ].ToString() );
 				}

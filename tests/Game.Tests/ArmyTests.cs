@@ -209,6 +209,10 @@ public class ArmyTests
 		squad = Session.UserCurrent.ActiveArmy.GetSquad(index);
 		Assert.Same(dwarf, squad.m_hero);
 		Assert.Equal(troops, squad.NumberOfUnit(peasant.m_nameKey));
+		// An army read back with no squads entry leaves the active army as it was.
+		Play.OnServer(a => a.D["army"].AsObject().Remove("squads"));
+		Ask("army_get");
+		Assert.Same(squad, Session.UserCurrent.ActiveArmy.GetSquad(index));
 
 		EditSquadSystem.EditSquad(squad);
 		EditSquadSystem.RemoveSquadEdited();

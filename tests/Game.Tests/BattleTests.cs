@@ -213,15 +213,20 @@ public class BattleTests : IDisposable
 		Drag(banner, new Vector3(2, 0, -6));
 		Assert.NotNull(squad.m_order.m_transformWaypoint);
 		Play.Until(() => !AutoSaveSystem.Dirty && !AutoSaveSystem.Saving, 30);
-		// A squad whose data has no bonus entry is read all the same.
-		Play.Relog(a => GameServer.J.Objs(a.D["battle_plans"]).SelectMany(p => GameServer.J.Objs(p["squads"])).ToList().ForEach(q =>
+		// A squad whose data has no bonus entry is read all the same; a squad with no data, here with a
+		// hero of a level that no unit bears, is left out.
+		Play.Relog(a => GameServer.J.Objs(a.D["battle_plans"]).Where(p => GameServer.J.Objs(p["squads"]).Any()).ToList().ForEach(p =>
 		{
-			System.Text.Json.Nodes.JsonObject data = System.Text.Json.Nodes.JsonNode.Parse(GameServer.J.Str(q["data"])).AsObject();
-			data.Remove("bonus");
-			q["data"] = data.ToJsonString();
+			foreach (System.Text.Json.Nodes.JsonObject q in GameServer.J.Objs(p["squads"]))
+			{
+				System.Text.Json.Nodes.JsonObject data = System.Text.Json.Nodes.JsonNode.Parse(GameServer.J.Str(q["data"])).AsObject();
+				data.Remove("bonus");
+				q["data"] = data.ToJsonString();
+			}
+			p["squads"].AsArray().Add(new System.Text.Json.Nodes.JsonObject { ["units"] = new System.Text.Json.Nodes.JsonArray(), ["hero"] = "unit.nobody.name", ["level"] = 3 });
 		}));
 		Army plan = Session.UserCurrent.GetBattleplan(map).m_plans.Single();
-		Assert.Equal(new Vector3(2, 0, -6), plan.m_squads[0].m_order.m_destination);
+		Assert.Equal(new Vector3(2, 0, -6), Assert.Single(plan.m_squads).m_order.m_destination);
 	}
 
 	[Fact]
