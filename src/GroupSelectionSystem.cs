@@ -110,10 +110,7 @@ public class GroupSelectionSystem : MonoBehaviour, IInputController
 
 	public void OnDrag(bool p_alreadyClaimed, Vector3 p_clickOriginPosition)
 	{
-		_lastMousePos = Vector2.zero;
-
-		// _lastMousePos was just zeroed, so this compares the pointer's distance from the screen
-		// origin.
+		// The pointer's distance from where it was pressed.
 		if (Vector2.Distance(Input.mousePosition, _lastMousePos) > 5)
 		{
 			_drag = true;
