@@ -76,7 +76,8 @@ namespace EVDENIX.Unity
 			{
 				Effect status = _currentIndirectEffects[i];
 				status.UpdateStatus(p_timeElapsed);
-				if (status.m_isFinished)
+				// A finished status with a target has already queued itself through EffectSystem.
+				if (status.m_isFinished && !_toRemoveIndirect.Contains(status))
 					_toRemoveIndirect.Add (status);
 			}
 
