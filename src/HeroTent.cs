@@ -112,6 +112,6 @@ public class HeroTent : Building
     
     public override string GetName()
     {
-        return LanguageManager.GetStringForkey(GetNameKey());
+        return LanguageManager.GetStringForKey(GetNameKey());
     }
 }

@@ -22,7 +22,7 @@ public class LeagueData
             // up again on each read.
             if (!string.IsNullOrEmpty(m_name) && string.IsNullOrEmpty(_nameLocalized))
             {
-                _nameLocalized = LanguageManager.GetStringForkey("league." + m_name);
+                _nameLocalized = LanguageManager.GetStringForKey("league." + m_name);
             }
             return _nameLocalized;
         }

@@ -42,7 +42,7 @@ public class TimerContainer : MonoBehaviour
 	{
 		if (_timer != null && m_timeLabel != null)
 		{
-			m_timeLabel.text = TimerSystem.FormatTime(_timer.m_triggerTime);
+			m_timeLabel.text = TimerSystem.FormatTime(_timer.m_triggerTime, true);
 		}
 	}
 

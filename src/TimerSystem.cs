@@ -184,7 +184,7 @@ public class TimerSystem : MonoBehaviour {
         }
     }
 
-    public static string FormatTime(float p_time, bool p_chrono = true) {
+    public static string FormatTime(float p_time, bool p_chrono) {
         // Truncates to whole seconds: 75.9 gives 1 and 15, shown "1:15" as chrono or "1m15s"
         // otherwise.
         int minutes = (int)p_time / 60;

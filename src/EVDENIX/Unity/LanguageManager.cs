@@ -54,11 +54,6 @@ namespace EVDENIX.Unity
             return p_key;
         }
 
-        public static string GetStringForkey(string p_key)
-        {
-            return GetStringForKey(p_key);
-        }
-
         public static bool HasStringForKey(string p_key)
         {
             Load();
