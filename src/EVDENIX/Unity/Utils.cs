@@ -117,7 +117,6 @@ namespace EVDENIX.Unity
             
             if (p_useOffset)
             {
-                // Subtracts the offset, while the offset's summary says it is added.
                 return (int)l_now - m_timestampOffset;
             }
             else
@@ -137,7 +136,7 @@ namespace EVDENIX.Unity
             return l_now;
         }
         /// <summary>
-        ///     Offset (in sec) to get the server time from the device time: server_time = device_time + m_timestampOffset
+        ///     Offset (in sec) to get the server time from the device time: server_time = device_time - m_timestampOffset
         /// </summary>
         public static int m_timestampOffset = 0;
 
