@@ -76,8 +76,7 @@ namespace EVDENIX.Unity
 			{
 				Effect status = _currentIndirectEffects[i];
 				status.UpdateStatus(p_timeElapsed);
-				// A finished status with a target has already queued itself through EffectSystem.
-				if (status.m_isFinished && !_toRemoveIndirect.Contains(status))
+				if (status.m_isFinished)
 					_toRemoveIndirect.Add (status);
 			}
 
@@ -92,9 +91,13 @@ namespace EVDENIX.Unity
 			for (int i = 0; i < _toRemoveIndirect.Count; i++)
 			{
 				Effect status = _toRemoveIndirect[i];
-				// Each status is reverted before it is dropped from the active list.
-				status.UnApply();
-				_currentIndirectEffects.Remove(status);
+				// Each status is reverted before it is dropped from the active list, once however
+				// often it was queued (a finished status with a target also queues itself).
+				if (_currentIndirectEffects.Contains(status))
+				{
+					status.UnApply();
+					_currentIndirectEffects.Remove(status);
+				}
 			}
 			_toRemoveIndirect.Clear();
 		}
