@@ -776,11 +776,11 @@ public static class ParseMethods
         IDictionary armyDic = p_response["army"] as IDictionary;
         if (armyDic != null)
         {
-            // The active army is cleared, then takes over the squad list of a freshly parsed army,
-            // not a copy of it.
             Army plan = ParseMethods.ParseArmy(armyDic, TeamPlayer.Active);
             if (plan != null)
             {
+                // The active army is cleared, then takes over the squad list of the freshly parsed
+                // army, not a copy of it.
                 Session.UserCurrent.ActiveArmy.Clear();
                 Session.UserCurrent.ActiveArmy.m_squads = plan.m_squads;
             }
